@@ -1,0 +1,175 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Drawing;
+using System.Runtime.CompilerServices;
+using System.Threading;
+using System.Windows.Forms;
+using ECUConfiguratorLib;
+using CarAPILib;
+using ScriptAPILib;
+using CarExchangeStorageLib;
+using ServiceAPILib;
+using DiscoAPILib;
+using System.Security;
+
+namespace ML2Mini
+{
+    public partial class ML2Mini : System.Windows.Forms.Form
+    {
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void InitializeComponent()
+        {
+            this.components = new System.ComponentModel.Container();
+            this.actionButton = new System.Windows.Forms.Button();
+            this.statusLabel = new System.Windows.Forms.Label();
+            this.progressBar = new System.Windows.Forms.ProgressBar();
+            this.convertButton = new System.Windows.Forms.Button();
+            this.openFileDialog = new System.Windows.Forms.OpenFileDialog();
+            this.ecuComboBox = new System.Windows.Forms.ComboBox();
+            this.modelLabel = new System.Windows.Forms.Label();
+            this.infoLabel = new System.Windows.Forms.Label();
+            this.OKummBjRIO = new System.Windows.Forms.CheckBox();
+            this.helpLink = new System.Windows.Forms.LinkLabel();
+            this.browser = new System.Windows.Forms.WebBrowser();
+            this.helpLinkLabel = new System.Windows.Forms.LinkLabel();
+            this.saveButton = new System.Windows.Forms.Button();
+            this.saveFileDialog = new System.Windows.Forms.SaveFileDialog();
+            this.elapsedLabel = new System.Windows.Forms.Label();
+            this.refreshTimer = new System.Windows.Forms.Timer(this.components);
+            this.SuspendLayout();
+            this.actionButton.Location = new System.Drawing.Point(12, 46);
+            this.actionButton.Name = "btRead";
+            this.actionButton.Size = new System.Drawing.Size(78, 23);
+            this.actionButton.TabIndex = 1;
+            this.actionButton.Text = "Read file";
+            this.actionButton.UseVisualStyleBackColor = true;
+            this.actionButton.Click += new System.EventHandler(this.OnEcuSelected);
+            this.statusLabel.AutoSize = true;
+            this.statusLabel.Location = new System.Drawing.Point(202, 51);
+            this.statusLabel.Name = "lbPercent";
+            this.statusLabel.Size = new System.Drawing.Size(63, 13);
+            this.statusLabel.TabIndex = 4;
+            this.statusLabel.Text = "000%";
+            this.progressBar.Location = new System.Drawing.Point(96, 46);
+            this.progressBar.Name = "prProgress1";
+            this.progressBar.Size = new System.Drawing.Size(100, 23);
+            this.progressBar.TabIndex = 3;
+            this.convertButton.Location = new System.Drawing.Point(148, 80);
+            this.convertButton.Name = "btFlash";
+            this.convertButton.Size = new System.Drawing.Size(80, 23);
+            this.convertButton.TabIndex = 2;
+            this.convertButton.Text = "Flash all file";
+            this.convertButton.UseVisualStyleBackColor = true;
+            this.convertButton.Click += new System.EventHandler(this.OnWriteClick);
+            this.openFileDialog.DefaultExt = "txt";
+            this.openFileDialog.FileName = "*.s19";
+            this.ecuComboBox.BackColor = System.Drawing.SystemColors.Window;
+            this.ecuComboBox.DrawMode = System.Windows.Forms.DrawMode.OwnerDrawFixed;
+            this.ecuComboBox.ForeColor = System.Drawing.SystemColors.WindowText;
+            this.ecuComboBox.FormattingEnabled = true;
+            this.ecuComboBox.ItemHeight = 13;
+            this.ecuComboBox.Items.AddRange(new object[] {
+            "Dummy1",
+            "Dummy2",
+            "Dummy3",
+            "Dummy4"});
+            this.ecuComboBox.Location = new System.Drawing.Point(96, 12);
+
+            this.ecuComboBox.Name = "cbbPorts";
+            this.ecuComboBox.Size = new System.Drawing.Size(169, 19);
+            this.ecuComboBox.TabIndex = 0;
+            this.ecuComboBox.DrawItem += new System.Windows.Forms.DrawItemEventHandler(this.OnComboDrawItem);
+            this.ecuComboBox.SelectedIndexChanged += new System.EventHandler(this.OnEcuSelectionChanged);
+            this.ecuComboBox.KeyPress += new System.Windows.Forms.KeyPressEventHandler(this.HandleComboKeyPress);
+            this.ecuComboBox.DropDownClosed += new System.EventHandler(this.OnRunDeferred);
+
+            this.modelLabel.AutoSize = true;
+            this.modelLabel.Location = new System.Drawing.Point(36, 20);
+            this.modelLabel.Name = "lbPortInfo";
+            this.modelLabel.Size = new System.Drawing.Size(54, 13);
+            this.modelLabel.TabIndex = 5;
+            this.modelLabel.Text = "Port info";
+            this.infoLabel.AutoSize = true;
+            this.infoLabel.Location = new System.Drawing.Point(203, 64);
+            this.infoLabel.Name = "lbError";
+            this.infoLabel.Size = new System.Drawing.Size(0, 13);
+            this.infoLabel.TabIndex = 6;
+            this.OKummBjRIO.AutoSize = true;
+            this.OKummBjRIO.Location = new System.Drawing.Point(12, 113);
+            this.OKummBjRIO.Name = "checkBox1";
+            this.OKummBjRIO.Size = new System.Drawing.Size(89, 17);
+            this.OKummBjRIO.TabIndex = 7;
+            this.OKummBjRIO.Text = "Save Config";
+            this.OKummBjRIO.UseVisualStyleBackColor = true;
+            this.OKummBjRIO.CheckedChanged += new System.EventHandler(this.OnOptionCheckedChanged);
+            this.helpLink.AutoSize = true;
+            this.helpLink.Location = new System.Drawing.Point(166, 113);
+            this.helpLink.Name = "lnkLogs";
+            this.helpLink.Size = new System.Drawing.Size(44, 13);
+            this.helpLink.TabIndex = 8;
+            this.helpLink.TabStop = true;
+            this.helpLink.Text = "Open cfg ";
+            this.helpLink.LinkClicked += new System.Windows.Forms.LinkLabelLinkClickedEventHandler(this.OnServiceLinkClicked);
+            this.browser.Anchor = System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Left | System.Windows.Forms.AnchorStyles.Right;
+            this.browser.Location = new System.Drawing.Point(12, 136);
+            this.browser.MinimumSize = new System.Drawing.Size(20, 20);
+            this.browser.Name = "webBrowser1";
+            this.browser.Size = new System.Drawing.Size(689, 623);
+            this.browser.TabIndex = 9;
+            this.browser.WebBrowserShortcutsEnabled = false;
+            this.helpLinkLabel.AutoSize = true;
+            this.helpLinkLabel.Location = new System.Drawing.Point(216, 113);
+            this.helpLinkLabel.Name = "linkDevice";
+            this.helpLinkLabel.Size = new System.Drawing.Size(73, 13);
+            this.helpLinkLabel.TabIndex = 10;
+            this.helpLinkLabel.TabStop = true;
+            this.helpLinkLabel.Text = "Device Info";
+            this.helpLinkLabel.LinkClicked += new System.Windows.Forms.LinkLabelLinkClickedEventHandler(this.OnHelpLinkClicked);
+            this.saveButton.Location = new System.Drawing.Point(67, 80);
+            this.saveButton.Name = "btScanOnly";
+            this.saveButton.Size = new System.Drawing.Size(75, 23);
+            this.saveButton.TabIndex = 11;
+            this.saveButton.Text = "Scan only";
+            this.saveButton.UseVisualStyleBackColor = true;
+            this.saveButton.Click += new System.EventHandler(this.OnReadClick);
+            this.saveFileDialog.DefaultExt = "txt";
+            this.saveFileDialog.FileName = "ML2_D.bin";
+            this.elapsedLabel.AutoSize = true;
+            this.elapsedLabel.Location = new System.Drawing.Point(234, 85);
+            this.elapsedLabel.Name = "lbFlashStatus";
+            this.elapsedLabel.Size = new System.Drawing.Size(0, 13);
+            this.elapsedLabel.TabIndex = 12;
+            this.refreshTimer.Interval = 10;
+            this.refreshTimer.Tick += new System.EventHandler(this.OnTimerTick);
+            AutoScaleDimensions = new System.Drawing.SizeF(6f, 13f);
+            AutoScaleMode = AutoScaleMode.Font;
+            ClientSize = new System.Drawing.Size(713, 771);
+            Controls.Add(this.elapsedLabel);
+            Controls.Add(this.saveButton);
+            Controls.Add(this.helpLinkLabel);
+            Controls.Add(this.browser);
+            Controls.Add(this.helpLink);
+            Controls.Add(this.OKummBjRIO);
+            Controls.Add(this.infoLabel);
+            Controls.Add(this.modelLabel);
+            Controls.Add(this.ecuComboBox);
+            Controls.Add(this.convertButton);
+            Controls.Add(this.progressBar);
+            Controls.Add(this.statusLabel);
+            Controls.Add(this.actionButton);
+            FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedDialog;
+            MaximizeBox = false;
+            MinimizeBox = false;
+            Name = "ML2Mini";
+            Text = "ML2Mini";
+            ResumeLayout(false);
+            PerformLayout();
+        }
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void RebuildLayout()
+        {
+            ExportDeviceData();
+        }
+    }
+}
