@@ -33,6 +33,11 @@ namespace ML2Mini
       get { return new ECUFunctions[] { }; }
     }
 
+    public ECUFunctions[] GetECUFunctions()
+    {
+      return ecuFunctions;
+    }
+
     //Methodes
     public ECUHelper()
       : this(ECUType.Undefined)
@@ -73,7 +78,7 @@ namespace ML2Mini
       //Create and load protocol object passing in the previously loaded DOMDocument with protocol data
       var protocol = new ECUConfiguratorLib.CoProtocolClass();
 
-      if (!protocol.load((IXMLDOMNode)dom.firstChild, null, null))
+      if (!protocol.load((ECUConfiguratorLib.IXMLDOMNode)dom.firstChild, null, null))
         return false;
 
       //Load protocol in firmware reader
@@ -150,7 +155,7 @@ namespace ML2Mini
       }
     }
 
-    protected virtual void FireOnError(ErrorEventArgs e)
+    protected internal virtual void FireOnError(ErrorEventArgs e)
     {
       if (OnError != null)
       {

@@ -24,6 +24,97 @@ namespace EcuExchangeProtocol
         private uint setting6;
         private uint setting7;
 
+        public ExchangeSequenceHelper(ECUType type)
+            : base(type)
+        {
+            exchangeImporter = new ExchangeImporter(new Kwp2000Exchange.Kwp2000ExchangeBuilder(KWP2000Packet_PacketType.PACKET_TYPE_PHYSICAL_ADDRESSING).StoreExchange);
+            rangeRegistry = new RangeRegistry();
+        }
+
+        // The sizes (setting1..setting7) and the registry's sheets come from the loaded protocol's layout
+        public override bool OnProtocolLoaded()
+        {
+            scriptContext = GetScriptHost(GetScriptFromProtocol(GetProtocolFromManager(api.protocolManager)));
+            rangeRegistry = new RangeRegistry();
+            XElement layout = LoadLayout(scriptContext, rangeRegistry);
+            setting1 = ReadSetting(layout, "imageSize");
+            setting2 = ReadSetting(layout, "dataOffset");
+            setting3 = ReadSetting(layout, "dataSize");
+            setting4 = ReadSetting(layout, "programSize");
+            setting5 = ReadSetting(layout, "tailSize");
+            setting6 = ReadSetting(layout, "writeBlock");
+            setting7 = ReadSetting(layout, "readBlock");
+            return true;
+        }
+
+        // A whole image, the program alone or the data alone (with or without its tail); repair units write the protected block too
+        public override bool GenerateWriteSequence(ref List<IExchangeStorage> storages, byte[] data, object fileName)
+        {
+            if (null == (object)storages)
+            {
+                return false;
+            }
+            long length = GetFileLength(new FileInfo((string)fileName));
+            SetFlag(rangeRegistry, ResourceStrings.StringTable.GetString(64), ResourceStrings.StringTable.GetString(5498), ecuType == ECUType.Delphi_MR140_Repair || ecuType == ECUType.Delphi_HV240_Repair);
+            SetStatusFlags(rangeRegistry, false, false);
+            if (length == setting1)
+            {
+                ConfigureTransfer(rangeRegistry, ResourceStrings.StringTable.GetString(64), true, true);
+                ConfigureTransfer(rangeRegistry, ResourceStrings.StringTable.GetString(5550), true, false);
+                SetParameter(rangeRegistry, ResourceStrings.StringTable.GetString(5550), ResourceStrings.StringTable.GetString(104), setting2);
+            }
+            else if (length == setting4)
+            {
+                ConfigureTransfer(rangeRegistry, ResourceStrings.StringTable.GetString(64), true, true);
+            }
+            else if (length == setting3 || length == setting3 + setting5)
+            {
+                ConfigureTransfer(rangeRegistry, ResourceStrings.StringTable.GetString(5550), true, true);
+                SetParameter(rangeRegistry, ResourceStrings.StringTable.GetString(5550), ResourceStrings.StringTable.GetString(104), 0u);
+            }
+            else
+            {
+                ShowMessage(FormatArgs(ResourceStrings.StringTable.GetString(10918), new object[] { setting1, setting4, setting3 }));
+                return false;
+            }
+            bool hasMatches = false;
+            uint[] matchIndices = null;
+            string[] sheetNames = ((RangeRegistry)rangeRegistry).CollectMatches(ref hasMatches, ref matchIndices);
+            string chosen = (string)ShowCheckListDialog(new CoScriptUtilitiesClass(), ResourceStrings.StringTable.GetString(1832), ResourceStrings.StringTable.GetString(1878), hasMatches ? new uint[2] { 70, 30 } : new uint[1] { 100 }, sheetNames, matchIndices, true, ResourceStrings.StringTable.GetString(348));
+            if (IsEmptyString(chosen))
+            {
+                return true;
+            }
+            SetOptions(rangeRegistry, SplitString(chosen, new char[] { '|' }));
+            return AppendWriteSequence(ref storages, (RangeRegistry)rangeRegistry, (string)fileName, ResourceStrings.StringTable.GetString(64), setting6);
+        }
+
+        // Fills the registry from the protocol's "layout" script: sheets of columns of ranges (hex file position, address and length)
+        internal static XElement LoadLayout(object scriptHost, object registry)
+        {
+            XElement layout = (XElement)GetRootElement(ParseXDocument(EvaluateScript(scriptHost, "layout", 0.0)));
+            foreach (XElement sheet in layout.Elements("sheet"))
+            {
+                string sheetName = (string)GetAttributeValue(GetAttribute(sheet, ToXName("name")));
+                SendMessageText(registry, sheetName);
+                foreach (XElement column in sheet.Elements("column"))
+                {
+                    string columnName = (string)GetAttributeValue(GetAttribute(column, ToXName("name")));
+                    RequestTransfer(registry, sheetName, columnName, (string)column.Attribute("source"), (bool)column.Attribute("shown"), (bool)column.Attribute("selected"), (string)column.Attribute("description"));
+                    foreach (XElement range in column.Elements("range"))
+                    {
+                        ConfigureBlock(registry, sheetName, columnName, GetAttributeValue(GetAttribute(range, ToXName("name"))), ReadSetting(range, "file"), ReadSetting(range, "address"), ReadSetting(range, "length"));
+                    }
+                }
+            }
+            return layout;
+        }
+
+        internal static uint ReadSetting(object element, string name)
+        {
+            return ParseUInt32(GetAttributeValue(GetAttribute(element, ToXName(name))), 16);
+        }
+
         public override ECUFunctions[] ecuFunctions
         {
             get
@@ -45,8 +136,8 @@ namespace EcuExchangeProtocol
             {
                 return false;
             }
-            SetParameter(rangeRegistry, ResourceStrings.StringTable.atFeP0Bu5C(5550), ResourceStrings.StringTable.atFeP0Bu5C(104), 0u);
-            SetFlag(rangeRegistry, ResourceStrings.StringTable.atFeP0Bu5C(4708), ResourceStrings.StringTable.atFeP0Bu5C(5498), true);
+            SetParameter(rangeRegistry, ResourceStrings.StringTable.GetString(5550), ResourceStrings.StringTable.GetString(104), 0u);
+            SetFlag(rangeRegistry, ResourceStrings.StringTable.GetString(4708), ResourceStrings.StringTable.GetString(5498), true);
             SetStatusFlags(rangeRegistry, true, true);
             bool hasMatches = false;
             uint[] matchIndices = null;
@@ -62,20 +153,20 @@ namespace EcuExchangeProtocol
             }
 
             CoScriptUtilities utilities = new CoScriptUtilitiesClass();
-            string chosen = (string)ShowCheckListDialog(utilities, ResourceStrings.StringTable.atFeP0Bu5C(222), ResourceStrings.StringTable.atFeP0Bu5C(268), columnWidths, sheetNames, matchIndices, true, ResourceStrings.StringTable.atFeP0Bu5C(348));
+            string chosen = (string)ShowCheckListDialog(utilities, ResourceStrings.StringTable.GetString(222), ResourceStrings.StringTable.GetString(268), columnWidths, sheetNames, matchIndices, true, ResourceStrings.StringTable.GetString(348));
             if (IsEmptyString(chosen))
             {
                 return true;
             }
             SetOptions(rangeRegistry, SplitString(chosen, new char[] { '|' }));
-            return AppendReadSequence(ref storages, (RangeRegistry)rangeRegistry, (string)selection, ResourceStrings.StringTable.atFeP0Bu5C(64), 512u);
+            return AppendReadSequence(ref storages, (RangeRegistry)rangeRegistry, (string)selection, ResourceStrings.StringTable.GetString(64), 512u);
         }
 
         private bool AppendReadSequence(ref List<IExchangeStorage> storages, RangeRegistry registry, string source, string prefix, uint chunkSize)
         {
             RangeList rangeList = null;
             List<ScriptRegistry.ScriptEntry> scripts = null;
-            registry.aajed1Clcv(prefix, source, out rangeList, out scripts);
+            registry.CollectBindings(prefix, source, out rangeList, out scripts);
             if (0 >= CountItems(rangeList.ranges) && 0 >= CountGroups(scripts))
             {
                 return true;
@@ -83,15 +174,15 @@ namespace EcuExchangeProtocol
 
             IExchangeStorage storage = new CoExchangeStorageClass();
             storages.Add(storage);
-            SetScriptEvent(storage, ResourceStrings.StringTable.atFeP0Bu5C(5608), ResourceStrings.StringTable.atFeP0Bu5C(5644));
-            if (!TryWriteStorage(exchangeImporter, storage, ResourceStrings.StringTable.atFeP0Bu5C(5802)))
+            SetScriptEvent(storage, ResourceStrings.StringTable.GetString(5608), ResourceStrings.StringTable.GetString(5644));
+            if (!TryWriteStorage(exchangeImporter, storage, ResourceStrings.StringTable.GetString(5802)))
             {
                 return false;
             }
 
             if (0 < CountItems(rangeList.ranges))
             {
-                if (!TryWriteStorage(exchangeImporter, storage, JoinThree(ResourceStrings.StringTable.atFeP0Bu5C(414), prefix, ResourceStrings.StringTable.atFeP0Bu5C(450))))
+                if (!TryWriteStorage(exchangeImporter, storage, JoinThree(ResourceStrings.StringTable.GetString(414), prefix, ResourceStrings.StringTable.GetString(450))))
                 {
                     return false;
                 }
@@ -99,15 +190,15 @@ namespace EcuExchangeProtocol
                 {
                     if (!TryWriteStorage(exchangeImporter, storage, JoinStrings(new string[]
                     {
-                        ResourceStrings.StringTable.atFeP0Bu5C(5860),
+                        ResourceStrings.StringTable.GetString(5860),
                         prefix,
-                        ResourceStrings.StringTable.atFeP0Bu5C(5906),
-                        (string)FormatThree(ResourceStrings.StringTable.atFeP0Bu5C(5954), (object)range.Start, (object)range.Length),
-                        ResourceStrings.StringTable.atFeP0Bu5C(5990),
+                        ResourceStrings.StringTable.GetString(5906),
+                        (string)FormatThree(ResourceStrings.StringTable.GetString(5954), (object)range.Start, (object)range.Length),
+                        ResourceStrings.StringTable.GetString(5990),
                         prefix,
-                        ResourceStrings.StringTable.atFeP0Bu5C(6180),
-                        (string)FormatThree(ResourceStrings.StringTable.atFeP0Bu5C(6212), (object)range.Start, (object)(range.Length - 1u)),
-                        ResourceStrings.StringTable.atFeP0Bu5C(6342)
+                        ResourceStrings.StringTable.GetString(6180),
+                        (string)FormatThree(ResourceStrings.StringTable.GetString(6212), (object)range.Start, (object)(range.Length - 1u)),
+                        ResourceStrings.StringTable.GetString(6342)
                     })))
                     {
                         return false;
@@ -117,7 +208,7 @@ namespace EcuExchangeProtocol
                     {
                         uint address = range.Start + done;
                         uint size = (range.Length - done >= chunkSize) ? chunkSize : (range.Length - done);
-                        if (!TryWriteStorage(exchangeImporter, storage, FormatThree(JoinThree(ResourceStrings.StringTable.atFeP0Bu5C(476), prefix, ResourceStrings.StringTable.atFeP0Bu5C(508)), (object)address, (object)size)))
+                        if (!TryWriteStorage(exchangeImporter, storage, FormatThree(JoinThree(ResourceStrings.StringTable.GetString(476), prefix, ResourceStrings.StringTable.GetString(508)), (object)address, (object)size)))
                         {
                             return false;
                         }
@@ -130,28 +221,28 @@ namespace EcuExchangeProtocol
             {
                 foreach (ScriptRegistry.ScriptEntry script in scripts)
                 {
-                    string events = ResourceStrings.StringTable.atFeP0Bu5C(598);
+                    string events = ResourceStrings.StringTable.GetString(598);
                     int index = 0;
-                    foreach (ScriptRegistry.EventSlot slot in script.HuieROwv4L.Values)
+                    foreach (ScriptRegistry.EventSlot slot in script.Slots.Values)
                     {
-                        events = (string)ConcatStrings(events, FormatArgs(ResourceStrings.StringTable.atFeP0Bu5C(4852), new object[] { (object)index, (object)slot.Offset, (object)slot.Count, (object)slot.Mask }));
+                        events = (string)ConcatStrings(events, FormatArgs(ResourceStrings.StringTable.GetString(4852), new object[] { (object)index, (object)slot.Offset, (object)slot.Count, (object)slot.Mask }));
                         index++;
                     }
-                    if (!TryWriteStorage(exchangeImporter, storage, JoinFour(events, FormatArgs(JoinThree(ResourceStrings.StringTable.atFeP0Bu5C(414), prefix, ResourceStrings.StringTable.atFeP0Bu5C(1182)), new object[0]), ReplaceText(script.Output, ResourceStrings.StringTable.atFeP0Bu5C(1512), ResourceStrings.StringTable.atFeP0Bu5C(1518)), ResourceStrings.StringTable.atFeP0Bu5C(1526))))
+                    if (!TryWriteStorage(exchangeImporter, storage, JoinFour(events, FormatArgs(JoinThree(ResourceStrings.StringTable.GetString(414), prefix, ResourceStrings.StringTable.GetString(1182)), new object[0]), ReplaceText(script.Output, ResourceStrings.StringTable.GetString(1512), ResourceStrings.StringTable.GetString(1518)), ResourceStrings.StringTable.GetString(1526))))
                     {
                         return false;
                     }
                 }
             }
 
-            return TryWriteStorage(exchangeImporter, storage, ResourceStrings.StringTable.atFeP0Bu5C(1580));
+            return TryWriteStorage(exchangeImporter, storage, ResourceStrings.StringTable.GetString(1580));
         }
 
         private bool AppendWriteSequence(ref List<IExchangeStorage> storages, RangeRegistry registry, string source, string prefix, uint chunkSize)
         {
             RangeList rangeList = null;
             List<ScriptRegistry.ScriptEntry> scripts = null;
-            registry.aajed1Clcv(prefix, source, out rangeList, out scripts);
+            registry.CollectBindings(prefix, source, out rangeList, out scripts);
             if (0 >= CountItems(rangeList.ranges) && 0 >= CountGroups(scripts))
             {
                 return true;
@@ -159,23 +250,23 @@ namespace EcuExchangeProtocol
 
             IExchangeStorage storage = new CoExchangeStorageClass();
             storages.Add(storage);
-            SetScriptEvent(storage, ResourceStrings.StringTable.atFeP0Bu5C(5608), ResourceStrings.StringTable.atFeP0Bu5C(5644));
-            if (!TryWriteStorage(exchangeImporter, storage, ResourceStrings.StringTable.atFeP0Bu5C(6696)))
+            SetScriptEvent(storage, ResourceStrings.StringTable.GetString(5608), ResourceStrings.StringTable.GetString(5644));
+            if (!TryWriteStorage(exchangeImporter, storage, ResourceStrings.StringTable.GetString(6696)))
             {
                 return false;
             }
 
             if (0 < CountGroups(scripts))
             {
-                if (!TryWriteStorage(exchangeImporter, storage, JoinThree(ResourceStrings.StringTable.atFeP0Bu5C(414), prefix, ResourceStrings.StringTable.atFeP0Bu5C(450))))
+                if (!TryWriteStorage(exchangeImporter, storage, JoinThree(ResourceStrings.StringTable.GetString(414), prefix, ResourceStrings.StringTable.GetString(450))))
                 {
                     return false;
                 }
                 foreach (ScriptRegistry.ScriptEntry script in scripts)
                 {
-                    foreach (ScriptRegistry.EventSlot slot in script.HuieROwv4L.Values)
+                    foreach (ScriptRegistry.EventSlot slot in script.Slots.Values)
                     {
-                        if (!TryWriteStorage(exchangeImporter, storage, FormatArgs(JoinThree(ResourceStrings.StringTable.atFeP0Bu5C(414), prefix, ResourceStrings.StringTable.atFeP0Bu5C(6860)), new object[] { ReplaceText(script.Input, ResourceStrings.StringTable.atFeP0Bu5C(1512), ResourceStrings.StringTable.atFeP0Bu5C(1518)), slot.Mask, slot.Count, slot.Offset })))
+                        if (!TryWriteStorage(exchangeImporter, storage, FormatArgs(JoinThree(ResourceStrings.StringTable.GetString(414), prefix, ResourceStrings.StringTable.GetString(6860)), new object[] { ReplaceText(script.Input, ResourceStrings.StringTable.GetString(1512), ResourceStrings.StringTable.GetString(1518)), slot.Mask, slot.Count, slot.Offset })))
                         {
                             return false;
                         }
@@ -187,7 +278,7 @@ namespace EcuExchangeProtocol
             {
                 foreach (RangeList.RangeEntry range in rangeList.ranges)
                 {
-                    if (!TryWriteStorage(exchangeImporter, storage, FormatThree(JoinThree(ResourceStrings.StringTable.atFeP0Bu5C(2300), prefix, ResourceStrings.StringTable.atFeP0Bu5C(508)), (object)range.Start, (object)range.Length)))
+                    if (!TryWriteStorage(exchangeImporter, storage, FormatThree(JoinThree(ResourceStrings.StringTable.GetString(2300), prefix, ResourceStrings.StringTable.GetString(508)), (object)range.Start, (object)range.Length)))
                     {
                         return false;
                     }
@@ -196,7 +287,7 @@ namespace EcuExchangeProtocol
                     {
                         uint address = range.Start + done;
                         uint size = (range.Length - done >= chunkSize) ? chunkSize : (range.Length - done);
-                        if (!TryWriteStorage(exchangeImporter, storage, FormatThree(JoinThree(ResourceStrings.StringTable.atFeP0Bu5C(2334), prefix, ResourceStrings.StringTable.atFeP0Bu5C(508)), (object)address, (object)size)))
+                        if (!TryWriteStorage(exchangeImporter, storage, FormatThree(JoinThree(ResourceStrings.StringTable.GetString(2334), prefix, ResourceStrings.StringTable.GetString(508)), (object)address, (object)size)))
                         {
                             return false;
                         }
@@ -205,7 +296,7 @@ namespace EcuExchangeProtocol
                 }
             }
 
-            return TryWriteStorage(exchangeImporter, storage, ResourceStrings.StringTable.atFeP0Bu5C(7034));
+            return TryWriteStorage(exchangeImporter, storage, ResourceStrings.StringTable.GetString(7034));
         }
 
         internal static void RaiseErrorEvent(object helper, object args)

@@ -52,7 +52,7 @@ namespace ML2Mini
     {
         return false;
     }
-    internal static object GetComboItems(object comboBox)
+    internal static ComboBox.ObjectCollection GetComboItems(object comboBox)
     {
         return ((ComboBox)comboBox).Items;
     }

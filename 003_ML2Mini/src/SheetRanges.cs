@@ -73,7 +73,7 @@ namespace SheetRanges
                     continue;
                 }
                 ScriptRegistry.ScriptEntry entry = registry.GetScripts()[entryName];
-                foreach (ScriptRegistry.EventSlot slot in entry.HuieROwv4L.Values)
+                foreach (ScriptRegistry.EventSlot slot in entry.Slots.Values)
                 {
                     if (slot.Count == 0u)
                     {
@@ -204,13 +204,13 @@ namespace SheetRanges
                     continue;
                 }
                 ScriptRegistry.ScriptEntry entry = registry.GetScripts()[entryName];
-                if (!entry.HuieROwv4L.ContainsKey(slotName))
+                if (!entry.Slots.ContainsKey(slotName))
                 {
                     continue;
                 }
-                ScriptRegistry.EventSlot slot = entry.HuieROwv4L[slotName];
+                ScriptRegistry.EventSlot slot = entry.Slots[slotName];
                 slot.Mask = value;
-                entry.HuieROwv4L[slotName] = slot;
+                entry.Slots[slotName] = slot;
                 updated = true;
             }
             if (!updated)
@@ -229,13 +229,13 @@ namespace SheetRanges
                     continue;
                 }
                 ScriptRegistry.ScriptEntry entry = registry.GetScripts()[entryName];
-                if (!entry.HuieROwv4L.ContainsKey(slotName))
+                if (!entry.Slots.ContainsKey(slotName))
                 {
                     continue;
                 }
-                ScriptRegistry.EventSlot slot = entry.HuieROwv4L[slotName];
+                ScriptRegistry.EventSlot slot = entry.Slots[slotName];
                 slot.IsActive = isActive;
-                entry.HuieROwv4L[slotName] = slot;
+                entry.Slots[slotName] = slot;
                 updated = true;
             }
             if (!updated)

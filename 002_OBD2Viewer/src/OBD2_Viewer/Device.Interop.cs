@@ -187,7 +187,7 @@ namespace ECUConfiguratorLib {
     [Guid("6D8A8623-B137-414F-9D34-F77C1192063B")]
     [TypeLibType(TypeLibTypeFlags.FCanCreate)]
     [ComImport()]
-    public class CoExchangeGroupClass : IExchangeGroup, CoExchangeGroup {
+    public partial class CoExchangeGroupClass : IExchangeGroup, CoExchangeGroup {
         [MethodImpl(MethodImplOptions.InternalCall)]
         [DispId(1)]
         public virtual extern void Clear();
@@ -253,7 +253,7 @@ namespace ECUConfiguratorLib {
     [ComSourceInterfaces("ECUConfiguratorLib._IExchangeUnitEvents\0\0")]
     [TypeLibType(TypeLibTypeFlags.FCanCreate)]
     [ComImport()]
-    public class CoExchangeUnitClass : IExchangeUnit, CoExchangeUnit, _IExchangeUnitEvents_Event {
+    public partial class CoExchangeUnitClass : IExchangeUnit, CoExchangeUnit, _IExchangeUnitEvents_Event {
         [MethodImpl(MethodImplOptions.InternalCall)]
         [DispId(1)]
         public virtual extern void Clear();
@@ -291,7 +291,7 @@ namespace ECUConfiguratorLib {
     [Guid("33E5E9F1-E623-48BA-8E7F-DA2DC8F6FADC")]
     [TypeLibType(TypeLibTypeFlags.FCanCreate)]
     [ComImport()]
-    public class CoExchangeUnitsListClass : IExchangeUnitsList, CoExchangeUnitsList {
+    public partial class CoExchangeUnitsListClass : IExchangeUnitsList, CoExchangeUnitsList {
         [MethodImpl(MethodImplOptions.InternalCall)]
         [DispId(1)]
         public virtual extern void Clear();
@@ -346,7 +346,7 @@ namespace ECUConfiguratorLib {
     [Guid("5DE17B63-FD94-4915-B3C0-F82595664107")]
     [TypeLibType(TypeLibTypeFlags.FCanCreate)]
     [ComImport()]
-    public class CoParametersClass : IParameters, CoParameters {
+    public partial class CoParametersClass : IParameters, CoParameters {
         [MethodImpl(MethodImplOptions.InternalCall)]
         [DispId(1)]
         public virtual extern void Clear();

@@ -240,7 +240,7 @@ namespace ML2Mini
         {
             DisconnectControl(GetConnectionControl(GetPrioritySender(carApi.protocolManager)));
 
-            while (GetConnectionState(connectionControl) != CarAPILib.ConnectionState.Disconnected)
+            while (GetConnectionState(connectionControl) != CarAPILib.ConnectionState.csDisconnected)
             {
                 Pause(10);
             }

@@ -94,10 +94,10 @@ namespace CarAPIUtilities
                 if (this.securityDiagDevice == null)
                 {
                     this.securityDiagDevice = new CarAPILib.CoDiagnosticsDevice_SMClass();
-                    if (!CarAPIUtilities.AttachDevice2(this.securityDiagDevice, CarAPILib.DeviceType.dtISO, LYttr9OGgFtq7Y1Oa9.y7CZ21iuFFskeeNyQ5.atFeP0Bu5C(13552), LYttr9OGgFtq7Y1Oa9.y7CZ21iuFFskeeNyQ5.atFeP0Bu5C(13552)))
+                    if (!CarAPIUtilities.AttachDevice2(this.securityDiagDevice, CarAPILib.DeviceType.dtISO, ResourceStrings.StringTable.GetString(13552), ResourceStrings.StringTable.GetString(13552)))
                     {
                         this.securityDiagDevice = null;
-                        CarAPIUtilities.ShowMessage(LYttr9OGgFtq7Y1Oa9.y7CZ21iuFFskeeNyQ5.atFeP0Bu5C(20436));
+                        CarAPIUtilities.ShowMessage(ResourceStrings.StringTable.GetString(20436));
                         return false;
                     }
                 }
@@ -135,10 +135,10 @@ namespace CarAPIUtilities
                 if (this.securityDiagDevice == null)
                 {
                     this.securityDiagDevice = new CarAPILib.CoDiagnosticsDevice_SMClass();
-                    if (!CarAPIUtilities.AttachDevice2(this.securityDiagDevice, CarAPILib.DeviceType.dtISO, LYttr9OGgFtq7Y1Oa9.y7CZ21iuFFskeeNyQ5.atFeP0Bu5C(13552), LYttr9OGgFtq7Y1Oa9.y7CZ21iuFFskeeNyQ5.atFeP0Bu5C(13552)))
+                    if (!CarAPIUtilities.AttachDevice2(this.securityDiagDevice, CarAPILib.DeviceType.dtISO, ResourceStrings.StringTable.GetString(13552), ResourceStrings.StringTable.GetString(13552)))
                     {
                         this.securityDiagDevice = null;
-                        CarAPIUtilities.ShowMessage(LYttr9OGgFtq7Y1Oa9.y7CZ21iuFFskeeNyQ5.atFeP0Bu5C(20436));
+                        CarAPIUtilities.ShowMessage(ResourceStrings.StringTable.GetString(20436));
                         return false;
                     }
                 }
@@ -173,7 +173,7 @@ namespace CarAPIUtilities
         {
             try
             {
-                if (CarAPIUtilities.StringsDiffer(LYttr9OGgFtq7Y1Oa9.y7CZ21iuFFskeeNyQ5.atFeP0Bu5C(20542), connection))
+                if (CarAPIUtilities.StringsDiffer(ResourceStrings.StringTable.GetString(20542), connection))
                 {
                     return false;
                 }
@@ -213,7 +213,7 @@ namespace CarAPIUtilities
         {
             try
             {
-                if (CarAPIUtilities.StringsDiffer(LYttr9OGgFtq7Y1Oa9.y7CZ21iuFFskeeNyQ5.atFeP0Bu5C(13538), connection))
+                if (CarAPIUtilities.StringsDiffer(ResourceStrings.StringTable.GetString(13538), connection))
                 {
                     return false;
                 }
@@ -249,18 +249,18 @@ namespace CarAPIUtilities
                 return "";
             }
 
-            object value = CarAPIUtilities.ReadAdcValue(this.powerManager, LYttr9OGgFtq7Y1Oa9.y7CZ21iuFFskeeNyQ5.atFeP0Bu5C(20556));
+            object value = CarAPIUtilities.ReadAdcValue(this.powerManager, ResourceStrings.StringTable.GetString(20556));
             if (value == null)
             {
                 return "";
             }
 
             double voltage = (double)value;
-            string text = (string)CarAPIUtilities.ConcatStrings(voltage.ToString(LYttr9OGgFtq7Y1Oa9.y7CZ21iuFFskeeNyQ5.atFeP0Bu5C(20592)), LYttr9OGgFtq7Y1Oa9.y7CZ21iuFFskeeNyQ5.atFeP0Bu5C(20600));
+            string text = (string)CarAPIUtilities.ConcatStrings(voltage.ToString(ResourceStrings.StringTable.GetString(20592)), ResourceStrings.StringTable.GetString(20600));
 
             if (0.2 < CarAPIUtilities.AbsoluteValue(voltage - this.lastVoltage))
             {
-                CarAPIUtilities.PostLogString(this.logHelper, ServiceAPILib.LogStringType.LogUser, CarAPIUtilities.ConcatStrings(LYttr9OGgFtq7Y1Oa9.y7CZ21iuFFskeeNyQ5.atFeP0Bu5C(20606), text));
+                CarAPIUtilities.PostLogString(this.logHelper, ServiceAPILib.LogStringType.LogUser, CarAPIUtilities.ConcatStrings(ResourceStrings.StringTable.GetString(20606), text));
                 this.lastVoltage = voltage;
             }
 

@@ -11,6 +11,12 @@ namespace EcuProtocol
     internal class EcuWriteSequencer : ECUHelper
     {
         object exchangeBuilder;
+
+        public EcuWriteSequencer(ECUType type)
+            : base(type)
+        {
+            exchangeBuilder = new Kwp2000Exchange.Kwp2000ExchangeBuilder(KWP2000Packet_PacketType.PACKET_TYPE_PHYSICAL_ADDRESSING);
+        }
         public override ECUHelper.ECUFunctions[] ecuFunctions
         {
             get
@@ -62,13 +68,13 @@ namespace EcuProtocol
                 return false;
             }
             IScriptableExchangeData item = (IScriptableExchangeData)GetItem(storage, GetItemCount(storage) - 1u);
-            SetScriptEvent(item, ResourceStrings.StringTable.atFeP0Bu5C(4316), ConcatStrings(ResourceStrings.StringTable.atFeP0Bu5C(4344), timeout, ResourceStrings.StringTable.atFeP0Bu5C(4438)));
+            SetScriptEvent(item, ResourceStrings.StringTable.GetString(4316), ConcatStrings(ResourceStrings.StringTable.GetString(4344), timeout, ResourceStrings.StringTable.GetString(4438)));
             if (!SendProtocolCommand(exchangeBuilder, storage, (byte)51, new byte[1] { (byte)2 }, new byte[1] { (byte)2 }, true))
             {
                 return false;
             }
             item = (IScriptableExchangeData)GetItem(storage, GetItemCount(storage) - 1u);
-            SetScriptEvent(item, ResourceStrings.StringTable.atFeP0Bu5C(4444), ResourceStrings.StringTable.atFeP0Bu5C(4472));
+            SetScriptEvent(item, ResourceStrings.StringTable.GetString(4444), ResourceStrings.StringTable.GetString(4472));
             return true;
         }
 
@@ -147,7 +153,7 @@ namespace EcuProtocol
                 return false;
             }
             IScriptableExchangeData item = (IScriptableExchangeData)GetItem(storage, GetItemCount(storage) - 1u);
-            SetScriptEvent(item, ResourceStrings.StringTable.atFeP0Bu5C(4444), ResourceStrings.StringTable.atFeP0Bu5C(4472));
+            SetScriptEvent(item, ResourceStrings.StringTable.GetString(4444), ResourceStrings.StringTable.GetString(4472));
             return true;
         }
 
@@ -160,7 +166,7 @@ namespace EcuProtocol
                     return true;
                 }
             }
-            WriteTrace(ResourceStrings.StringTable.atFeP0Bu5C(4548));
+            WriteTrace(ResourceStrings.StringTable.GetString(4548));
             return false;
         }
 
@@ -168,7 +174,7 @@ namespace EcuProtocol
         {
             if (((Array)data).Length < (long)(ulong)(offset + length))
             {
-                throw new Exception(ResourceStrings.StringTable.atFeP0Bu5C(4582));
+                throw new Exception(ResourceStrings.StringTable.GetString(4582));
             }
             uint[] table = new uint[256];
             for (uint index = 0u; index < 256u; index++)

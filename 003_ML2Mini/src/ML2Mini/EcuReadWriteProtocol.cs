@@ -10,19 +10,54 @@ namespace EcuProtocol5
 {
     class EcuReadWriteProtocol : ML2Mini.ECUHelper
     {
-        private ExchangeImportKit.ExchangeImporter importer;
-        private SheetRanges.RangeRegistry registry;
+        protected ExchangeImportKit.ExchangeImporter importer;
+        protected SheetRanges.RangeRegistry registry;
         private object protocolContext;
 
-        private uint imageSize;
-        private uint dataStart;
+        protected uint imageSize;
+        protected uint dataStart;
         private uint sectionStart;
         private uint sectionEnd;
         private uint sectionSize;
         private uint sectionOffset;
         private uint tailSize;
-        private uint dataEnd;
-        private uint dataSize;
+        protected uint dataEnd;
+        protected uint dataSize;
+
+        public EcuReadWriteProtocol(ML2Mini.ECUHelper.ECUType type)
+            : base(type)
+        {
+            registry = new SheetRanges.RangeRegistry();
+            if (type == ML2Mini.ECUHelper.ECUType.M74_5_CAN || type == ML2Mini.ECUHelper.ECUType.M86_Protect || type == ML2Mini.ECUHelper.ECUType.M74_orCAN)
+            {
+                IsoTpExchange.IsoTpExchangeBuilder builder = new IsoTpExchange.IsoTpExchangeBuilder(CarExchangeStorageLib.ISOTPPacket_PacketType.ISOTP_PACKET_TYPE_NORMAL, CarExchangeStorageLib.ISOTPPacket_TargetAddressType.ISOTP_TARGET_ADDRESS_PHYSICAL);
+                builder.TargetAddress = 0x7E0;
+                builder.SourceAddress = 0x7E8;
+                importer = new ExchangeImportKit.ExchangeImporter(builder.StoreExchange);
+            }
+            else
+            {
+                importer = new ExchangeImportKit.ExchangeImporter(new Kwp2000Exchange.Kwp2000ExchangeBuilder(CarExchangeStorageLib.KWP2000Packet_PacketType.PACKET_TYPE_PHYSICAL_ADDRESSING).StoreExchange);
+            }
+        }
+
+        // The memory layout and the registry's sheets come from the loaded protocol
+        public override bool OnProtocolLoaded()
+        {
+            protocolContext = EcuExchangeProtocol.ExchangeSequenceHelper.GetScriptHost(EcuExchangeProtocol.ExchangeSequenceHelper.GetScriptFromProtocol(EcuExchangeProtocol.ExchangeSequenceHelper.GetProtocolFromManager(api.protocolManager)));
+            registry = new SheetRanges.RangeRegistry();
+            System.Xml.Linq.XElement layout = EcuExchangeProtocol.ExchangeSequenceHelper.LoadLayout(protocolContext, registry);
+            imageSize = EcuExchangeProtocol.ExchangeSequenceHelper.ReadSetting(layout, "imageSize");
+            dataStart = EcuExchangeProtocol.ExchangeSequenceHelper.ReadSetting(layout, "dataStart");
+            dataEnd = EcuExchangeProtocol.ExchangeSequenceHelper.ReadSetting(layout, "dataEnd");
+            dataSize = EcuExchangeProtocol.ExchangeSequenceHelper.ReadSetting(layout, "dataSize");
+            tailSize = EcuExchangeProtocol.ExchangeSequenceHelper.ReadSetting(layout, "tailSize");
+            sectionStart = EcuExchangeProtocol.ExchangeSequenceHelper.ReadSetting(layout, "sectionStart");
+            sectionEnd = EcuExchangeProtocol.ExchangeSequenceHelper.ReadSetting(layout, "sectionEnd");
+            sectionSize = sectionEnd - sectionStart + 1u;
+            sectionOffset = sectionStart - dataStart;
+            return true;
+        }
 
         public override ML2Mini.ECUHelper.ECUFunctions[] ecuFunctions
         {
@@ -97,7 +132,7 @@ namespace EcuProtocol5
         {
             RangeSets.RangeList rangeList = null;
             List<ScriptCatalog.ScriptRegistry.ScriptEntry> entries = null;
-            rangeRegistry.LookupRanges(sheet, fileName, out rangeList, out entries);
+            rangeRegistry.CollectBindings(sheet, fileName, out rangeList, out entries);
 
             if (rangeList.ranges.Count <= 0 && entries.Count <= 0)
                 return true;
@@ -240,11 +275,11 @@ namespace EcuProtocol5
 			return AddWriteExchange(ref sequences, registry, (string)targetFileName, Strings.GetString(64), 32768u, 4096u);
 		}
 
-        private bool AddWriteExchange(ref List<CarExchangeStorageLib.IExchangeStorage> sequences, SheetRanges.RangeRegistry rangeRegistry, string fileName, string sheet, uint eraseBlockSize, uint writeBlockSize)
+        protected bool AddWriteExchange(ref List<CarExchangeStorageLib.IExchangeStorage> sequences, SheetRanges.RangeRegistry rangeRegistry, string fileName, string sheet, uint eraseBlockSize, uint writeBlockSize)
         {
             RangeSets.RangeList rangeList = null;
             List<ScriptCatalog.ScriptRegistry.ScriptEntry> entries = null;
-            rangeRegistry.LookupRanges(sheet, fileName, out rangeList, out entries);
+            rangeRegistry.CollectBindings(sheet, fileName, out rangeList, out entries);
 
             if (rangeList.ranges.Count <= 0 && entries.Count <= 0)
                 return true;

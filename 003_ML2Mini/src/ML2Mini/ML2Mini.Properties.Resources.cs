@@ -67,84 +67,84 @@ namespace ML2Mini.Properties
             global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         internal static string GetResourceString1()
         {
-            return ResourceManager.GetString(global::ResourceStrings.StringTable.atFeP0Bu5C(3498), (global::System.Globalization.CultureInfo)resourceCulture);
+            return ResourceManager.GetString(global::ResourceStrings.StringTable.GetString(3498), (global::System.Globalization.CultureInfo)resourceCulture);
         }
 
         [global::System.Runtime.CompilerServices.MethodImpl(
             global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         internal static string GetResourceString2()
         {
-            return ResourceManager.GetString(global::ResourceStrings.StringTable.atFeP0Bu5C(3550), (global::System.Globalization.CultureInfo)resourceCulture);
+            return ResourceManager.GetString(global::ResourceStrings.StringTable.GetString(3550), (global::System.Globalization.CultureInfo)resourceCulture);
         }
 
         [global::System.Runtime.CompilerServices.MethodImpl(
             global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         internal static string GetResourceString3()
         {
-            return ResourceManager.GetString(global::ResourceStrings.StringTable.atFeP0Bu5C(3600), (global::System.Globalization.CultureInfo)resourceCulture);
+            return ResourceManager.GetString(global::ResourceStrings.StringTable.GetString(3600), (global::System.Globalization.CultureInfo)resourceCulture);
         }
 
         [global::System.Runtime.CompilerServices.MethodImpl(
             global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         internal static string GetResourceString4()
         {
-            return ResourceManager.GetString(global::ResourceStrings.StringTable.atFeP0Bu5C(3648), (global::System.Globalization.CultureInfo)resourceCulture);
+            return ResourceManager.GetString(global::ResourceStrings.StringTable.GetString(3648), (global::System.Globalization.CultureInfo)resourceCulture);
         }
 
         [global::System.Runtime.CompilerServices.MethodImpl(
             global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         internal static string GetResourceString5()
         {
-            return ResourceManager.GetString(global::ResourceStrings.StringTable.atFeP0Bu5C(3694), (global::System.Globalization.CultureInfo)resourceCulture);
+            return ResourceManager.GetString(global::ResourceStrings.StringTable.GetString(3694), (global::System.Globalization.CultureInfo)resourceCulture);
         }
 
         [global::System.Runtime.CompilerServices.MethodImpl(
             global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         internal static string GetResourceString6()
         {
-            return ResourceManager.GetString(global::ResourceStrings.StringTable.atFeP0Bu5C(3748), (global::System.Globalization.CultureInfo)resourceCulture);
+            return ResourceManager.GetString(global::ResourceStrings.StringTable.GetString(3748), (global::System.Globalization.CultureInfo)resourceCulture);
         }
 
         [global::System.Runtime.CompilerServices.MethodImpl(
             global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         internal static string GetResourceString7()
         {
-            return ResourceManager.GetString(global::ResourceStrings.StringTable.atFeP0Bu5C(3794), (global::System.Globalization.CultureInfo)resourceCulture);
+            return ResourceManager.GetString(global::ResourceStrings.StringTable.GetString(3794), (global::System.Globalization.CultureInfo)resourceCulture);
         }
 
         [global::System.Runtime.CompilerServices.MethodImpl(
             global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         internal static string GetResourceString8()
         {
-            return ResourceManager.GetString(global::ResourceStrings.StringTable.atFeP0Bu5C(3842), (global::System.Globalization.CultureInfo)resourceCulture);
+            return ResourceManager.GetString(global::ResourceStrings.StringTable.GetString(3842), (global::System.Globalization.CultureInfo)resourceCulture);
         }
 
         [global::System.Runtime.CompilerServices.MethodImpl(
             global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         internal static string GetResourceString9()
         {
-            return ResourceManager.GetString(global::ResourceStrings.StringTable.atFeP0Bu5C(3884), (global::System.Globalization.CultureInfo)resourceCulture);
+            return ResourceManager.GetString(global::ResourceStrings.StringTable.GetString(3884), (global::System.Globalization.CultureInfo)resourceCulture);
         }
 
         [global::System.Runtime.CompilerServices.MethodImpl(
             global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         internal static string GetResourceString10()
         {
-            return ResourceManager.GetString(global::ResourceStrings.StringTable.atFeP0Bu5C(3932), (global::System.Globalization.CultureInfo)resourceCulture);
+            return ResourceManager.GetString(global::ResourceStrings.StringTable.GetString(3932), (global::System.Globalization.CultureInfo)resourceCulture);
         }
 
         [global::System.Runtime.CompilerServices.MethodImpl(
             global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         internal static string GetResourceString11()
         {
-            return ResourceManager.GetString(global::ResourceStrings.StringTable.atFeP0Bu5C(3986), (global::System.Globalization.CultureInfo)resourceCulture);
+            return ResourceManager.GetString(global::ResourceStrings.StringTable.GetString(3986), (global::System.Globalization.CultureInfo)resourceCulture);
         }
 
         [global::System.Runtime.CompilerServices.MethodImpl(
             global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         internal static string GetResourceString12()
         {
-            return ResourceManager.GetString(global::ResourceStrings.StringTable.atFeP0Bu5C(4044), (global::System.Globalization.CultureInfo)resourceCulture);
+            return ResourceManager.GetString(global::ResourceStrings.StringTable.GetString(4044), (global::System.Globalization.CultureInfo)resourceCulture);
         }
     }
 }

@@ -22,10 +22,10 @@ namespace ML2Mini.Properties
         {
             [global::System.Runtime.CompilerServices.MethodImpl(
                 global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-            get { return ((int)(this[global::ResourceStrings.StringTable.atFeP0Bu5C(3472)])); }
+            get { return ((int)(this[global::ResourceStrings.StringTable.GetString(3472)])); }
             [global::System.Runtime.CompilerServices.MethodImpl(
                 global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-            set { this[global::ResourceStrings.StringTable.atFeP0Bu5C(3472)] = value; }
+            set { this[global::ResourceStrings.StringTable.GetString(3472)] = value; }
         }
 
         [global::System.Runtime.CompilerServices.MethodImpl(

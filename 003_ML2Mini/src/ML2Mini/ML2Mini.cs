@@ -2,6 +2,8 @@ using System.Runtime.CompilerServices;
 using System.Windows.Forms;
 using CarAPILib;
 using CarExchangeStorageLib;
+using IExchangeData = CarExchangeStorageLib.IExchangeData;
+using Packet_PacketType = CarExchangeStorageLib.Packet_PacketType;
 
 namespace ML2Mini;
 
@@ -102,13 +104,13 @@ public partial class ML2Mini : Form
 		{
 			switch (GetProtocolType(connectionControl))
 			{
-				case ProtocolType.KWP2000:
+				case ProtocolType.Protocol_KWP2000:
 					succeeded = TryKwp2000Exchange();
 					break;
-				case ProtocolType.ISO15765_4:
+				case ProtocolType.Protocol_ISO15765:
 					succeeded = TryIso15765Exchange();
 					break;
-				case ProtocolType.Script:
+				case ProtocolType.Protocol_Script:
 					succeeded = TryScriptExchange();
 					break;
 			}

@@ -15,7 +15,7 @@ namespace ML2Mini
         {
             if (ecuHelper == null)
             {
-                MessageBox.Show(ResourceStrings.StringTable.atFeP0Bu5C(15064), ResourceStrings.StringTable.atFeP0Bu5C(4218));
+                MessageBox.Show(ResourceStrings.StringTable.GetString(15064), ResourceStrings.StringTable.GetString(4218));
                 return;
             }
 
@@ -30,14 +30,14 @@ namespace ML2Mini
             {
                 if (!ecuHelper.GenerateWriteSequence(ref list_IExchangeStorage, calData, openFileDialog.FileName))
                 {
-                    MessageBox.Show(ResourceStrings.StringTable.atFeP0Bu5C(15184));
+                    MessageBox.Show(ResourceStrings.StringTable.GetString(15184));
                     return;
                 }
             }
             catch (Exception ex)
             {
                 ServiceAPILib.CoLogHelper log = new ServiceAPILib.CoLogHelperClass();
-                log.AddMessage(ServiceAPILib.LogStringType.StringFatalError, ResourceStrings.StringTable.atFeP0Bu5C(15232) + ex.Message);
+                log.AddMessage(ServiceAPILib.LogStringType.StringFatalError, ResourceStrings.StringTable.GetString(15232) + ex.Message);
                 log.WriteToFile(openFileDialog.FileName, calData);
             }
 
@@ -49,11 +49,11 @@ namespace ML2Mini
         private void OnReadClick(object a, EventArgs b) {
             if (ecuHelper == null)
             {
-                MessageBox.Show(ResourceStrings.StringTable.atFeP0Bu5C(15064), ResourceStrings.StringTable.atFeP0Bu5C(4218));
+                MessageBox.Show(ResourceStrings.StringTable.GetString(15064), ResourceStrings.StringTable.GetString(4218));
                 return;
             }
 
-            saveFileDialog.FileName = ecuComboBox.Text + ResourceStrings.StringTable.atFeP0Bu5C(15144) + DateTime.Now.ToString(ResourceStrings.StringTable.atFeP0Bu5C(15150));
+            saveFileDialog.FileName = ecuComboBox.Text + ResourceStrings.StringTable.GetString(15144) + DateTime.Now.ToString(ResourceStrings.StringTable.GetString(15150));
 
             if (DialogResult.OK != saveFileDialog.ShowDialog())
             {
@@ -64,7 +64,7 @@ namespace ML2Mini
 
             if (!ecuHelper.GenerateReadSequence(ref list_IExchangeStorage, saveFileDialog.FileName))
             {
-                MessageBox.Show(ResourceStrings.StringTable.atFeP0Bu5C(15184));
+                MessageBox.Show(ResourceStrings.StringTable.GetString(15184));
                 return;
             }
 
@@ -77,7 +77,7 @@ namespace ML2Mini
         {
             MSXML2.IXMLDOMDocument tmpDataXmlDocument = new MSXML2.DOMDocumentClass();
 
-            if (false == tmpDataXmlDocument.load(ResourceStrings.StringTable.atFeP0Bu5C(15298)))
+            if (false == tmpDataXmlDocument.load(ResourceStrings.StringTable.GetString(15298)))
                 return;
 
             MSXML2.IXMLDOMNode measReqNode = (MSXML2.IXMLDOMNode)tmpDataXmlDocument.documentElement;
@@ -269,13 +269,13 @@ namespace ML2Mini
                     LoadItemPage(m_item);
                 }
                 ExportDeviceData();
-                helpLinkLabel.Text = ResourceStrings.StringTable.atFeP0Bu5C(15318);
+                helpLinkLabel.Text = ResourceStrings.StringTable.GetString(15318);
             }
             else
             {
                 browser.Visible = false;
                 Size = new Size(300, 165);
-                helpLinkLabel.Text = ResourceStrings.StringTable.atFeP0Bu5C(15356);
+                helpLinkLabel.Text = ResourceStrings.StringTable.GetString(15356);
             }
         }
         #endregion

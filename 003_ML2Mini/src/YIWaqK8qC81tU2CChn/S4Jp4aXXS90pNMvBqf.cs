@@ -33,16 +33,16 @@ namespace EcuProtocol2 {
 			uint startAddress = 0u;
 			uint firstAddress = 32768u;
 			uint endAddress = 262143u;
-			if (System.Windows.Forms.DialogResult.Yes == AskConfirmation(StringTable.atFeP0Bu5C(19402), StringTable.atFeP0Bu5C(19462), System.Windows.Forms.MessageBoxButtons.YesNo)) {
+			if (System.Windows.Forms.DialogResult.Yes == AskConfirmation(StringTable.GetString(19402), StringTable.GetString(19462), System.Windows.Forms.MessageBoxButtons.YesNo)) {
 				startAddress = 32768u;
 				endAddress = 65519u;
 			}
 			string[] nameParts = new string[5];
-			nameParts[0] = StringTable.atFeP0Bu5C(19486);
-			nameParts[1] = (string) FormatText(StringTable.atFeP0Bu5C(5480), startAddress);
-			nameParts[2] = StringTable.atFeP0Bu5C(19556);
-			nameParts[3] = (string) FormatText(StringTable.atFeP0Bu5C(5480), endAddress - startAddress + 1u);
-			nameParts[4] = StringTable.atFeP0Bu5C(19618);
+			nameParts[0] = StringTable.GetString(19486);
+			nameParts[1] = (string) FormatText(StringTable.GetString(5480), startAddress);
+			nameParts[2] = StringTable.GetString(19556);
+			nameParts[3] = (string) FormatText(StringTable.GetString(5480), endAddress - startAddress + 1u);
+			nameParts[4] = StringTable.GetString(19618);
 			string dumpName = (string) JoinText(nameParts);
 
 			IExchangeStorage storage = new CoExchangeStorageClass();
@@ -51,7 +51,7 @@ namespace EcuProtocol2 {
 				return false;
 			}
 			IScriptableExchangeData startData = (IScriptableExchangeData) GetStorageItem(storage, GetStorageCount(storage) - 1u);
-			SetScriptEvent(startData, StringTable.atFeP0Bu5C(4316), ConcatText(StringTable.atFeP0Bu5C(19646), dumpName, StringTable.atFeP0Bu5C(19672)));
+			SetScriptEvent(startData, StringTable.GetString(4316), ConcatText(StringTable.GetString(19646), dumpName, StringTable.GetString(19672)));
 
 			uint address = firstAddress;
 			while (address <= endAddress) {
@@ -85,12 +85,12 @@ namespace EcuProtocol2 {
 					return false;
 				}
 				IScriptableExchangeData blockData = (IScriptableExchangeData) GetStorageItem(storage, GetStorageCount(storage) - 1u);
-				SetScriptEvent(blockData, StringTable.atFeP0Bu5C(7642), JoinText(new string[] {
-					StringTable.atFeP0Bu5C(19680),
-					(string) FormatText(StringTable.atFeP0Bu5C(5480), address),
-					StringTable.atFeP0Bu5C(19718),
-					(string) FormatText(StringTable.atFeP0Bu5C(5480), blockSize),
-					StringTable.atFeP0Bu5C(19788)
+				SetScriptEvent(blockData, StringTable.GetString(7642), JoinText(new string[] {
+					StringTable.GetString(19680),
+					(string) FormatText(StringTable.GetString(5480), address),
+					StringTable.GetString(19718),
+					(string) FormatText(StringTable.GetString(5480), blockSize),
+					StringTable.GetString(19788)
 				}));
 				address += blockSize;
 			}
@@ -99,14 +99,14 @@ namespace EcuProtocol2 {
 				return false;
 			}
 			IScriptableExchangeData endData = (IScriptableExchangeData) GetStorageItem(storage, GetStorageCount(storage) - 1u);
-			SetScriptEvent(endData, StringTable.atFeP0Bu5C(4316), JoinText(new string[] {
-				StringTable.atFeP0Bu5C(19796),
-				(string) FormatText(StringTable.atFeP0Bu5C(5480), startAddress),
-				StringTable.atFeP0Bu5C(19836),
-				(string) FormatText(StringTable.atFeP0Bu5C(5480), endAddress - startAddress + 1u),
-				StringTable.atFeP0Bu5C(19844),
-				(string) ReplaceText((string) fileName, StringTable.atFeP0Bu5C(1512), StringTable.atFeP0Bu5C(1518)),
-				StringTable.atFeP0Bu5C(19854)
+			SetScriptEvent(endData, StringTable.GetString(4316), JoinText(new string[] {
+				StringTable.GetString(19796),
+				(string) FormatText(StringTable.GetString(5480), startAddress),
+				StringTable.GetString(19836),
+				(string) FormatText(StringTable.GetString(5480), endAddress - startAddress + 1u),
+				StringTable.GetString(19844),
+				(string) ReplaceText((string) fileName, StringTable.GetString(1512), StringTable.GetString(1518)),
+				StringTable.GetString(19854)
 			}));
 			return true;
 		}
@@ -126,10 +126,10 @@ namespace EcuProtocol2 {
 			}
 			bool isInternalImage = data.Length >= 32751 && data.Length <= 32768;
 			if (!internalAreaUsed && !isInternalImage) {
-				ShowMessage(StringTable.atFeP0Bu5C(19864), StringTable.atFeP0Bu5C(4218));
+				ShowMessage(StringTable.GetString(19864), StringTable.GetString(4218));
 				return false;
 			}
-			if (internalAreaUsed && System.Windows.Forms.DialogResult.Yes != AskConfirmation(StringTable.atFeP0Bu5C(4234), StringTable.atFeP0Bu5C(4292), System.Windows.Forms.MessageBoxButtons.YesNo)) {
+			if (internalAreaUsed && System.Windows.Forms.DialogResult.Yes != AskConfirmation(StringTable.GetString(4234), StringTable.GetString(4292), System.Windows.Forms.MessageBoxButtons.YesNo)) {
 				if (!GenerateExternalWriteSequence(ref storages, data, context)) {
 					return false;
 				}
@@ -214,7 +214,7 @@ namespace EcuProtocol2 {
 				return false;
 			}
 			IScriptableExchangeData routineData = (IScriptableExchangeData) GetStorageItem(storage, GetStorageCount(storage) - 1u);
-			SetScriptEvent(routineData, StringTable.atFeP0Bu5C(7642), StringTable.atFeP0Bu5C(20170));
+			SetScriptEvent(routineData, StringTable.GetString(7642), StringTable.GetString(20170));
 			return true;
 		}
 
@@ -224,9 +224,9 @@ namespace EcuProtocol2 {
 				return false;
 			}
 			IScriptableExchangeData configurationData = (IScriptableExchangeData) GetStorageItem(storage, GetStorageCount(storage) - 1u);
-			SetScriptEvent(configurationData, StringTable.atFeP0Bu5C(4316), StringTable.atFeP0Bu5C(20220));
-			SetScriptEvent(configurationData, StringTable.atFeP0Bu5C(7642), StringTable.atFeP0Bu5C(20276));
-			SetScriptEvent(configurationData, StringTable.atFeP0Bu5C(4444), StringTable.atFeP0Bu5C(20276));
+			SetScriptEvent(configurationData, StringTable.GetString(4316), StringTable.GetString(20220));
+			SetScriptEvent(configurationData, StringTable.GetString(7642), StringTable.GetString(20276));
+			SetScriptEvent(configurationData, StringTable.GetString(4444), StringTable.GetString(20276));
 			return true;
 		}
 
@@ -243,13 +243,13 @@ namespace EcuProtocol2 {
 			if (area == ConfigurationArea && startAddress == 0u) {
 				return true;
 			}
-			WriteTrace(StringTable.atFeP0Bu5C(4548));
+			WriteTrace(StringTable.GetString(4548));
 			return false;
 		}
 
 		private ushort CalculateCrc(ushort initialValue, byte[] data, int length, ushort finalXor) {
 			if (data.Length < length) {
-				throw new System.Exception(StringTable.atFeP0Bu5C(20324));
+				throw new System.Exception(StringTable.GetString(20324));
 			}
 			ushort crc = initialValue;
 			for (int i = 0; i < length; i++) {

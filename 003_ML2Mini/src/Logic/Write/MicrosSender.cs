@@ -140,7 +140,7 @@ namespace EcuProtocol4
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private bool GetOrAdd0x1AStorage(IExchangeStorage storage, byte[] data, uint beginAddress, uint endAddress,
+        protected bool GetOrAdd0x1AStorage(IExchangeStorage storage, byte[] data, uint beginAddress, uint endAddress,
             uint endNextAddress, byte[] checksumData, uint checksumOffset, uint correctChecksum, bool writeEnaled, bool checkErase, double sendTimeout, double responseTimeout)
         {
             if (!AddEraseRoutine(storage, beginAddress, endAddress, sendTimeout))
@@ -171,14 +171,14 @@ namespace EcuProtocol4
                 return false;
             }
             IScriptableExchangeData item = (IScriptableExchangeData)storage.get_Items(storage.count - 1);
-            item.SetScriptEventByName(ResourceStrings.StringTable.atFeP0Bu5C(4316), ResourceStrings.StringTable.atFeP0Bu5C(4344) + timeout + ResourceStrings.StringTable.atFeP0Bu5C(4438));
-            item.SetScriptEventByName(ResourceStrings.StringTable.atFeP0Bu5C(7642), ResourceStrings.StringTable.atFeP0Bu5C(9956));
+            item.SetScriptEventByName(ResourceStrings.StringTable.GetString(4316), ResourceStrings.StringTable.GetString(4344) + timeout + ResourceStrings.StringTable.GetString(4438));
+            item.SetScriptEventByName(ResourceStrings.StringTable.GetString(7642), ResourceStrings.StringTable.GetString(9956));
             if (!AddPacket(storage, 0x33, new byte[] { 2 }, new byte[] { 2 }, true))
             {
                 return false;
             }
             item = (IScriptableExchangeData)storage.get_Items(storage.count - 1);
-            item.SetScriptEventByName(ResourceStrings.StringTable.atFeP0Bu5C(4444), ResourceStrings.StringTable.atFeP0Bu5C(9990));
+            item.SetScriptEventByName(ResourceStrings.StringTable.GetString(4444), ResourceStrings.StringTable.GetString(9990));
             return true;
         }
 
@@ -288,7 +288,7 @@ namespace EcuProtocol4
                 || beginAddress > 0xA0FFFFFF
                 || endAddress > 0xA0FFFFFF)
             {
-                Trace.WriteLine(ResourceStrings.StringTable.atFeP0Bu5C(4548));
+                Trace.WriteLine(ResourceStrings.StringTable.GetString(4548));
                 return false;
             }
             return true;

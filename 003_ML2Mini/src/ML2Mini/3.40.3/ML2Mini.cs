@@ -24,7 +24,7 @@ namespace ML2Mini
 		private static IConnectionControl connectionControl;
 		private static CoSequenceExecutor sequenceExecutor;
 		private Dictionary<int, DeviceEntry> deviceEntries;
-		private List<IExchangeStorage> exchangeStorages;
+		private List<CarExchangeStorageLib.IExchangeStorage> exchangeStorages;
 		private int currentIndex;
 		private bool isBusy;
 		private IContainer components;

@@ -15,6 +15,14 @@ namespace EcuWriteProtocol
     {
         private IsoTpExchangeBuilder exchangeBuilder;
 
+        public EcuWriteHelper(ECUType type)
+            : base(type)
+        {
+            exchangeBuilder = new IsoTpExchangeBuilder(ISOTPPacket_PacketType.ISOTP_PACKET_TYPE_NORMAL, ISOTPPacket_TargetAddressType.ISOTP_TARGET_ADDRESS_PHYSICAL);
+            exchangeBuilder.TargetAddress = 0x7E0;
+            exchangeBuilder.SourceAddress = 0x7E8;
+        }
+
         /// <summary>
         /// The functionality available for this ECU.
         /// </summary>

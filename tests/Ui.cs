@@ -1,0 +1,100 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+
+namespace ML2Mini.Tests
+{
+    /// <summary>Runs test code on one UI thread, answering the dialogs that it opens and keeping their texts.</summary>
+    internal static class Ui
+    {
+        static Ui()
+        {
+            iauHWbzeSsokH1NVRc.kLqdtcHT6C5YErk4iA.kLjw4iIsCLsZtxc4lksN0j();
+            ServiceAPILib.CoLogHelperClass.Folder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "ML2Mini.Tests");
+        }
+
+        /// <summary>Texts of the dialogs answered so far (their message, or their title where they have none).</summary>
+        public static readonly List<string> Dialogs = new List<string>();
+
+        /// <summary>Runs the action; each dialog that opens meanwhile is answered with the next answer (OK when none is left),
+        /// check-list dialogs after their items are ticked by <paramref name="check"/>.</summary>
+        public static void Run(Action action, DialogResult[] answers = null, Func<string, bool> check = null)
+        {
+            Exception failure = null;
+            var thread = new Thread(() =>
+            {
+                var pending = new Queue<DialogResult>(answers ?? new DialogResult[0]);
+                var timer = new System.Windows.Forms.Timer { Interval = 50 };
+                timer.Tick += (s, e) =>
+                {
+                    foreach (Form form in Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToList())
+                    {
+                        var list = form.Controls.OfType<ListView>().FirstOrDefault();
+                        if (list != null && check != null)
+                            foreach (ListViewItem item in list.Items) item.Checked = check(item.Text);
+                        Dialogs.Add(MessageOf(form));
+                        form.DialogResult = pending.Count > 0 ? pending.Dequeue() : DialogResult.OK;
+                    }
+                };
+                timer.Start();
+                try { Dialogs.Clear(); action(); }
+                catch (Exception e) { failure = e; }
+                finally { timer.Dispose(); }
+            });
+            thread.SetApartmentState(ApartmentState.STA);
+            thread.Start();
+            thread.Join();
+            if (failure != null) throw new Exception("UI code failed", failure);
+        }
+
+        /// <summary>Lets the UI thread handle its messages until the condition holds.</summary>
+        public static bool WaitFor(Func<bool> condition, int milliseconds = 10000)
+        {
+            var end = DateTime.Now.AddMilliseconds(milliseconds);
+            while (!condition())
+            {
+                if (DateTime.Now > end) return false;
+                Application.DoEvents();
+                Thread.Sleep(10);
+            }
+            return true;
+        }
+
+        private static string MessageOf(Form form)
+        {
+            foreach (FieldInfo field in form.GetType().GetFields(BindingFlags.Instance | BindingFlags.NonPublic))
+                if (field.FieldType == typeof(string) && field.Name.Contains("text") && field.GetValue(form) != null)
+                    return (string)field.GetValue(form);
+            return form.Text;
+        }
+
+        public static T Get<T>(object target, string name)
+        {
+            return (T)Find(target.GetType(), name, out FieldInfo field).GetValue(target);
+        }
+
+        public static void Set(object target, string name, object value)
+        {
+            Find(target.GetType(), name, out FieldInfo field).SetValue(target, value);
+        }
+
+        public static object Call(object target, string name, params object[] args)
+        {
+            Type type = target as Type ?? target.GetType();
+            MethodInfo method = type.GetMethods(BindingFlags.Instance | BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public)
+                .First(m => m.Name == name && m.GetParameters().Length == args.Length);
+            try { return method.Invoke(target is Type ? null : target, args); }
+            catch (TargetInvocationException e) { throw e.InnerException; }
+        }
+
+        private static FieldInfo Find(Type type, string name, out FieldInfo field)
+        {
+            for (field = null; field == null && type != null; type = type.BaseType)
+                field = type.GetField(name, BindingFlags.Instance | BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public);
+            return field;
+        }
+    }
+}
