@@ -30,12 +30,19 @@ namespace ML2Mini.Tests
                 var timer = new System.Windows.Forms.Timer { Interval = 50 };
                 timer.Tick += (s, e) =>
                 {
-                    foreach (Form form in Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToList())
+                    foreach (Form form in Application.OpenForms.Cast<Form>().Where(f => f.Modal && f.Tag != Waiting).ToList())
                     {
                         var list = form.Controls.OfType<ListView>().FirstOrDefault();
                         if (list != null && check != null)
                             foreach (ListViewItem item in list.Items) item.Checked = check(item.Text);
                         Dialogs.Add(MessageOf(form));
+                        var accept = form.AcceptButton as Button;
+                        if (accept != null && form.GetType().FullName.Contains("CommonDialog") && (pending.Count == 0 || pending.Peek() == DialogResult.OK))
+                        {
+                            if (pending.Count > 0) pending.Dequeue();
+                            accept.PerformClick();
+                            continue;
+                        }
                         form.DialogResult = pending.Count > 0 ? pending.Dequeue() : DialogResult.OK;
                     }
                 };
@@ -50,18 +57,35 @@ namespace ML2Mini.Tests
             if (failure != null) throw new Exception("UI code failed", failure);
         }
 
+        /// <summary>Runs the action on a shown main window, disconnecting what it leaves connected.</summary>
+        public static void WithForm(Action<ML2Mini> action, DialogResult[] answers = null, Func<string, bool> check = null)
+        {
+            Run(() =>
+            {
+                using (var form = new ML2Mini())
+                {
+                    form.Show();
+                    try { action(form); }
+                    finally { if (Get<object>(form, "connectionControl") != null) Call(form, "Disconnect2"); }
+                }
+            }, answers, check);
+        }
+
         /// <summary>Lets the UI thread handle its messages until the condition holds.</summary>
         public static bool WaitFor(Func<bool> condition, int milliseconds = 10000)
         {
             var end = DateTime.Now.AddMilliseconds(milliseconds);
-            while (!condition())
+            using (var waiter = new Form { Tag = Waiting, ShowInTaskbar = false, Opacity = 0, Size = new System.Drawing.Size(1, 1) })
+            using (var timer = new System.Windows.Forms.Timer { Interval = 10 })
             {
-                if (DateTime.Now > end) return false;
-                Application.DoEvents();
-                Thread.Sleep(10);
+                timer.Tick += (s, e) => { if (condition() || DateTime.Now > end) waiter.Close(); };
+                timer.Start();
+                if (!condition()) waiter.ShowDialog();
             }
-            return true;
+            return condition();
         }
+
+        private static readonly object Waiting = new object();
 
         private static string MessageOf(Form form)
         {

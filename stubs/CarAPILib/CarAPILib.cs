@@ -326,7 +326,7 @@ namespace CarAPILib
 					if (state != ConnectionState.csConnected) { succeeded = false; break; }
 					var stepHandler = OnSequenceStep;
 					if (stepHandler != null) stepHandler(storage, sequenceName, step + 1, storage.count);
-					if (step % 64 == 0) Thread.Sleep(Period / 10);
+					if (step % 8 == 0) Thread.Sleep(Period / 10);
 				}
 				var completeHandler = OnSequenceComplete;
 				if (completeHandler != null) completeHandler(storage, sequenceName, succeeded);
