@@ -15,6 +15,10 @@ namespace ML2Mini.Tests
         // ConnectEcu's steps behind its dongle check, joined as ConnectEcu joins them
         internal static void ConnectBehindDongle(ML2Mini form, ECUHelper.ECUType type)
         {
+            var combo = Ui.Get<ComboBox>(form, "ecuComboBox");
+            var entry = combo.Items.Cast<ML2Mini.ComboBoxItem>().First(i => (ECUHelper.ECUType)i.Value == type);
+            entry.Available = true;
+            combo.SelectedItem = entry;
             var helper = (ECUHelper)Ui.Call(form, "CreateEcuHelper", type);
             Ui.Set(form, "ecuHelper", helper);
             var api = Ui.Get<CarAPIUtilities.CarAPIUtilities>(form, "carApi");
@@ -63,18 +67,16 @@ namespace ML2Mini.Tests
             Ui.WithForm(form =>
             {
                 ConnectBehindDongle(form, ECUHelper.ECUType.EMS3132);
+                var status = Ui.Get<Label>(form, "statusLabel");
+                status.TextChanged += (s, e) => seen.Add(status.Text + "|" + Ui.Get<Label>(form, "infoLabel").Text);
                 Ui.Call(form, "OnReadClick", form, System.EventArgs.Empty);
-                Assert.True(Ui.WaitFor(() =>
-                {
-                    seen.Add(Ui.Get<Label>(form, "statusLabel").Text + "|" + Ui.Get<Label>(form, "infoLabel").Text);
-                    return Ui.Dialogs.Count == 4;
-                }));
+                Assert.True(Ui.WaitFor(() => Ui.Dialogs.Count == 4));
                 Assert.Matches(@"^\d\d:\d\d:\d\d$", Ui.Get<Label>(form, "elapsedLabel").Text);
             }, new[] { DialogResult.OK, DialogResult.OK, DialogResult.Yes, DialogResult.OK });
             Assert.Equal(Strings.GetString(19402), Ui.Dialogs[2]);
             Assert.Equal(Strings.GetString(15008), Ui.Dialogs[3]);
             Assert.Contains(seen, text => System.Text.RegularExpressions.Regex.IsMatch(text, @"^[1-9]\d?% \(\d+/\d+\)\|1/1$"));
-            Assert.Contains(seen, text => System.Text.RegularExpressions.Regex.IsMatch(text, @"^100% \((\d+)/\1\)\|$"));
+            Assert.Contains(seen, text => System.Text.RegularExpressions.Regex.IsMatch(text, @"^100% \((\d+)/\1\)\|1/1$"));
         }
 
         [Fact]

@@ -1,27 +1,124 @@
+using System;
+using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using Xunit;
+using Strings = ResourceStrings.StringTable;
 
 namespace ML2Mini.Tests
 {
     public class MainWindowTests
     {
+        private static ML2Mini.ComboBoxItem Entry(ML2Mini form, ECUHelper.ECUType type)
+        {
+            return Ui.Get<ComboBox>(form, "ecuComboBox").Items.Cast<ML2Mini.ComboBoxItem>().First(i => (ECUHelper.ECUType)i.Value == type);
+        }
+
         [Fact]
         public void WindowOpensWithDefaultTitleListAndRefusedDongle()
         {
-            Ui.Run(() =>
+            Ui.WithForm(form =>
             {
-                using (var form = new ML2Mini())
-                {
-                    Assert.Equal(ResourceStrings.StringTable.GetString(11142), form.Text);
-                    var combo = Ui.Get<ComboBox>(form, "ecuComboBox");
-                    var items = combo.Items.Cast<ML2Mini.ComboBoxItem>().ToList();
-                    Assert.Equal(31, items.Count);
-                    Assert.Equal(6, items.Count(i => i.GroupItem));
-                    Assert.All(items, i => Assert.False(i.Enabled));
-                }
+                Assert.Equal(Strings.GetString(11142), form.Text);
+                var items = Ui.Get<ComboBox>(form, "ecuComboBox").Items.Cast<ML2Mini.ComboBoxItem>().ToList();
+                Assert.Equal(31, items.Count);
+                Assert.Equal(6, items.Count(i => i.GroupItem));
+                Assert.All(items, i => Assert.False(i.Enabled));
             });
-            Assert.Equal(new[] { ResourceStrings.StringTable.GetString(13558) }, Ui.Dialogs);
+            Assert.Equal(new[] { Strings.GetString(13558) }, Ui.Dialogs);
+        }
+
+        [Fact]
+        public void TitleComesFromTheVersionFile()
+        {
+            string file = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + Strings.GetString(11220);
+            Directory.CreateDirectory(Path.GetDirectoryName(file));
+            File.WriteAllText(file, "<ML2Mini version=\"3.40.3\"/>");
+            try
+            {
+                Ui.WithForm(form => Assert.Equal(Strings.GetString(11284) + "3.40.3", form.Text));
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
+
+        [Fact]
+        public void ChosenEntryIsSavedAndSelectedAtTheNextStart()
+        {
+            Ui.WithForm(form =>
+            {
+                Ui.Get<ComboBox>(form, "ecuComboBox").SelectedItem = Entry(form, ECUHelper.ECUType.Mikas12);
+                Assert.False(Ui.Get<Button>(form, "actionButton").Enabled);
+                Assert.False(Ui.Get<Button>(form, "saveButton").Enabled);
+            });
+            Properties.Settings.Default.Reload();
+            Assert.Equal((int)ECUHelper.ECUType.Mikas12, Properties.Settings.Default.LastECUType);
+            Ui.WithForm(form => Assert.Same(Entry(form, ECUHelper.ECUType.Mikas12), Ui.Get<ComboBox>(form, "ecuComboBox").SelectedItem));
+        }
+
+        [Theory]
+        [InlineData(ECUHelper.ECUType.EMS3132, true, true)]
+        [InlineData(ECUHelper.ECUType.M7_9_7, false, true)]
+        public void ButtonsFollowTheFunctionsOfAUsableEntry(ECUHelper.ECUType type, bool read, bool write)
+        {
+            Ui.WithForm(form =>
+            {
+                Entry(form, type).Available = true;
+                Ui.Get<ComboBox>(form, "ecuComboBox").SelectedItem = Entry(form, type);
+                Assert.True(Ui.Get<Button>(form, "actionButton").Enabled);
+                Assert.Equal(read, Ui.Get<Button>(form, "saveButton").Enabled);
+                Assert.Equal(write, Ui.Get<Button>(form, "convertButton").Enabled);
+            });
+        }
+
+        [Fact]
+        public void EnterSetsTheButtonsAndTriesToConnectBehindTheDongle()
+        {
+            Ui.WithForm(form =>
+            {
+                Ui.Get<ComboBox>(form, "ecuComboBox").SelectedItem = Entry(form, ECUHelper.ECUType.EMS3132);
+                Ui.Call(form, "HandleComboKeyPress", form, new KeyPressEventArgs('\r'));
+                Assert.False(Ui.Get<Button>(form, "saveButton").Enabled);
+                Entry(form, ECUHelper.ECUType.EMS3132).Available = true;
+                Ui.Call(form, "HandleComboKeyPress", form, new KeyPressEventArgs('\r'));
+                Assert.True(Ui.Get<Button>(form, "saveButton").Enabled);
+                Ui.Call(form, "HandleComboKeyPress", form, new KeyPressEventArgs((char)27));
+                Assert.Null(Ui.Get<object>(form, "connectionControl"));
+            });
+            Assert.Equal(Enumerable.Repeat(Strings.GetString(13558), 3), Ui.Dialogs);
+        }
+
+        [Fact]
+        public void OpenCfgShowsTheServiceWindowThenChecksAgain()
+        {
+            Ui.WithForm(form =>
+            {
+                Ui.Call(form, "OnServiceLinkClicked", form, new LinkLabelLinkClickedEventArgs(null, MouseButtons.Left));
+                Assert.Equal(31, Ui.Get<ComboBox>(form, "ecuComboBox").Items.Count);
+                Ui.Call(form, "OnServiceLinkClicked", form, new LinkLabelLinkClickedEventArgs(null, MouseButtons.Right));
+                Assert.Contains(Application.OpenForms.Cast<Form>(), f => f is Service && !f.Modal);
+            });
+            Assert.Equal(new[] { Strings.GetString(13558), "Service", Strings.GetString(13558) }, Ui.Dialogs);
+        }
+
+        [Fact]
+        public void DeviceInfoTogglesTheHelpPaneAndSaveConfigKeepsOnTop()
+        {
+            Ui.WithForm(form =>
+            {
+                var link = Ui.Get<LinkLabel>(form, "helpLinkLabel");
+                Ui.Call(form, "OnHelpLinkClicked", link, null);
+                Assert.Equal(new System.Drawing.Size(700, 800), form.Size);
+                Assert.Equal(Strings.GetString(15318), link.Text);
+                Ui.Call(form, "OnHelpLinkClicked", link, null);
+                Assert.Equal(new System.Drawing.Size(300, 165), form.Size);
+                Assert.Equal(Strings.GetString(15356), link.Text);
+
+                Ui.Get<CheckBox>(form, "optionCheckBox").Checked = true;
+                Assert.True(form.TopMost);
+            });
         }
     }
 }

@@ -78,9 +78,12 @@ namespace ML2Mini
             isInitialized = true;
         }
 
+        // The buttons for the functions of the chosen entry, all off where it is not usable
         private void SetButtons(ECUHelper.ECUType type)
         {
-            ECUHelper helper = CreateEcuHelper(type);
+            ComboBoxItem item = (ComboBoxItem)GetSelectedComboItem(ecuComboBox);
+            ECUHelper helper = item != null && item.Enabled ? CreateEcuHelper(type) : null;
+            SetControlEnabled(actionButton, helper != null);
             SetControlEnabled(saveButton, false);
             SetControlEnabled(convertButton, false);
             if (helper == null)
