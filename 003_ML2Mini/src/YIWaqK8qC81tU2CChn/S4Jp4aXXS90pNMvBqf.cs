@@ -79,7 +79,7 @@ namespace EcuProtocol2 {
 				}
 				byte[] mask = new byte[expected.Length];
 				for (int i = 0; i < mask.Length; i++) {
-					expected[i] = i < request.Length ? (byte) 255 : (byte) 0;
+					mask[i] = i < request.Length ? (byte) 255 : (byte) 0;
 				}
 				if (!ExecuteWriteCommand(exchangeBuilder, storage, 0x35, request, expected, mask, true)) {
 					return false;
