@@ -76,8 +76,8 @@ namespace ScriptCatalog
         }
 
         /// <summary>
-        /// The ECU memory that the chosen columns cover, and the chosen columns bound to the file (the file
-        /// name followed by the column's source), each with its active slots only.
+        /// The ECU memory that the chosen columns cover, and the chosen columns bound to the file: written from
+        /// the file, read into the file name followed by the column's source; each with its active slots only.
         /// </summary>
         public void CollectBindings(string fileName, out RangeList ranges, out List<ScriptEntry> entries)
         {
@@ -90,8 +90,8 @@ namespace ScriptCatalog
                     continue;
                 }
                 ScriptEntry bound = entry;
-                bound.Input = fileName + entry.Source;
-                bound.Output = bound.Input;
+                bound.Input = fileName;
+                bound.Output = fileName + entry.Source;
                 bound.Slots = new Dictionary<string, EventSlot>();
                 foreach (KeyValuePair<string, EventSlot> slot in entry.Slots)
                 {
