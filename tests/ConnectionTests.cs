@@ -68,9 +68,12 @@ namespace ML2Mini.Tests
             {
                 ConnectBehindDongle(form, ECUHelper.ECUType.EMS3132);
                 var status = Ui.Get<Label>(form, "statusLabel");
-                status.TextChanged += (s, e) => seen.Add(status.Text + "|" + Ui.Get<Label>(form, "infoLabel").Text);
+                System.EventHandler record = (s, e) => seen.Add(status.Text + "|" + Ui.Get<Label>(form, "infoLabel").Text);
+                status.TextChanged += record;
+                Ui.Get<SaveFileDialog>(form, "saveFileDialog").InitialDirectory = Path.GetDirectoryName(HelperTests.TempFile(0));
                 Ui.Call(form, "OnReadClick", form, System.EventArgs.Empty);
                 Assert.True(Ui.WaitFor(() => Ui.Dialogs.Count == 4));
+                status.TextChanged -= record;
                 Assert.Matches(@"^\d\d:\d\d:\d\d$", Ui.Get<Label>(form, "elapsedLabel").Text);
             }, new[] { DialogResult.OK, DialogResult.OK, DialogResult.Yes, DialogResult.OK });
             Assert.Equal(Strings.GetString(19402), Ui.Dialogs[2]);
@@ -82,8 +85,7 @@ namespace ML2Mini.Tests
         [Fact]
         public void FlashesAFile()
         {
-            string file = Path.GetTempFileName();
-            File.WriteAllBytes(file, Enumerable.Repeat((byte)0x5A, 851968).ToArray());
+            string file = HelperTests.TempFile(851968);
             Ui.WithForm(form =>
             {
                 ConnectBehindDongle(form, ECUHelper.ECUType.M7_9_7);
@@ -97,8 +99,7 @@ namespace ML2Mini.Tests
         [Fact]
         public void FlashBuildFailuresAreShownAndLogged()
         {
-            string file = Path.GetTempFileName();
-            File.WriteAllBytes(file, new byte[100]);
+            string file = HelperTests.TempFile(100, 0);
             Ui.WithForm(form =>
             {
                 ConnectBehindDongle(form, ECUHelper.ECUType.EMS3132);

@@ -41,7 +41,7 @@ namespace ML2Mini.Tests
 
         internal static string TempFile(int size, byte fill = 0x5A)
         {
-            string file = Path.GetTempFileName();
+            string file = Path.Combine(Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "ML2Mini.Tests", "files")).FullName, Guid.NewGuid() + ".bin");
             File.WriteAllBytes(file, Enumerable.Repeat(fill, size).ToArray());
             return file;
         }

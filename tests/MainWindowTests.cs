@@ -66,6 +66,7 @@ namespace ML2Mini.Tests
             Ui.WithForm(form =>
             {
                 Entry(form, type).Available = true;
+                Ui.Get<ComboBox>(form, "ecuComboBox").SelectedIndex = 0;
                 Ui.Get<ComboBox>(form, "ecuComboBox").SelectedItem = Entry(form, type);
                 Assert.True(Ui.Get<Button>(form, "actionButton").Enabled);
                 Assert.Equal(read, Ui.Get<Button>(form, "saveButton").Enabled);

@@ -10,50 +10,81 @@ namespace ML2Mini.Tests
     /// <summary>Runs test code on one UI thread, answering the dialogs that it opens and keeping their texts.</summary>
     internal static class Ui
     {
+        private static Control host;
+        private static Queue<DialogResult> pending = new Queue<DialogResult>();
+        private static Func<string, bool> ticks;
+
         static Ui()
         {
             iauHWbzeSsokH1NVRc.kLqdtcHT6C5YErk4iA.kLjw4iIsCLsZtxc4lksN0j();
             ServiceAPILib.CoLogHelperClass.Folder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "ML2Mini.Tests");
         }
 
+        // The one UI thread of all tests, started at first use, with its message loop
+        private static Control Host()
+        {
+            if (host != null) return host;
+            var ready = new ManualResetEvent(false);
+            Control created = null;
+            var thread = new Thread(() =>
+            {
+                created = new Control();
+                created.CreateControl();
+                var timer = new System.Windows.Forms.Timer { Interval = 50 };
+                timer.Tick += (s, e) => AnswerDialogs();
+                timer.Start();
+                ready.Set();
+                Application.Run();
+            });
+            thread.IsBackground = true;
+            thread.SetApartmentState(ApartmentState.STA);
+            thread.Start();
+            ready.WaitOne();
+            return host = created;
+        }
+
         /// <summary>Texts of the dialogs answered so far (their message, or their title where they have none).</summary>
         public static readonly List<string> Dialogs = new List<string>();
 
-        /// <summary>Runs the action; each dialog that opens meanwhile is answered with the next answer (OK when none is left),
-        /// check-list dialogs after their items are ticked by <paramref name="check"/>.</summary>
+        // Answers each open dialog with the next answer (OK when none is left), check-lists after ticking their items
+        private static void AnswerDialogs()
+        {
+            foreach (Form form in Application.OpenForms.Cast<Form>().Where(f => f.Modal && f.Tag != Waiting).ToList())
+            {
+                // a file dialog is left to fill its view first: closing it meanwhile can deadlock Mono's
+                if (form.GetType().FullName.Contains("CommonDialog") && (form.Tag == null || (DateTime)form.Tag > DateTime.Now))
+                {
+                    if (form.Tag == null) form.Tag = DateTime.Now.AddMilliseconds(1000);
+                    continue;
+                }
+                var list = form.Controls.OfType<ListView>().FirstOrDefault();
+                if (list != null && ticks != null)
+                    foreach (ListViewItem item in list.Items) item.Checked = ticks(item.Text);
+                Dialogs.Add(MessageOf(form));
+                var accept = form.AcceptButton as Button;
+                if (accept != null && form.Tag != null && (pending.Count == 0 || pending.Peek() == DialogResult.OK))
+                {
+                    if (pending.Count > 0) pending.Dequeue();
+                    accept.PerformClick();
+                    continue;
+                }
+                form.DialogResult = pending.Count > 0 ? pending.Dequeue() : DialogResult.OK;
+            }
+        }
+
+        /// <summary>Runs the action on the UI thread; each dialog that opens meanwhile is answered with the next answer
+        /// (OK when none is left), check-list dialogs after their items are ticked by <paramref name="check"/>.</summary>
         public static void Run(Action action, DialogResult[] answers = null, Func<string, bool> check = null)
         {
             Exception failure = null;
-            var thread = new Thread(() =>
+            Host().Invoke(new MethodInvoker(() =>
             {
-                var pending = new Queue<DialogResult>(answers ?? new DialogResult[0]);
-                var timer = new System.Windows.Forms.Timer { Interval = 50 };
-                timer.Tick += (s, e) =>
-                {
-                    foreach (Form form in Application.OpenForms.Cast<Form>().Where(f => f.Modal && f.Tag != Waiting).ToList())
-                    {
-                        var list = form.Controls.OfType<ListView>().FirstOrDefault();
-                        if (list != null && check != null)
-                            foreach (ListViewItem item in list.Items) item.Checked = check(item.Text);
-                        Dialogs.Add(MessageOf(form));
-                        var accept = form.AcceptButton as Button;
-                        if (accept != null && form.GetType().FullName.Contains("CommonDialog") && (pending.Count == 0 || pending.Peek() == DialogResult.OK))
-                        {
-                            if (pending.Count > 0) pending.Dequeue();
-                            accept.PerformClick();
-                            continue;
-                        }
-                        form.DialogResult = pending.Count > 0 ? pending.Dequeue() : DialogResult.OK;
-                    }
-                };
-                timer.Start();
-                try { Dialogs.Clear(); action(); }
+                pending = new Queue<DialogResult>(answers ?? new DialogResult[0]);
+                ticks = check;
+                Dialogs.Clear();
+                try { action(); }
                 catch (Exception e) { failure = e; }
-                finally { timer.Dispose(); }
-            });
-            thread.SetApartmentState(ApartmentState.STA);
-            thread.Start();
-            thread.Join();
+            }));
             if (failure != null) throw new Exception("UI code failed", failure);
         }
 
