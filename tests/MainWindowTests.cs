@@ -58,6 +58,32 @@ namespace ML2Mini.Tests
             Ui.WithForm(form => Assert.Same(Entry(form, ECUHelper.ECUType.Mikas12), Ui.Get<ComboBox>(form, "ecuComboBox").SelectedItem));
         }
 
+        [Fact]
+        public void EntriesAreDrawnIndentedGreyedUnlessUsable()
+        {
+            Ui.WithForm(form =>
+            {
+                var combo = Ui.Get<ComboBox>(form, "ecuComboBox");
+                Entry(form, ECUHelper.ECUType.M86_Protect).Available = true;
+                Func<ECUHelper.ECUType, System.Drawing.Bitmap> draw = type =>
+                {
+                    var bitmap = new System.Drawing.Bitmap(200, 16);
+                    using (var graphics = System.Drawing.Graphics.FromImage(bitmap))
+                        Ui.Call(form, "OnComboDrawItem", combo, new DrawItemEventArgs(graphics, combo.Font, new System.Drawing.Rectangle(0, 0, 200, 16), combo.Items.IndexOf(Entry(form, type)), DrawItemState.None));
+                    return bitmap;
+                };
+                Func<System.Drawing.Bitmap, int, int, System.Collections.Generic.List<System.Drawing.Color>> ink = (bitmap, from, to) =>
+                    Enumerable.Range(from, to - from).SelectMany(x => Enumerable.Range(0, 16).Select(y => bitmap.GetPixel(x, y))).Where(c => c.R < 200).ToList();
+                var usable = draw(ECUHelper.ECUType.M86_Protect);
+                Assert.Empty(ink(usable, 0, 15));
+                Assert.Contains(ink(usable, 15, 200), c => c.R == 0 && c.G == 0 && c.B == 0);
+                var greyed = draw(ECUHelper.ECUType.M86_NoProtect);
+                Assert.NotEmpty(ink(greyed, 15, 200));
+                Assert.DoesNotContain(ink(greyed, 15, 200), c => c.R < 100);
+                Assert.Contains(ink(draw(ECUHelper.ECUType.GROUP_M86), 0, 15), c => c.R == 0);
+            });
+        }
+
         [Theory]
         [InlineData(ECUHelper.ECUType.EMS3132, true, true)]
         [InlineData(ECUHelper.ECUType.M7_9_7, false, true)]

@@ -160,16 +160,21 @@ namespace CarExchangeStorageLib
 		internal void AppendTo(XmlElement parent)
 		{
 			XmlElement element = parent.OwnerDocument.CreateElement("scriptable");
+			AppendEvents(element, events);
+			var exchange = exchangeData as CoExchangeDataClass;
+			if (exchange != null) exchange.AppendTo(element);
+			parent.AppendChild(element);
+		}
+
+		internal static void AppendEvents(XmlElement parent, Dictionary<string, string> events)
+		{
 			foreach (KeyValuePair<string, string> pair in events)
 			{
 				XmlElement script = parent.OwnerDocument.CreateElement("event");
 				script.SetAttribute("name", pair.Key);
 				script.InnerText = pair.Value;
-				element.AppendChild(script);
+				parent.AppendChild(script);
 			}
-			var exchange = exchangeData as CoExchangeDataClass;
-			if (exchange != null) exchange.AppendTo(element);
-			parent.AppendChild(element);
 		}
 	}
 
@@ -195,13 +200,7 @@ namespace CarExchangeStorageLib
 				var document = new XmlDocument();
 				XmlElement root = document.CreateElement("sequence");
 				document.AppendChild(root);
-				foreach (KeyValuePair<string, string> pair in events)
-				{
-					XmlElement script = document.CreateElement("event");
-					script.SetAttribute("name", pair.Key);
-					script.InnerText = pair.Value;
-					root.AppendChild(script);
-				}
+				CoScriptableExchangeDataClass.AppendEvents(root, events);
 				foreach (object item in items)
 				{
 					if (item is CoScriptableExchangeDataClass) ((CoScriptableExchangeDataClass)item).AppendTo(root);
