@@ -85,15 +85,21 @@ namespace ML2Mini.Tests
         [Fact]
         public void FlashesAFile()
         {
-            string file = HelperTests.TempFile(851968);
+            string file = HelperTests.TempFile(0x100000);
+            var runs = new List<string>();
             Ui.WithForm(form =>
             {
-                ConnectBehindDongle(form, ECUHelper.ECUType.M7_9_7);
+                ConnectBehindDongle(form, ECUHelper.ECUType.ME17_9_7_UAZ_M_ME_E4);
+                var info = Ui.Get<Label>(form, "infoLabel");
+                System.EventHandler record = (s, e) => runs.Add(info.Text);
+                info.TextChanged += record;
                 Ui.Get<OpenFileDialog>(form, "openFileDialog").FileName = file;
                 Ui.Call(form, "OnWriteClick", form, System.EventArgs.Empty);
-                Assert.True(Ui.WaitFor(() => Ui.Dialogs.Count == 3));
+                Assert.True(Ui.WaitFor(() => Ui.Dialogs.Count == 3, 30000));
+                info.TextChanged -= record;
             });
             Assert.Equal(Strings.GetString(15008), Ui.Dialogs[2]);
+            Assert.Equal(new[] { "1/4", "2/4", "3/4", "4/4", "" }, runs);
         }
 
         [Fact]
