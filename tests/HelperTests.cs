@@ -67,7 +67,7 @@ namespace ML2Mini.Tests
 
         private static byte[] Bytes(uint value) { return BitConverter.GetBytes(value).Reverse().ToArray(); }
 
-        private static string Xml(IExchangeStorage storage) { return ((MSXML2.DOMNodeClass)storage.xmlData).xml; }
+        private static string Xml(IExchangeStorage storage) { return ((MSXML2.DOMNodeClass)storage.xmlData).Node.OuterXml; }
 
         [Theory]
         [InlineData(ECUHelper.ECUType.ME17_9_7_VAZ, 1, "*31 02000000007FFF > 71 02")]

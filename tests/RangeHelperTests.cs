@@ -23,7 +23,7 @@ namespace ML2Mini.Tests
         private static string Xml(ECUHelper.ECUType type, string file)
         {
             string xml = null;
-            Ui.WithForm(form => xml = ((MSXML2.DOMNodeClass)Read(Helper(form, type), file).Single().xmlData).xml);
+            Ui.WithForm(form => xml = ((MSXML2.DOMNodeClass)Read(Helper(form, type), file).Single().xmlData).Node.OuterXml);
             return xml;
         }
 

@@ -23,8 +23,9 @@ namespace ML2Mini.Tests
             Assert.True(Importer().ImportScript(storage, "!OnStart open()\n"));
             Assert.True(Importer().ImportScript(storage, "> 10 85\n< 85\n> 23 0A0000 1000\n< \n!OnResponse a\n!OnResponse b\n> 82"));
             Assert.Equal(new[] { "10 85 > 50 85", "*23 0A00001000 > 63 ", "82 " }, Exchanges(storage));
-            Assert.Equal("a\nb", ((IScriptableExchangeData)storage.get_Items(1)).GetScriptEventByName("OnResponse"));
-            Assert.Contains("<event name=\"OnStart\">open()</event>", ((MSXML2.DOMNodeClass)storage.xmlData).xml);
+            string xml = ((MSXML2.DOMNodeClass)storage.xmlData).Node.OuterXml;
+            Assert.Contains("<scriptable><event name=\"OnResponse\">a\nb</event><exchange><request type=\"Packet_KWP2000\" sid=\"23\"", xml);
+            Assert.Contains("<event name=\"OnStart\">open()</event>", xml);
         }
 
         [Theory]

@@ -55,8 +55,7 @@ namespace CarAPILib
 		private readonly DeviceFunctionality[] functionalities;
 		private bool attached;
 
-		/// <summary>The supply voltage that the adapter measures.</summary>
-		public static double SupplyVoltage = 12.0;
+		private const double SupplyVoltage = 12.0;
 
 		public CoDiagnosticsDevice_SMClass() : this(DeviceFunctionality.dfProtocolManager) { }
 
@@ -234,8 +233,8 @@ namespace CarAPILib
 	public class CoConnectionControlClass : IConnectionControl, _IConnectionControlEvents_Event, IKWP2000, IISO15765, IScript,
 		IExchange, IKWP2000Exchange, IISOTP, IScriptExchange, CoSequenceExecutor
 	{
-		/// <summary>Milliseconds between two reports of the link's state and between two steps of a sequence.</summary>
-		public static int Period = 100;
+		// Milliseconds between two reports of the link's state; a sequence pauses a tenth of it every 8 steps
+		private const int Period = 100;
 
 		private readonly CoProtocolManagerClass manager;
 		private Timer keepAlive;

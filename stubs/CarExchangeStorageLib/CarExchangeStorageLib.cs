@@ -6,15 +6,15 @@ using System.Xml;
 
 namespace CarExchangeStorageLib
 {
-	public enum Packet_PacketType { Packet_Undefined, Packet_Script, Packet_KWP2000, Packet_Mikas, Packet_CAN, Packet_ISOTP }
+	public enum Packet_PacketType { Packet_Undefined, Packet_Script, Packet_KWP2000, Packet_ISOTP }
 
-	public enum KWP2000Packet_PacketType { PACKET_TYPE_REQUEST, PACKET_TYPE_PHYSICAL_ADDRESSING, PACKET_TYPE_FUNCTIONAL_ADDRESSING }
+	public enum KWP2000Packet_PacketType { PACKET_TYPE_REQUEST, PACKET_TYPE_PHYSICAL_ADDRESSING }
 
-	public enum ISOTPPacket_PacketType { ISOTP_PACKET_TYPE_NORMAL, ISOTP_PACKET_TYPE_EXTENDED }
+	public enum ISOTPPacket_PacketType { ISOTP_PACKET_TYPE_NORMAL }
 
-	public enum ISOTPPacket_TargetAddressType { ISOTP_TARGET_ADDRESS_PHYSICAL, ISOTP_TARGET_ADDRESS_FUNCTIONAL }
+	public enum ISOTPPacket_TargetAddressType { ISOTP_TARGET_ADDRESS_PHYSICAL }
 
-	public enum StorageArea { StorageArea_Undefined }
+	public enum StorageArea { }
 
 	public interface IXMLDOMNode { }
 
@@ -66,7 +66,6 @@ namespace CarExchangeStorageLib
 	{
 		object exchangeData { get; set; }
 		void SetScriptEventByName(string eventName, string script);
-		string GetScriptEventByName(string eventName);
 	}
 
 	public interface CoScriptableExchangeData : IScriptableExchangeData { }
@@ -150,12 +149,6 @@ namespace CarExchangeStorageLib
 		private IExchangeData Exchange { get { return exchangeData as IExchangeData; } }
 
 		public void SetScriptEventByName(string eventName, string script) { events[eventName] = script; }
-
-		public string GetScriptEventByName(string eventName)
-		{
-			string script;
-			return events.TryGetValue(eventName, out script) ? script : null;
-		}
 
 		internal void AppendTo(XmlElement parent)
 		{

@@ -8,7 +8,6 @@ namespace MSXML2
 	{
 		IXMLDOMNode firstChild { get; }
 		IXMLDOMNode appendChild(IXMLDOMNode newChild);
-		string xml { get; }
 	}
 
 	public interface IXMLDOMDocument : IXMLDOMNode
@@ -27,8 +26,6 @@ namespace MSXML2
 		public XmlNode Node { get; protected set; }
 
 		public IXMLDOMNode firstChild { get { return Wrap(Node.FirstChild); } }
-
-		public string xml { get { return Node.OuterXml; } }
 
 		public IXMLDOMNode appendChild(IXMLDOMNode newChild)
 		{
