@@ -20,12 +20,13 @@ namespace ML2Mini.Tests
         public void ImporterTurnsScriptTextIntoExchanges()
         {
             var storage = new CoExchangeStorageClass();
+            Assert.True(Importer().ImportScript(storage, "!OnStart open()\n!OnEnd close()\n> 3E"));
             Assert.True(Importer().ImportScript(storage, "!OnStart open()\n"));
             Assert.True(Importer().ImportScript(storage, "> 10 85\n< 85\n> 23 0A0000 1000\n< \n!OnResponse a\n!OnResponse b\n> 82"));
-            Assert.Equal(new[] { "10 85 > 50 85", "*23 0A00001000 > 63 ", "82 " }, Exchanges(storage));
+            Assert.Equal(new[] { "3E ", "10 85 > 50 85", "*23 0A00001000 > 63 ", "82 " }, Exchanges(storage));
             string xml = ((MSXML2.DOMNodeClass)storage.xmlData).Node.OuterXml;
             Assert.Contains("<scriptable><event name=\"OnResponse\">a\nb</event><exchange><request type=\"Packet_KWP2000\" sid=\"23\"", xml);
-            Assert.Contains("<event name=\"OnStart\">open()</event>", xml);
+            Assert.StartsWith("<sequence><event name=\"OnStart\">open()</event><event name=\"OnEnd\">close()</event><exchange>", xml);
         }
 
         [Theory]

@@ -37,6 +37,10 @@ namespace ExchangeImportKit
                     {
                         return false;
                     }
+                    if (request == null)
+                    {
+                        SetStorageEvents(storage, events);
+                    }
                     request = ParseBytes(line.Substring(1));
                     response = null;
                     events = new Dictionary<string, string>();
@@ -68,11 +72,16 @@ namespace ExchangeImportKit
             {
                 return Store(storage, request, response, events);
             }
+            SetStorageEvents(storage, events);
+            return true;
+        }
+
+        private static void SetStorageEvents(IExchangeStorage storage, Dictionary<string, string> events)
+        {
             foreach (KeyValuePair<string, string> scriptEvent in events)
             {
                 storage.SetScriptEventByName(scriptEvent.Key, scriptEvent.Value);
             }
-            return true;
         }
 
         private bool Store(IExchangeStorage storage, byte[] request, byte[] response, Dictionary<string, string> events)
