@@ -49,12 +49,16 @@ namespace ML2Mini.Tests
                 Assert.True(Ui.Get<Button>(form, "convertButton").Enabled);
                 Assert.False(Ui.Get<Button>(form, "saveButton").Enabled);
                 var api = Ui.Get<CarAPIUtilities.CarAPIUtilities>(form, "carApi");
+                var entries = Ui.Get<System.Collections.IDictionary>(form, "deviceEntries");
+                Assert.Equal(2, entries.Count);
+                Assert.True(Ui.WaitFor(() => entries.Values.Cast<object>().All(entry => Ui.Get<object>(entry, "payload") != null)));
 
                 Ui.Call(form, "OnEcuSelected", form, System.EventArgs.Empty);
                 Assert.True(Ui.WaitFor(() => Ui.Get<Label>(form, "statusLabel").Text == Strings.GetString(14680)));
                 Assert.Equal(Strings.GetString(14702), Ui.Get<Button>(form, "actionButton").Text);
                 Assert.True(combo.Enabled);
                 Assert.False(api.DeviceOpened());
+                Assert.Empty(entries);
                 Assert.Null(Ui.Get<object>(form, "connectionControl"));
             });
             Assert.Equal(new[] { Strings.GetString(13558), Strings.GetString(13558) }, Ui.Dialogs);
