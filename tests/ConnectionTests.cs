@@ -118,6 +118,7 @@ namespace ML2Mini.Tests
                 Ui.Call(form, "Disconnect2");
                 ConnectBehindDongle(form, ECUHelper.ECUType.M7_9_7);
                 Ui.Call(form, "OnWriteClick", form, System.EventArgs.Empty);
+                Assert.Null(Ui.Get<object>(form, "exchangeStorages"));
             });
             Assert.Equal(new[] { Strings.GetString(19864), Strings.GetString(15184) }, Ui.Dialogs.Skip(2).Take(2));
             Assert.Contains(Strings.GetString(15232), File.ReadAllText(ServiceAPILib.CoLogHelperClass.LogFile));

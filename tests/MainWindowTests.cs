@@ -125,7 +125,9 @@ namespace ML2Mini.Tests
                 Ui.Call(form, "OnServiceLinkClicked", form, new LinkLabelLinkClickedEventArgs(null, MouseButtons.Left));
                 Assert.Equal(31, Ui.Get<ComboBox>(form, "ecuComboBox").Items.Count);
                 Ui.Call(form, "OnServiceLinkClicked", form, new LinkLabelLinkClickedEventArgs(null, MouseButtons.Right));
-                Assert.Contains(Application.OpenForms.Cast<Form>(), f => f is Service && !f.Modal);
+                var service = Application.OpenForms.OfType<Service>().Single(f => !f.Modal);
+                ((Button)service.AcceptButton).PerformClick();
+                Assert.True(service.IsDisposed);
             });
             Assert.Equal(new[] { Strings.GetString(13558), "Service", Strings.GetString(13558) }, Ui.Dialogs);
         }

@@ -45,10 +45,8 @@ namespace ML2Mini.Tests
         {
             string xml = Xml(ECUHelper.ECUType.M74_5_CAN, "/tmp/dump.bin");
             Assert.Contains("<request type=\"Packet_ISOTP\" sid=\"23\" data=\"0700001000\" />", xml);
-            Assert.Contains("slots()\nslot(0, 000000, 65536, 0)\nslot(1, 010000, 393216, 65536)</event>", xml);
-            Assert.Contains("slots()\nslot(0, 070000, 65536, 0)</event>", xml);
-            Assert.Contains("buffer(\"Flash\").save(\"/tmp/dump.bin\")</event>", xml);
-            Assert.Contains("buffer(\"Flash\").save(\"/tmp/dump.bin.cal\")</event>", xml);
+            Assert.Contains("<event name=\"OnRequest\">slots()\nslot(0, 000000, 65536, 0)\nslot(1, 010000, 393216, 65536)\nbuffer(\"Flash\").save(\"/tmp/dump.bin\")</event>", xml);
+            Assert.Contains("<event name=\"OnRequest\">slots()\nslot(0, 070000, 65536, 0)\nbuffer(\"Flash\").save(\"/tmp/dump.bin.cal\")</event>", xml);
         }
 
         [Theory]
@@ -74,18 +72,36 @@ namespace ML2Mini.Tests
         }
 
         [Theory]
-        [InlineData(ECUHelper.ECUType.M74_5, 1000, 10918)]
-        [InlineData(ECUHelper.ECUType.M74_orCAN, 0x70000, 10918)]
-        [InlineData(ECUHelper.ECUType.M86_NoProtect, 0x10000, 10918)]
-        [InlineData(ECUHelper.ECUType.Delphi_MT05_opdot2, 1000, 10918)]
-        [InlineData(ECUHelper.ECUType.Delphi_HV240_Repair, 0x40001, 10918)]
-        [InlineData(ECUHelper.ECUType.ME17_9_71, 0x80000, 0)]
-        public void WrongFileSizeIsRefusedWithItsMessage(ECUHelper.ECUType type, int size, int message)
+        [InlineData(ECUHelper.ECUType.M74_5, 1000, null)]
+        [InlineData(ECUHelper.ECUType.M74_orCAN, 0x70000, "The M74 CAN file must have 524288 bytes (whole image) or 65536 bytes (data), this one has 458752.")]
+        [InlineData(ECUHelper.ECUType.M86_NoProtect, 0x10000, "The M86 unprotected file must have 524288 bytes, this one has 65536.")]
+        [InlineData(ECUHelper.ECUType.Delphi_MT05_opdot2, 1000, null)]
+        [InlineData(ECUHelper.ECUType.Delphi_HV240_Repair, 0x40001, null)]
+        [InlineData(ECUHelper.ECUType.ME17_9_71, 0x80000, "The ME17.9.71 file must have 1048576 bytes")]
+        public void WrongFileSizeIsRefusedWithItsMessage(ECUHelper.ECUType type, int size, string message)
         {
             string file = TempFile(size);
             Ui.WithForm(form => Write(Helper(form, type), file, false));
             Assert.Equal(2, Ui.Dialogs.Count);
-            Assert.StartsWith(message == 0 ? "The ME17.9.71 file must have 1048576 bytes" : Strings.GetString(message).Substring(0, 30), Ui.Dialogs[1]);
+            Assert.StartsWith(message ?? Strings.GetString(10918).Substring(0, 30), Ui.Dialogs[1]);
+        }
+
+        [Fact]
+        public void WriteOfTwoAreasLoadsEverySlotFromTheFile()
+        {
+            string file = TempFile(0x80000), xml = null;
+            Ui.WithForm(form => xml = ((MSXML2.DOMNodeClass)Write(Helper(form, ECUHelper.ECUType.M74_5), file).Single().xmlData).Node.OuterXml, null, name => true);
+            Assert.Contains("<event name=\"OnRequest\">buffer(\"Flash\").clear()\nbuffer(\"Flash\").load(\"" + file + "\", 65536, 393216, 65536)\nbuffer(\"Flash\").load(\"" + file + "\", 458752, 65536, 458752)</event>", xml);
+        }
+
+        [Fact]
+        public void DelphiReadAfterAWriteReadsTheWholeProgram()
+        {
+            string file = TempFile(0x40000);
+            var exchanges = Run(ECUHelper.ECUType.Delphi_MT05_opdot2, helper => { Write(helper, file); return Read(helper, "/tmp/dump.bin"); }, name => name == "Flash");
+            var reads = exchanges.Where(x => x.StartsWith("*23")).ToList();
+            Assert.Equal(0x30000 / 0x200, reads.Count);
+            Assert.Equal("000000", reads[0].Substring(4, 6));
         }
 
         [Fact]

@@ -26,7 +26,7 @@ namespace ML2Mini.Tests
             Assert.Equal(new[] { "3E ", "10 85 > 50 85", "*23 0A00001000 > 63 ", "82 " }, Exchanges(storage));
             string xml = ((MSXML2.DOMNodeClass)storage.xmlData).Node.OuterXml;
             Assert.Contains("<scriptable><event name=\"OnResponse\">a\nb</event><exchange><request type=\"Packet_KWP2000\" sid=\"23\"", xml);
-            Assert.StartsWith("<sequence><event name=\"OnStart\">open()</event><event name=\"OnEnd\">close()</event><exchange>", xml);
+            Assert.StartsWith("<sequence><event name=\"OnStart\">open()\nopen()</event><event name=\"OnEnd\">close()</event><exchange>", xml);
         }
 
         [Theory]

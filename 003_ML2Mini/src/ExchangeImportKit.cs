@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.Runtime.CompilerServices;
 using CarExchangeStorageLib;
 
 namespace ExchangeImportKit
@@ -13,6 +14,8 @@ namespace ExchangeImportKit
     internal class ExchangeImporter
     {
         private Func<IExchangeStorage, byte, byte[], byte[], bool, bool> storeExchange;
+        // The lines each storage has been given so far, by event: later texts add to them
+        private static ConditionalWeakTable<IExchangeStorage, Dictionary<string, string>> storageEvents = new ConditionalWeakTable<IExchangeStorage, Dictionary<string, string>>();
 
         public ExchangeImporter(Func<IExchangeStorage, byte, byte[], byte[], bool, bool> storeExchange)
         {
@@ -61,7 +64,7 @@ namespace ExchangeImportKit
                 {
                     string name = line.Substring(1, line.IndexOf(' ') - 1);
                     string text = line.Substring(line.IndexOf(' ') + 1);
-                    events[name] = events.ContainsKey(name) ? events[name] + "\n" + text : text;
+                    AddLine(events, name, text);
                 }
                 else
                 {
@@ -76,11 +79,18 @@ namespace ExchangeImportKit
             return true;
         }
 
+        private static void AddLine(Dictionary<string, string> events, string name, string text)
+        {
+            events[name] = events.ContainsKey(name) ? events[name] + "\n" + text : text;
+        }
+
         private static void SetStorageEvents(IExchangeStorage storage, Dictionary<string, string> events)
         {
+            Dictionary<string, string> script = storageEvents.GetOrCreateValue(storage);
             foreach (KeyValuePair<string, string> scriptEvent in events)
             {
-                storage.SetScriptEventByName(scriptEvent.Key, scriptEvent.Value);
+                AddLine(script, scriptEvent.Key, scriptEvent.Value);
+                storage.SetScriptEventByName(scriptEvent.Key, script[scriptEvent.Key]);
             }
         }
 

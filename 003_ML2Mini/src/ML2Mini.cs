@@ -55,7 +55,6 @@ namespace EcuExchangeProtocol
                 return false;
             }
             long length = GetFileLength(new FileInfo((string)fileName));
-            SetFlag(rangeRegistry, ResourceStrings.StringTable.GetString(64), ResourceStrings.StringTable.GetString(5498), ecuType == ECUType.Delphi_MR140_Repair || ecuType == ECUType.Delphi_HV240_Repair);
             SetStatusFlags(rangeRegistry, false, false);
             if (length == setting1)
             {
@@ -86,7 +85,16 @@ namespace EcuExchangeProtocol
                 return true;
             }
             SetOptions(rangeRegistry, SplitString(chosen, new char[] { '|' }));
-            return AppendWriteSequence(ref storages, (RangeRegistry)rangeRegistry, (string)fileName, ResourceStrings.StringTable.GetString(64), setting6);
+            SetFlag(rangeRegistry, ResourceStrings.StringTable.GetString(64), ResourceStrings.StringTable.GetString(5498), ecuType == ECUType.Delphi_MR140_Repair || ecuType == ECUType.Delphi_HV240_Repair);
+            try
+            {
+                return AppendWriteSequence(ref storages, (RangeRegistry)rangeRegistry, (string)fileName, ResourceStrings.StringTable.GetString(64), setting6);
+            }
+            finally
+            {
+                // the read takes the protected block of the program as a fresh connection has it
+                SetFlag(rangeRegistry, ResourceStrings.StringTable.GetString(64), ResourceStrings.StringTable.GetString(5498), true);
+            }
         }
 
         // Fills the registry from the protocol's "layout" script: sheets of columns of ranges (hex file position, address and length)

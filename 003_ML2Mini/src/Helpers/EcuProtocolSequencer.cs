@@ -29,7 +29,7 @@ namespace EcuProtocols
             long fileLength = new FileInfo((string)targetFileName).Length;
             if (fileLength != imageSize)
             {
-                MessageBox.Show(string.Format(Strings.GetString(10918), imageSize, registry.GetRangeLength(Strings.GetString(64)), dataSize));
+                MessageBox.Show(string.Format("The M86 unprotected file must have {0} bytes, this one has {1}.", imageSize, fileLength), "Notice");
                 return false;
             }
             registry.SetRangeLocked(Strings.GetString(64), Strings.GetString(5498), true);

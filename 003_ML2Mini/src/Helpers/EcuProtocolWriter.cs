@@ -42,7 +42,7 @@ namespace EcuProtocol3
             }
             else
             {
-                MessageBox.Show(string.Format(Strings.GetString(10918), imageSize, registry.GetRangeLength(Strings.GetString(64)), dataSize));
+                MessageBox.Show(string.Format("The M74 CAN file must have {0} bytes (whole image) or {1} bytes (data), this one has {2}.", imageSize, dataSize, fileLength), "Notice");
                 return false;
             }
             return AddWriteExchange(ref sequences, registry, (string)targetFileName, Strings.GetString(64), 32768u, 4096u);

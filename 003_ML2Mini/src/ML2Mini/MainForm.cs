@@ -39,6 +39,7 @@ namespace ML2Mini
                 ServiceAPILib.CoLogHelper log = new ServiceAPILib.CoLogHelperClass();
                 log.AddMessage(ServiceAPILib.LogStringType.StringFatalError, ResourceStrings.StringTable.GetString(15232) + ex.Message);
                 log.WriteToFile(openFileDialog.FileName, calData);
+                return;
             }
 
             currentIndex = 0;

@@ -28,7 +28,8 @@ namespace ML2Mini
             logBox.Text = File.Exists(ServiceAPILib.CoLogHelperClass.LogFile) ? File.ReadAllText(ServiceAPILib.CoLogHelperClass.LogFile) : "";
             closeButton.Dock = DockStyle.Bottom;
             closeButton.Text = "Close";
-            closeButton.DialogResult = DialogResult.OK;
+            // shown modal from "Open cfg" and modeless on its right click: Close closes it either way
+            closeButton.Click += delegate { Close(); };
             Controls.Add(logBox);
             Controls.Add(stateLabel);
             Controls.Add(closeButton);
