@@ -128,8 +128,9 @@ namespace ML2Mini.Tests
                 byte[] request = Enumerable.Range(0, (writes[0].Length - 11) / 2).Select(i => Convert.ToByte(writes[0].Substring(3 + 2 * i, 2), 16)).ToArray();
                 ushort crc = X25(new byte[] { 0x34 }.Concat(request.Take(request.Length - 2)).ToArray());
                 Assert.Equal(new[] { (byte)crc, (byte)(crc >> 8) }, request.Skip(request.Length - 2));
+                Write(helper, TempFile(32751), false);
             }, new[] { DialogResult.Yes, DialogResult.Yes, DialogResult.No, DialogResult.No });
-            Assert.Equal(new[] { Strings.GetString(19402), Strings.GetString(19402), Strings.GetString(19402), Strings.GetString(4234) }, Ui.Dialogs.Skip(1));
+            Assert.Equal(new[] { Strings.GetString(19402), Strings.GetString(19402), Strings.GetString(19402), Strings.GetString(4234), Strings.GetString(19864) }, Ui.Dialogs.Skip(1));
         }
 
         private static ushort X25(byte[] data)
@@ -154,7 +155,9 @@ namespace ML2Mini.Tests
                 Assert.Equal(0x7E0, request.TargetAddress);
                 var patched = Write(helper, TempFile(851968)).Single();
                 Assert.Equal(new[] { "*31 0001", "*31 0002", "*31 0100", "*31 0000" }, Exchanges(patched).Where(x => x.StartsWith("*31")).Select(x => x.Substring(0, 8)));
-            }, new[] { DialogResult.OK, DialogResult.No });
+                var unsure = Write(helper, TempFile(851968)).Single();
+                Assert.Equal(new[] { "*31 0100" }, Exchanges(unsure).Where(x => x.StartsWith("*31")).Select(x => x.Substring(0, 8)));
+            }, new[] { DialogResult.OK, DialogResult.Yes, DialogResult.No });
             Assert.Equal("Turn off patch mode to write the 1 MB binaries", Ui.Dialogs[1]);
             Assert.StartsWith("Patch file for M7.98", Ui.Dialogs[2]);
         }

@@ -56,6 +56,9 @@ namespace ML2Mini.Tests
             Properties.Settings.Default.Reload();
             Assert.Equal((int)ECUHelper.ECUType.Mikas12, Properties.Settings.Default.LastECUType);
             Ui.WithForm(form => Assert.Same(Entry(form, ECUHelper.ECUType.Mikas12), Ui.Get<ComboBox>(form, "ecuComboBox").SelectedItem));
+            Func<ML2Mini, ML2Mini.ComboBoxItem> newBoot = form => Ui.Get<ComboBox>(form, "ecuComboBox").Items.Cast<ML2Mini.ComboBoxItem>().Single(i => i.Text == Strings.GetString(13410));
+            Ui.WithForm(form => Ui.Get<ComboBox>(form, "ecuComboBox").SelectedItem = newBoot(form));
+            Ui.WithForm(form => Assert.Same(newBoot(form), Ui.Get<ComboBox>(form, "ecuComboBox").SelectedItem));
         }
 
         [Fact]

@@ -167,7 +167,7 @@ namespace EcuExchangeProtocol
                 return true;
             }
             SetOptions(rangeRegistry, SplitString(chosen, new char[] { '|' }));
-            return AppendReadSequence(ref storages, (RangeRegistry)rangeRegistry, (string)selection, ResourceStrings.StringTable.GetString(64), 512u);
+            return AppendReadSequence(ref storages, (RangeRegistry)rangeRegistry, (string)selection, ResourceStrings.StringTable.GetString(64), setting7);
         }
 
         private bool AppendReadSequence(ref List<IExchangeStorage> storages, RangeRegistry registry, string source, string prefix, uint chunkSize)

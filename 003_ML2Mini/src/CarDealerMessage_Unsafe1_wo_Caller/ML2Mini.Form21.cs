@@ -177,6 +177,7 @@ namespace ML2Mini
 
                 if (!ConnectControl(connectionControl))
                 {
+                    CloseCarDevice(carApi);
                     result = false;
                     return result;
                 }
@@ -230,6 +231,7 @@ namespace ML2Mini
                 case ECUHelper.ECUType.Delphi_HV240_Repair:
                     return new EcuFlash.FlashProtocolHelper(type);
                 case ECUHelper.ECUType.Delphi_MT05_opdot2:
+                case ECUHelper.ECUType.Delphi_MT05_opdot2_New:
                     return new EcuExchangeProtocol.ExchangeSequenceHelper(type);
                 default:
                     return null;

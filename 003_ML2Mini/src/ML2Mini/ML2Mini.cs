@@ -128,6 +128,7 @@ public partial class ML2Mini : Form
 		messageParts[2] = ResourceStrings.StringTable.GetString(14784);
 		messageParts[3] = GetExchangeStorageCount(exchangeStorages);
 		messageParts[4] = AreStringsEqual("", powerStatus) ? "" : ConcatPair(ResourceStrings.StringTable.GetString(14796), powerStatus);
+		StopExchangeTimers();
 		ShowMessage(ConcatObjectArray(messageParts));
 		exchangeStorages = null;
 		isBusy = false;

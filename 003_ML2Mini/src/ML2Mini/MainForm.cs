@@ -26,6 +26,7 @@ namespace ML2Mini
 
             calDataReader = new BinaryReader(new FileStream(openFileDialog.FileName, FileMode.Open, FileAccess.Read), Encoding.UTF8);
             calData = (byte[])calDataReader.ReadBytes((int)calDataReader.BaseStream.Length);
+            calDataReader.Close();
             try
             {
                 if (!ecuHelper.GenerateWriteSequence(ref list_IExchangeStorage, calData, openFileDialog.FileName))
@@ -166,6 +167,7 @@ namespace ML2Mini
                 , br
                 , new RectangleF(b.Bounds.X + (float)offset, b.Bounds.Y, b.Bounds.Width - offset, b.Bounds.Height));
             b.DrawFocusRectangle();
+            f.Dispose();
         }
 
         private void OnEcuSelectionChanged(object a, EventArgs _)

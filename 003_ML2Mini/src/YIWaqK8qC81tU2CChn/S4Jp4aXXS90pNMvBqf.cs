@@ -124,7 +124,7 @@ namespace EcuProtocol2 {
 					}
 				}
 			}
-			bool isInternalImage = data.Length >= 32751 && data.Length <= 32768;
+			bool isInternalImage = data.Length >= 32752 && data.Length <= 32768;
 			if (!internalAreaUsed && !isInternalImage) {
 				ShowMessage(StringTable.GetString(19864), StringTable.GetString(4218));
 				return false;

@@ -129,7 +129,7 @@ namespace ML2Mini
 			AddComboItem(GetComboItems(this.ecuComboBox), new ComboBoxItem(ResourceStrings.StringTable.GetString(13110), ECUHelper.ECUType.Delphi_MR140_Repair, 7, false, ResourceStrings.StringTable.GetString(13158), group));
 			AddComboItem(GetComboItems(this.ecuComboBox), new ComboBoxItem(ResourceStrings.StringTable.GetString(13220), ECUHelper.ECUType.Delphi_HV240_Repair, 7, false, ResourceStrings.StringTable.GetString(13268), group));
 			AddComboItem(GetComboItems(this.ecuComboBox), new ComboBoxItem(ResourceStrings.StringTable.GetString(13330), ECUHelper.ECUType.Delphi_MT05_opdot2, 8, false, ResourceStrings.StringTable.GetString(13350), group));
-			AddComboItem(GetComboItems(this.ecuComboBox), new ComboBoxItem(ResourceStrings.StringTable.GetString(13410), ECUHelper.ECUType.Delphi_MT05_opdot2, 8, false, ResourceStrings.StringTable.GetString(13464), group));
+			AddComboItem(GetComboItems(this.ecuComboBox), new ComboBoxItem(ResourceStrings.StringTable.GetString(13410), ECUHelper.ECUType.Delphi_MT05_opdot2_New, 8, false, ResourceStrings.StringTable.GetString(13464), group));
 		}
 	}
 }

@@ -105,7 +105,7 @@ namespace EcuWriteProtocol
 
             if (bootDataFound)
             {
-                if (System.Windows.Forms.DialogResult.Yes != System.Windows.Forms.MessageBox.Show("Patch file for M7.98 should be used only with files written for the 540dA. Otherwise the DME control unit will refuse to start up. Are you sure that you're working with a good file (Y/N) ?", "Notice", System.Windows.Forms.MessageBoxButtons.YesNo))
+                if (System.Windows.Forms.DialogResult.Yes == System.Windows.Forms.MessageBox.Show("Patch file for M7.98 should be used only with files written for the 540dA. Otherwise the DME control unit will refuse to start up. Are you sure that you're working with a good file (Y/N) ?", "Notice", System.Windows.Forms.MessageBoxButtons.YesNo))
                 {
                     patch = true;
                 }
