@@ -90,7 +90,7 @@ namespace ML2Mini.Tests
         [InlineData(typeof(EcuProtocol.EcuWriteSequencer), "EraseMemory", 0u, 851968u)]
         [InlineData(typeof(EcuProtocol.EcuWriteSequencer), "EraseMemory", 32768u, 40000u)]
         [InlineData(typeof(EcuProtocol4.EcuWriteProtocol2), "AddEraseRoutine", 0x9FFFFFFFu, 0xA0000010u)]
-        [InlineData(typeof(EcuProtocol4.EcuWriteProtocol2), "hKHEiO0RUa", 0xA0000010u, 0xA0000000u)]
+        [InlineData(typeof(EcuProtocol4.EcuWriteProtocol2), "AddDownloadCheck", 0xA0000010u, 0xA0000000u)]
         public void RangeOutsideTheEcuMemoryGivesFalseAndItsMessage(Type type, string method, uint begin, uint end)
         {
             var helper = Activator.CreateInstance(type, ECUHelper.ECUType.Undefined);
@@ -99,7 +99,7 @@ namespace ML2Mini.Tests
             Trace.Listeners.Add(trace);
             try
             {
-                object[] args = method == "hKHEiO0RUa" ? new object[] { storage, begin, end, new byte[16], 0u, false, 1.0 } : new object[] { storage, begin, end, 1.0 };
+                object[] args = method == "AddDownloadCheck" ? new object[] { storage, begin, end, new byte[16], 0u, false, 1.0 } : new object[] { storage, begin, end, 1.0 };
                 Assert.False((bool)Ui.Call(helper, method, args));
             }
             finally

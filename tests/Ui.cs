@@ -16,7 +16,7 @@ namespace ML2Mini.Tests
 
         static Ui()
         {
-            iauHWbzeSsokH1NVRc.kLqdtcHT6C5YErk4iA.kLjw4iIsCLsZtxc4lksN0j();
+            ResourceStrings.StringTable.MakeReady();
             ServiceAPILib.CoLogHelperClass.Folder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "ML2Mini.Tests");
         }
 

@@ -42,7 +42,7 @@ namespace CarAPIUtilities
 
         // Undoes OpenDevice's attachments: the protocol and security managers and the power manager
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        private void DuHerwoOgJ()
+        private void DetachManagers()
         {
             CarAPIUtilities.DetachProtocolDiagnostics(this.protocolManager);
             CarAPIUtilities.DetachSecurityDiagnostics(CarAPIUtilities.GetSecurityManager(this.protocolManager));

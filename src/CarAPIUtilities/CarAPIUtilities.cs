@@ -32,7 +32,7 @@ namespace CarAPIUtilities
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public void CloseDevice()
         {
-            this.DuHerwoOgJ();
+            this.DetachManagers();
             this.ReleaseDevices();
         }
 

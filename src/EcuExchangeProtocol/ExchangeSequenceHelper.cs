@@ -233,7 +233,7 @@ namespace EcuExchangeProtocol
                     int index = 0;
                     foreach (ScriptRegistry.EventSlot slot in script.Slots.Values)
                     {
-                        events = (string)ConcatStrings(events, FormatArgs(ResourceStrings.StringTable.GetString(4852), new object[] { (object)index, (object)slot.Offset, (object)slot.Count, (object)slot.Mask }));
+                        events = (string)ConcatStrings(events, FormatArgs(ResourceStrings.StringTable.GetString(4852), new object[] { (object)index, (object)slot.Address, (object)slot.Count, (object)slot.FilePosition }));
                         index++;
                     }
                     if (!TryWriteStorage(exchangeImporter, storage, JoinFour(events, FormatArgs(JoinThree(ResourceStrings.StringTable.GetString(414), prefix, ResourceStrings.StringTable.GetString(1182)), new object[0]), ReplaceText(script.Output, ResourceStrings.StringTable.GetString(1512), ResourceStrings.StringTable.GetString(1518)), ResourceStrings.StringTable.GetString(1526))))
@@ -274,7 +274,7 @@ namespace EcuExchangeProtocol
                 {
                     foreach (ScriptRegistry.EventSlot slot in script.Slots.Values)
                     {
-                        if (!TryWriteStorage(exchangeImporter, storage, FormatArgs(JoinThree(ResourceStrings.StringTable.GetString(414), prefix, ResourceStrings.StringTable.GetString(6860)), new object[] { ReplaceText(script.Input, ResourceStrings.StringTable.GetString(1512), ResourceStrings.StringTable.GetString(1518)), slot.Mask, slot.Count, slot.Offset })))
+                        if (!TryWriteStorage(exchangeImporter, storage, FormatArgs(JoinThree(ResourceStrings.StringTable.GetString(414), prefix, ResourceStrings.StringTable.GetString(6860)), new object[] { ReplaceText(script.Input, ResourceStrings.StringTable.GetString(1512), ResourceStrings.StringTable.GetString(1518)), slot.FilePosition, slot.Count, slot.Address })))
                         {
                             return false;
                         }

@@ -203,7 +203,7 @@ namespace EcuProtocol
 
         internal static void InitializeTransport()
         {
-            DiagnosticLogger.HostController.B9QT6uWzcbGOV();
+            ResourceStrings.StringTable.MakeReady();
         }
 
         internal static void RaiseErrorEvent(object helper, object args)

@@ -10,7 +10,7 @@ namespace EcuProtocol2 {
 		}
 
 		// The erase of an area: the erase routine, its end awaited within the timeout
-		private bool m7Emz9kxaq(IExchangeStorage storage, StorageArea area, double timeout) {
+		private bool AddAreaErase(IExchangeStorage storage, StorageArea area, double timeout) {
 			if (!ExecuteReadCommand(exchangeBuilder, storage, 0x31, new byte[] {1, (byte) area}, new byte[] {1}, true)) {
 				return false;
 			}

@@ -140,7 +140,7 @@ namespace EcuProtocol2 {
 		public bool GenerateExternalWriteSequence(ref List<IExchangeStorage> storages, byte[] data, object context) {
 			IExchangeStorage storage = new CoExchangeStorageClass();
 			storages.Add(storage);
-			if (!m7Emz9kxaq(storage, ExternalFlashArea, 15000d)) {
+			if (!AddAreaErase(storage, ExternalFlashArea, 15000d)) {
 				return false;
 			}
 			return AppendWriteRequests(storage, ExternalFlashArea, 65536u, 262143u, data, 65536u, 48u, false);
@@ -149,7 +149,7 @@ namespace EcuProtocol2 {
 		public bool CollectStorages(ref List<IExchangeStorage> storages, byte[] data, bool isInternalImage, object context) {
 			IExchangeStorage storage = new CoExchangeStorageClass();
 			storages.Add(storage);
-			if (!m7Emz9kxaq(storage, InternalFlashArea, 15000d)) {
+			if (!AddAreaErase(storage, InternalFlashArea, 15000d)) {
 				return false;
 			}
 			if (!AppendWriteRequests(storage, InternalFlashArea, 32768u, 65519u, data, (uint) (isInternalImage ? 0 : 32768), 48u, false)) {

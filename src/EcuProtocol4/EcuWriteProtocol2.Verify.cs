@@ -15,7 +15,7 @@ namespace EcuProtocol4
         // The check after a download: the erase's result when asked for, then the CRC-32 of the block
         // computed by the ECU against the file's
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private bool hKHEiO0RUa(IExchangeStorage storage, uint beginAddress, uint endAddress, byte[] data, uint dataOffset, bool checkErase, double responseTimeout)
+        private bool AddDownloadCheck(IExchangeStorage storage, uint beginAddress, uint endAddress, byte[] data, uint dataOffset, bool checkErase, double responseTimeout)
         {
             if (!IsAddressRangeValid(beginAddress, endAddress))
             {

@@ -155,7 +155,7 @@ namespace EcuProtocol4
             {
                 return true;
             }
-            return hKHEiO0RUa(storage, beginAddress, endNextAddress, data, checksumOffset, checkErase, responseTimeout);
+            return AddDownloadCheck(storage, beginAddress, endNextAddress, data, checksumOffset, checkErase, responseTimeout);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

@@ -170,7 +170,7 @@ namespace EcuProtocol5
                     int index = 0;
                     foreach (ScriptCatalog.ScriptRegistry.EventSlot slot in entry.Slots.Values)
                     {
-                        text = text + string.Format(Strings.GetString(4852), index, slot.Offset, slot.Count, slot.Mask);
+                        text = text + string.Format(Strings.GetString(4852), index, slot.Address, slot.Count, slot.FilePosition);
                         index++;
                     }
 
@@ -299,7 +299,7 @@ namespace EcuProtocol5
                 {
                     foreach (ScriptCatalog.ScriptRegistry.EventSlot slot in entry.Slots.Values)
                     {
-                        if (!importer.ImportScript(cexsSequence, string.Format(Strings.GetString(414) + sheet + Strings.GetString(1960), entry.Input.Replace(Strings.GetString(1512), Strings.GetString(1518)), slot.Mask, slot.Count, slot.Offset)))
+                        if (!importer.ImportScript(cexsSequence, string.Format(Strings.GetString(414) + sheet + Strings.GetString(1960), entry.Input.Replace(Strings.GetString(1512), Strings.GetString(1518)), slot.FilePosition, slot.Count, slot.Address)))
                             return false;
                     }
                 }

@@ -74,7 +74,7 @@ namespace ML2Mini
 
         private void ExecuteStartup()
         {
-            iauHWbzeSsokH1NVRc.kLqdtcHT6C5YErk4iA.kLjw4iIsCLsZtxc4lksN0j();
+            ResourceStrings.StringTable.MakeReady();
             isInitialized = true;
         }
 

@@ -1,17 +1,16 @@
 using System;
 using System.Windows.Forms;
-namespace dLseSsxfxfOgK2YjRN
+namespace ML2Mini
 {
     internal static class Program
     {
         [STAThread]
         private static void Main()
         {
-            iauHWbzeSsokH1NVRc.kLqdtcHT6C5YErk4iA.kLjw4iIsCLsZtxc4lksN0j();
+            ResourceStrings.StringTable.MakeReady();
             Application.EnableVisualStyles();
             Application.SetCompatibleTextRenderingDefault(false);
-            DiagnosticLogger.HostController.B9QT6uWzcbGOV();
-            Application.Run(new ML2Mini.ML2Mini());
+            Application.Run(new ML2Mini());
         }
 
         static Program()
@@ -21,7 +20,7 @@ namespace dLseSsxfxfOgK2YjRN
 
         internal static void InitializeEnvironment()
         {
-            iauHWbzeSsokH1NVRc.kLqdtcHT6C5YErk4iA.kLjw4iIsCLsZtxc4lksN0j();
+            ResourceStrings.StringTable.MakeReady();
         }
     }
 }

@@ -39,27 +39,3 @@ namespace ResourceStrings
         }
     }
 }
-
-namespace iauHWbzeSsokH1NVRc
-{
-    /// <summary>The protector's start point: makes the string table ready.</summary>
-    internal static class kLqdtcHT6C5YErk4iA
-    {
-        internal static void kLjw4iIsCLsZtxc4lksN0j()
-        {
-            ResourceStrings.StringTable.MakeReady();
-        }
-    }
-}
-
-namespace DiagnosticLogger
-{
-    /// <summary>The protector's second start point: the table must be ready before the window is made.</summary>
-    internal static class HostController
-    {
-        internal static void B9QT6uWzcbGOV()
-        {
-            ResourceStrings.StringTable.MakeReady();
-        }
-    }
-}

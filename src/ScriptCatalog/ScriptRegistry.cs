@@ -13,9 +13,9 @@ namespace ScriptCatalog
         internal struct EventSlot
         {
             /// <summary>Position of the slot's data in the file.</summary>
-            public uint Mask;
+            public uint FilePosition;
             /// <summary>ECU address of the slot.</summary>
-            public uint Offset;
+            public uint Address;
             public uint Count;
             public bool IsActive;
         }
@@ -27,9 +27,9 @@ namespace ScriptCatalog
             public string Input;
             public string Output;
             /// <summary>The column is shown in the check-list.</summary>
-            public bool IsHidden;
+            public bool IsShown;
             /// <summary>The column is chosen.</summary>
-            public bool CekeEskxKA;
+            public bool IsSelected;
             public Dictionary<string, EventSlot> Slots;
         }
 
@@ -40,30 +40,30 @@ namespace ScriptCatalog
             _scripts = new Dictionary<string, ScriptEntry>();
         }
 
-        public void RegisterScript(string name, string source, bool isHidden, bool isSelected, string description)
+        public void RegisterScript(string name, string source, bool isShown, bool isSelected, string description)
         {
-            if (_scripts.ContainsKey(name) || (isSelected && !isHidden))
+            if (_scripts.ContainsKey(name) || (isSelected && !isShown))
             {
                 throw new Exception(description);
             }
             ScriptEntry entry = new ScriptEntry();
             entry.Name = name;
             entry.Source = source;
-            entry.IsHidden = isHidden;
-            entry.CekeEskxKA = isSelected;
+            entry.IsShown = isShown;
+            entry.IsSelected = isSelected;
             entry.Slots = new Dictionary<string, EventSlot>();
             _scripts[name] = entry;
         }
 
-        public bool TryAddEvent(string entryName, string slotName, uint mask, uint offset, uint count, bool isActive)
+        public bool TryAddEvent(string entryName, string slotName, uint filePosition, uint address, uint count, bool isActive)
         {
             if (!_scripts.ContainsKey(entryName) || _scripts[entryName].Slots.ContainsKey(slotName))
             {
                 return false;
             }
             EventSlot slot = new EventSlot();
-            slot.Mask = mask;
-            slot.Offset = offset;
+            slot.FilePosition = filePosition;
+            slot.Address = address;
             slot.Count = count;
             slot.IsActive = isActive;
             _scripts[entryName].Slots[slotName] = slot;
@@ -85,7 +85,7 @@ namespace ScriptCatalog
             entries = new List<ScriptEntry>();
             foreach (ScriptEntry entry in _scripts.Values)
             {
-                if (!entry.CekeEskxKA)
+                if (!entry.IsSelected)
                 {
                     continue;
                 }
@@ -100,7 +100,7 @@ namespace ScriptCatalog
                         continue;
                     }
                     bound.Slots[slot.Key] = slot.Value;
-                    ranges.Add(slot.Value.Offset, slot.Value.Count);
+                    ranges.Add(slot.Value.Address, slot.Value.Count);
                 }
                 if (bound.Slots.Count > 0)
                 {

@@ -29,34 +29,34 @@ namespace SheetRanges
             return _sheets.ContainsKey(sheetName);
         }
 
-        public void AddColumn(string sheetName, string name, string source, bool isHidden, bool isSelected, string description)
+        public void AddColumn(string sheetName, string name, string source, bool isShown, bool isSelected, string description)
         {
             if (!_sheets.Keys.Contains(sheetName))
             {
                 throw new Exception();
             }
-            _sheets[sheetName].RegisterScript(name, source, isHidden, isSelected, description);
+            _sheets[sheetName].RegisterScript(name, source, isShown, isSelected, description);
         }
 
-        public void AddRange(string sheetName, string entryName, string slotName, uint mask, uint offset, uint count, bool isActive)
+        public void AddRange(string sheetName, string entryName, string slotName, uint filePosition, uint address, uint count, bool isActive)
         {
             if (!_sheets.Keys.Contains(sheetName))
             {
                 throw new Exception();
             }
-            if (!_sheets[sheetName].TryAddEvent(entryName, slotName, mask, offset, count, isActive))
+            if (!_sheets[sheetName].TryAddEvent(entryName, slotName, filePosition, address, count, isActive))
             {
                 throw new Exception();
             }
         }
 
-        public void AddRangeLocked(string sheetName, string entryName, string slotName, uint mask, uint offset, uint count)
+        public void AddRangeLocked(string sheetName, string entryName, string slotName, uint filePosition, uint address, uint count)
         {
             if (!_sheets.Keys.Contains(sheetName))
             {
                 throw new Exception();
             }
-            if (!_sheets[sheetName].TryAddEvent(entryName, slotName, mask, offset, count, true))
+            if (!_sheets[sheetName].TryAddEvent(entryName, slotName, filePosition, address, count, true))
             {
                 throw new Exception();
             }
@@ -79,13 +79,13 @@ namespace SheetRanges
                     {
                         continue;
                     }
-                    if (slot.Offset < first)
+                    if (slot.Address < first)
                     {
-                        first = slot.Offset;
+                        first = slot.Address;
                     }
-                    if (slot.Offset + slot.Count - 1u > last)
+                    if (slot.Address + slot.Count - 1u > last)
                     {
-                        last = slot.Offset + slot.Count - 1u;
+                        last = slot.Address + slot.Count - 1u;
                     }
                 }
             }
@@ -131,13 +131,13 @@ namespace SheetRanges
             {
                 foreach (ScriptRegistry.ScriptEntry entry in registry.GetScripts().Values.ToArray())
                 {
-                    if (!entry.IsHidden)
+                    if (!entry.IsShown)
                     {
                         continue;
                     }
                     names.Add(entry.Name);
                     names.Add(string.IsNullOrEmpty(entry.Source) ? "" : entry.Source);
-                    if (entry.CekeEskxKA)
+                    if (entry.IsSelected)
                     {
                         indices.Add(index);
                     }
@@ -149,9 +149,9 @@ namespace SheetRanges
             return names.ToArray();
         }
 
-        public void SetAllColumnFlags(bool isHidden, bool isSelected)
+        public void SetAllColumnFlags(bool isShown, bool isSelected)
         {
-            if (isSelected && !isHidden)
+            if (isSelected && !isShown)
             {
                 throw new Exception();
             }
@@ -162,16 +162,16 @@ namespace SheetRanges
                 {
                     string key = scripts.Keys.ToArray()[i];
                     ScriptRegistry.ScriptEntry entry = scripts[key];
-                    entry.IsHidden = isHidden;
-                    entry.CekeEskxKA = isSelected;
+                    entry.IsShown = isShown;
+                    entry.IsSelected = isSelected;
                     scripts[key] = entry;
                 }
             }
         }
 
-        public void SetColumnFlags(string entryName, bool isHidden, bool isSelected)
+        public void SetColumnFlags(string entryName, bool isShown, bool isSelected)
         {
-            if (isSelected && !isHidden)
+            if (isSelected && !isShown)
             {
                 throw new Exception();
             }
@@ -183,8 +183,8 @@ namespace SheetRanges
                     continue;
                 }
                 ScriptRegistry.ScriptEntry entry = registry.GetScripts()[entryName];
-                entry.IsHidden = isHidden;
-                entry.CekeEskxKA = isSelected;
+                entry.IsShown = isShown;
+                entry.IsSelected = isSelected;
                 registry.GetScripts()[entryName] = entry;
                 updated = true;
             }
@@ -209,7 +209,7 @@ namespace SheetRanges
                     continue;
                 }
                 ScriptRegistry.EventSlot slot = entry.Slots[slotName];
-                slot.Mask = value;
+                slot.FilePosition = value;
                 entry.Slots[slotName] = slot;
                 updated = true;
             }
@@ -254,11 +254,11 @@ namespace SheetRanges
                     string key = scripts.Keys.ToArray()[i];
                     ScriptRegistry.ScriptEntry entry = scripts[key];
                     bool keep = keptNames.Contains(key);
-                    if (keep && !entry.IsHidden)
+                    if (keep && !entry.IsShown)
                     {
                         throw new Exception();
                     }
-                    entry.CekeEskxKA = keep;
+                    entry.IsSelected = keep;
                     scripts[key] = entry;
                 }
             }
