@@ -40,22 +40,22 @@ namespace ML2Mini.Tests
             {
                 var combo = Ui.Get<ComboBox>(form, "ecuComboBox");
                 combo.SelectedItem = combo.Items.Cast<ML2Mini.ComboBoxItem>().First(i => (ECUHelper.ECUType)i.Value == ECUHelper.ECUType.M7_9_7);
-                Ui.Call(form, "OnEcuSelected", form, System.EventArgs.Empty);
+                Ui.Call(form, "OnConnectClick", form, System.EventArgs.Empty);
                 Assert.Null(Ui.Get<object>(form, "connectionControl"));
 
                 ConnectBehindDongle(form, ECUHelper.ECUType.M7_9_7);
-                Assert.Equal(Strings.GetString(14552), Ui.Get<Button>(form, "actionButton").Text);
+                Assert.Equal(Strings.GetString(14552), Ui.Get<Button>(form, "connectButton").Text);
                 Assert.False(combo.Enabled);
-                Assert.True(Ui.Get<Button>(form, "convertButton").Enabled);
-                Assert.False(Ui.Get<Button>(form, "saveButton").Enabled);
+                Assert.True(Ui.Get<Button>(form, "flashButton").Enabled);
+                Assert.False(Ui.Get<Button>(form, "readButton").Enabled);
                 var api = Ui.Get<CarAPIUtilities.CarAPIUtilities>(form, "carApi");
                 var entries = Ui.Get<System.Collections.IDictionary>(form, "deviceEntries");
                 Assert.Equal(2, entries.Count);
                 Assert.True(Ui.WaitFor(() => entries.Values.Cast<object>().All(entry => Ui.Get<object>(entry, "payload") != null)));
 
-                Ui.Call(form, "OnEcuSelected", form, System.EventArgs.Empty);
+                Ui.Call(form, "OnConnectClick", form, System.EventArgs.Empty);
                 Assert.True(Ui.WaitFor(() => Ui.Get<Label>(form, "statusLabel").Text == Strings.GetString(14680)));
-                Assert.Equal(Strings.GetString(14702), Ui.Get<Button>(form, "actionButton").Text);
+                Assert.Equal(Strings.GetString(14702), Ui.Get<Button>(form, "connectButton").Text);
                 Assert.True(combo.Enabled);
                 Assert.False(api.DeviceOpened());
                 Assert.Empty(entries);
@@ -115,7 +115,7 @@ namespace ML2Mini.Tests
                 ConnectBehindDongle(form, ECUHelper.ECUType.EMS3132);
                 Ui.Get<OpenFileDialog>(form, "openFileDialog").FileName = file;
                 Ui.Call(form, "OnWriteClick", form, System.EventArgs.Empty);
-                Ui.Call(form, "Disconnect2");
+                Ui.Call(form, "Disconnect");
                 ConnectBehindDongle(form, ECUHelper.ECUType.M7_9_7);
                 Ui.Call(form, "OnWriteClick", form, System.EventArgs.Empty);
                 Assert.Null(Ui.Get<object>(form, "exchangeStorages"));

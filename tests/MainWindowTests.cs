@@ -50,8 +50,8 @@ namespace ML2Mini.Tests
             Ui.WithForm(form =>
             {
                 Ui.Get<ComboBox>(form, "ecuComboBox").SelectedItem = Entry(form, ECUHelper.ECUType.Mikas12);
-                Assert.False(Ui.Get<Button>(form, "actionButton").Enabled);
-                Assert.False(Ui.Get<Button>(form, "saveButton").Enabled);
+                Assert.False(Ui.Get<Button>(form, "connectButton").Enabled);
+                Assert.False(Ui.Get<Button>(form, "readButton").Enabled);
             });
             Properties.Settings.Default.Reload();
             Assert.Equal((int)ECUHelper.ECUType.Mikas12, Properties.Settings.Default.LastECUType);
@@ -97,9 +97,9 @@ namespace ML2Mini.Tests
                 Entry(form, type).Available = true;
                 Ui.Get<ComboBox>(form, "ecuComboBox").SelectedIndex = 0;
                 Ui.Get<ComboBox>(form, "ecuComboBox").SelectedItem = Entry(form, type);
-                Assert.True(Ui.Get<Button>(form, "actionButton").Enabled);
-                Assert.Equal(read, Ui.Get<Button>(form, "saveButton").Enabled);
-                Assert.Equal(write, Ui.Get<Button>(form, "convertButton").Enabled);
+                Assert.True(Ui.Get<Button>(form, "connectButton").Enabled);
+                Assert.Equal(read, Ui.Get<Button>(form, "readButton").Enabled);
+                Assert.Equal(write, Ui.Get<Button>(form, "flashButton").Enabled);
             });
         }
 
@@ -110,10 +110,10 @@ namespace ML2Mini.Tests
             {
                 Ui.Get<ComboBox>(form, "ecuComboBox").SelectedItem = Entry(form, ECUHelper.ECUType.EMS3132);
                 Ui.Call(form, "HandleComboKeyPress", form, new KeyPressEventArgs('\r'));
-                Assert.False(Ui.Get<Button>(form, "saveButton").Enabled);
+                Assert.False(Ui.Get<Button>(form, "readButton").Enabled);
                 Entry(form, ECUHelper.ECUType.EMS3132).Available = true;
                 Ui.Call(form, "HandleComboKeyPress", form, new KeyPressEventArgs('\r'));
-                Assert.True(Ui.Get<Button>(form, "saveButton").Enabled);
+                Assert.True(Ui.Get<Button>(form, "readButton").Enabled);
                 Ui.Call(form, "HandleComboKeyPress", form, new KeyPressEventArgs((char)27));
                 Assert.Null(Ui.Get<object>(form, "connectionControl"));
             });
@@ -140,11 +140,11 @@ namespace ML2Mini.Tests
         {
             Ui.WithForm(form =>
             {
-                var link = Ui.Get<LinkLabel>(form, "helpLinkLabel");
-                Ui.Call(form, "OnHelpLinkClicked", link, null);
+                var link = Ui.Get<LinkLabel>(form, "deviceInfoLink");
+                Ui.Call(form, "OnDeviceInfoLinkClicked", link, null);
                 Assert.Equal(new System.Drawing.Size(700, 800), form.Size);
                 Assert.Equal(Strings.GetString(15318), link.Text);
-                Ui.Call(form, "OnHelpLinkClicked", link, null);
+                Ui.Call(form, "OnDeviceInfoLinkClicked", link, null);
                 Assert.Equal(new System.Drawing.Size(300, 165), form.Size);
                 Assert.Equal(Strings.GetString(15356), link.Text);
 

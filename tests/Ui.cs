@@ -97,7 +97,7 @@ namespace ML2Mini.Tests
                 {
                     form.Show();
                     try { action(form); }
-                    finally { if (Get<object>(form, "connectionControl") != null) Call(form, "Disconnect2"); }
+                    finally { if (Get<object>(form, "connectionControl") != null) Call(form, "Disconnect"); }
                 }
             }, answers, check);
         }

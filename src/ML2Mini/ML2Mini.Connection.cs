@@ -74,7 +74,7 @@ namespace ML2Mini
             CloseLicenseService(licenseService);
         }
 
-        private void OnEcuSelected(object sender, EventArgs e)
+        private void OnConnectClick(object sender, EventArgs e)
         {
             try
             {
@@ -92,7 +92,7 @@ namespace ML2Mini
                 }
                 else
                 {
-                    Disconnect2();
+                    Disconnect();
                 }
             }
             catch (Exception)
@@ -238,7 +238,7 @@ namespace ML2Mini
             }
         }
 
-        private bool Disconnect2()
+        private bool Disconnect()
         {
             DisconnectControl(GetConnectionControl(GetPrioritySender(carApi.protocolManager)));
 
@@ -268,7 +268,7 @@ namespace ML2Mini
             SetElementValue("");
         }
 
-        private void ExportDeviceData()
+        private void ShowEcuParameters()
         {
             string data = ResourceStrings.StringTable.GetString(14354);
             DeviceEntry item = default(DeviceEntry);
@@ -328,7 +328,7 @@ namespace ML2Mini
             item.payload = value;
             deviceEntries[key] = item;
 
-            inv = new MethodInvoker(RebuildLayout);
+            inv = new MethodInvoker(RefreshEcuParameters);
             BeginUiInvoke(this, inv);
         }
 

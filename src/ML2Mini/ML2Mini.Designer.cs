@@ -21,30 +21,30 @@ namespace ML2Mini
         private void InitializeComponent()
         {
             this.components = new System.ComponentModel.Container();
-            this.actionButton = new System.Windows.Forms.Button();
+            this.connectButton = new System.Windows.Forms.Button();
             this.statusLabel = new System.Windows.Forms.Label();
             this.progressBar = new System.Windows.Forms.ProgressBar();
-            this.convertButton = new System.Windows.Forms.Button();
+            this.flashButton = new System.Windows.Forms.Button();
             this.openFileDialog = new System.Windows.Forms.OpenFileDialog();
             this.ecuComboBox = new System.Windows.Forms.ComboBox();
-            this.modelLabel = new System.Windows.Forms.Label();
+            this.portInfoLabel = new System.Windows.Forms.Label();
             this.infoLabel = new System.Windows.Forms.Label();
             this.optionCheckBox = new System.Windows.Forms.CheckBox();
-            this.helpLink = new System.Windows.Forms.LinkLabel();
+            this.serviceLink = new System.Windows.Forms.LinkLabel();
             this.browser = new System.Windows.Forms.WebBrowser();
-            this.helpLinkLabel = new System.Windows.Forms.LinkLabel();
-            this.saveButton = new System.Windows.Forms.Button();
+            this.deviceInfoLink = new System.Windows.Forms.LinkLabel();
+            this.readButton = new System.Windows.Forms.Button();
             this.saveFileDialog = new System.Windows.Forms.SaveFileDialog();
             this.elapsedLabel = new System.Windows.Forms.Label();
             this.refreshTimer = new System.Windows.Forms.Timer(this.components);
             this.SuspendLayout();
-            this.actionButton.Location = new System.Drawing.Point(12, 46);
-            this.actionButton.Name = "btRead";
-            this.actionButton.Size = new System.Drawing.Size(78, 23);
-            this.actionButton.TabIndex = 1;
-            this.actionButton.Text = "Read file";
-            this.actionButton.UseVisualStyleBackColor = true;
-            this.actionButton.Click += new System.EventHandler(this.OnEcuSelected);
+            this.connectButton.Location = new System.Drawing.Point(12, 46);
+            this.connectButton.Name = "btRead";
+            this.connectButton.Size = new System.Drawing.Size(78, 23);
+            this.connectButton.TabIndex = 1;
+            this.connectButton.Text = "Read file";
+            this.connectButton.UseVisualStyleBackColor = true;
+            this.connectButton.Click += new System.EventHandler(this.OnConnectClick);
             this.statusLabel.AutoSize = true;
             this.statusLabel.Location = new System.Drawing.Point(202, 51);
             this.statusLabel.Name = "lbPercent";
@@ -55,13 +55,13 @@ namespace ML2Mini
             this.progressBar.Name = "prProgress1";
             this.progressBar.Size = new System.Drawing.Size(100, 23);
             this.progressBar.TabIndex = 3;
-            this.convertButton.Location = new System.Drawing.Point(148, 80);
-            this.convertButton.Name = "btFlash";
-            this.convertButton.Size = new System.Drawing.Size(80, 23);
-            this.convertButton.TabIndex = 2;
-            this.convertButton.Text = "Flash all file";
-            this.convertButton.UseVisualStyleBackColor = true;
-            this.convertButton.Click += new System.EventHandler(this.OnWriteClick);
+            this.flashButton.Location = new System.Drawing.Point(148, 80);
+            this.flashButton.Name = "btFlash";
+            this.flashButton.Size = new System.Drawing.Size(80, 23);
+            this.flashButton.TabIndex = 2;
+            this.flashButton.Text = "Flash all file";
+            this.flashButton.UseVisualStyleBackColor = true;
+            this.flashButton.Click += new System.EventHandler(this.OnWriteClick);
             this.openFileDialog.DefaultExt = "txt";
             this.openFileDialog.FileName = "*.s19";
             this.ecuComboBox.BackColor = System.Drawing.SystemColors.Window;
@@ -82,14 +82,14 @@ namespace ML2Mini
             this.ecuComboBox.DrawItem += new System.Windows.Forms.DrawItemEventHandler(this.OnComboDrawItem);
             this.ecuComboBox.SelectedIndexChanged += new System.EventHandler(this.OnEcuSelectionChanged);
             this.ecuComboBox.KeyPress += new System.Windows.Forms.KeyPressEventHandler(this.HandleComboKeyPress);
-            this.ecuComboBox.DropDownClosed += new System.EventHandler(this.OnRunDeferred);
+            this.ecuComboBox.DropDownClosed += new System.EventHandler(this.OnDropDownClosed);
 
-            this.modelLabel.AutoSize = true;
-            this.modelLabel.Location = new System.Drawing.Point(36, 20);
-            this.modelLabel.Name = "lbPortInfo";
-            this.modelLabel.Size = new System.Drawing.Size(54, 13);
-            this.modelLabel.TabIndex = 5;
-            this.modelLabel.Text = "Port info";
+            this.portInfoLabel.AutoSize = true;
+            this.portInfoLabel.Location = new System.Drawing.Point(36, 20);
+            this.portInfoLabel.Name = "lbPortInfo";
+            this.portInfoLabel.Size = new System.Drawing.Size(54, 13);
+            this.portInfoLabel.TabIndex = 5;
+            this.portInfoLabel.Text = "Port info";
             this.infoLabel.AutoSize = true;
             this.infoLabel.Location = new System.Drawing.Point(203, 64);
             this.infoLabel.Name = "lbError";
@@ -103,14 +103,14 @@ namespace ML2Mini
             this.optionCheckBox.Text = "Save Config";
             this.optionCheckBox.UseVisualStyleBackColor = true;
             this.optionCheckBox.CheckedChanged += new System.EventHandler(this.OnOptionCheckedChanged);
-            this.helpLink.AutoSize = true;
-            this.helpLink.Location = new System.Drawing.Point(166, 113);
-            this.helpLink.Name = "lnkLogs";
-            this.helpLink.Size = new System.Drawing.Size(44, 13);
-            this.helpLink.TabIndex = 8;
-            this.helpLink.TabStop = true;
-            this.helpLink.Text = "Open cfg ";
-            this.helpLink.LinkClicked += new System.Windows.Forms.LinkLabelLinkClickedEventHandler(this.OnServiceLinkClicked);
+            this.serviceLink.AutoSize = true;
+            this.serviceLink.Location = new System.Drawing.Point(166, 113);
+            this.serviceLink.Name = "lnkLogs";
+            this.serviceLink.Size = new System.Drawing.Size(44, 13);
+            this.serviceLink.TabIndex = 8;
+            this.serviceLink.TabStop = true;
+            this.serviceLink.Text = "Open cfg ";
+            this.serviceLink.LinkClicked += new System.Windows.Forms.LinkLabelLinkClickedEventHandler(this.OnServiceLinkClicked);
             this.browser.Anchor = System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Left | System.Windows.Forms.AnchorStyles.Right;
             this.browser.Location = new System.Drawing.Point(12, 136);
             this.browser.MinimumSize = new System.Drawing.Size(20, 20);
@@ -118,21 +118,21 @@ namespace ML2Mini
             this.browser.Size = new System.Drawing.Size(689, 623);
             this.browser.TabIndex = 9;
             this.browser.WebBrowserShortcutsEnabled = false;
-            this.helpLinkLabel.AutoSize = true;
-            this.helpLinkLabel.Location = new System.Drawing.Point(216, 113);
-            this.helpLinkLabel.Name = "linkDevice";
-            this.helpLinkLabel.Size = new System.Drawing.Size(73, 13);
-            this.helpLinkLabel.TabIndex = 10;
-            this.helpLinkLabel.TabStop = true;
-            this.helpLinkLabel.Text = "Device Info";
-            this.helpLinkLabel.LinkClicked += new System.Windows.Forms.LinkLabelLinkClickedEventHandler(this.OnHelpLinkClicked);
-            this.saveButton.Location = new System.Drawing.Point(67, 80);
-            this.saveButton.Name = "btScanOnly";
-            this.saveButton.Size = new System.Drawing.Size(75, 23);
-            this.saveButton.TabIndex = 11;
-            this.saveButton.Text = "Scan only";
-            this.saveButton.UseVisualStyleBackColor = true;
-            this.saveButton.Click += new System.EventHandler(this.OnReadClick);
+            this.deviceInfoLink.AutoSize = true;
+            this.deviceInfoLink.Location = new System.Drawing.Point(216, 113);
+            this.deviceInfoLink.Name = "linkDevice";
+            this.deviceInfoLink.Size = new System.Drawing.Size(73, 13);
+            this.deviceInfoLink.TabIndex = 10;
+            this.deviceInfoLink.TabStop = true;
+            this.deviceInfoLink.Text = "Device Info";
+            this.deviceInfoLink.LinkClicked += new System.Windows.Forms.LinkLabelLinkClickedEventHandler(this.OnDeviceInfoLinkClicked);
+            this.readButton.Location = new System.Drawing.Point(67, 80);
+            this.readButton.Name = "btScanOnly";
+            this.readButton.Size = new System.Drawing.Size(75, 23);
+            this.readButton.TabIndex = 11;
+            this.readButton.Text = "Scan only";
+            this.readButton.UseVisualStyleBackColor = true;
+            this.readButton.Click += new System.EventHandler(this.OnReadClick);
             this.saveFileDialog.DefaultExt = "txt";
             this.saveFileDialog.FileName = "ML2_D.bin";
             this.elapsedLabel.AutoSize = true;
@@ -146,18 +146,18 @@ namespace ML2Mini
             AutoScaleMode = AutoScaleMode.Font;
             ClientSize = new System.Drawing.Size(713, 771);
             Controls.Add(this.elapsedLabel);
-            Controls.Add(this.saveButton);
-            Controls.Add(this.helpLinkLabel);
+            Controls.Add(this.readButton);
+            Controls.Add(this.deviceInfoLink);
             Controls.Add(this.browser);
-            Controls.Add(this.helpLink);
+            Controls.Add(this.serviceLink);
             Controls.Add(this.optionCheckBox);
             Controls.Add(this.infoLabel);
-            Controls.Add(this.modelLabel);
+            Controls.Add(this.portInfoLabel);
             Controls.Add(this.ecuComboBox);
-            Controls.Add(this.convertButton);
+            Controls.Add(this.flashButton);
             Controls.Add(this.progressBar);
             Controls.Add(this.statusLabel);
-            Controls.Add(this.actionButton);
+            Controls.Add(this.connectButton);
             FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedDialog;
             MaximizeBox = false;
             MinimizeBox = false;
@@ -167,9 +167,9 @@ namespace ML2Mini
             PerformLayout();
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private void RebuildLayout()
+        private void RefreshEcuParameters()
         {
-            ExportDeviceData();
+            ShowEcuParameters();
         }
     }
 }

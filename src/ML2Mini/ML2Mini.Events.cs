@@ -20,16 +20,16 @@ namespace ML2Mini
             }
 
             if (DialogResult.OK != openFileDialog.ShowDialog()) { return; }
-            List<IExchangeStorage> list_IExchangeStorage = new List<IExchangeStorage>();
+            List<IExchangeStorage> storages = new List<IExchangeStorage>();
             byte[] calData = null;
             BinaryReader calDataReader;
 
             calDataReader = new BinaryReader(new FileStream(openFileDialog.FileName, FileMode.Open, FileAccess.Read), Encoding.UTF8);
-            calData = (byte[])calDataReader.ReadBytes((int)calDataReader.BaseStream.Length);
+            calData = calDataReader.ReadBytes((int)calDataReader.BaseStream.Length);
             calDataReader.Close();
             try
             {
-                if (!ecuHelper.GenerateWriteSequence(ref list_IExchangeStorage, calData, openFileDialog.FileName))
+                if (!ecuHelper.GenerateWriteSequence(ref storages, calData, openFileDialog.FileName))
                 {
                     MessageBox.Show(ResourceStrings.StringTable.GetString(15184));
                     return;
@@ -45,10 +45,10 @@ namespace ML2Mini
 
             currentIndex = 0;
             isBusy = false;
-            exchangeStorages = list_IExchangeStorage;
+            exchangeStorages = storages;
         }
 
-        private void OnReadClick(object a, EventArgs b) {
+        private void OnReadClick(object sender, EventArgs e) {
             if (ecuHelper == null)
             {
                 MessageBox.Show(ResourceStrings.StringTable.GetString(15064), ResourceStrings.StringTable.GetString(4218));
@@ -62,9 +62,9 @@ namespace ML2Mini
                 return;
             }
 
-            List<IExchangeStorage> list_IExchangeStorage = new List<IExchangeStorage>();
+            List<IExchangeStorage> storages = new List<IExchangeStorage>();
 
-            if (!ecuHelper.GenerateReadSequence(ref list_IExchangeStorage, saveFileDialog.FileName))
+            if (!ecuHelper.GenerateReadSequence(ref storages, saveFileDialog.FileName))
             {
                 MessageBox.Show(ResourceStrings.StringTable.GetString(15184));
                 return;
@@ -72,10 +72,10 @@ namespace ML2Mini
 
             currentIndex = 0;
             isBusy = false;
-            exchangeStorages = list_IExchangeStorage;
+            exchangeStorages = storages;
         }
 
-        private void ExportToXml(ref List<IExchangeStorage> my_IExchangeStorage_list, string calFilename)
+        private void ExportToXml(ref List<IExchangeStorage> storages, string calFilename)
         {
             MSXML2.IXMLDOMDocument tmpDataXmlDocument = new MSXML2.DOMDocumentClass();
 
@@ -84,7 +84,7 @@ namespace ML2Mini
 
             MSXML2.IXMLDOMNode measReqNode = (MSXML2.IXMLDOMNode)tmpDataXmlDocument.documentElement;
 
-            foreach (IExchangeStorage item in my_IExchangeStorage_list)
+            foreach (IExchangeStorage item in storages)
             {
                 CarExchangeStorageLib.IXMLDOMNode nodeData = (CarExchangeStorageLib.IXMLDOMNode)item.xmlData;
 
@@ -103,14 +103,14 @@ namespace ML2Mini
             bool relative;
             if (e.Button == MouseButtons.Right)
             {
-                Service my_hidden;
-                my_hidden = new Service(true, connectionControl);
-                my_hidden.Show();
+                Service hiddenService;
+                hiddenService = new Service(true, connectionControl);
+                hiddenService.Show();
                 return;
             }
             relative = IsDeviceOpened(carApi);
-            Service s2 = new Service(relative, connectionControl);
-            s2.ShowDialog();
+            Service service = new Service(relative, connectionControl);
+            service.ShowDialog();
             if (!relative)
             {
                 FillEcuTypeComboBox();
@@ -119,40 +119,40 @@ namespace ML2Mini
         }
         #endregion
 
-        private void OnComboDrawItem(object a, DrawItemEventArgs b)
+        private void OnComboDrawItem(object sender, DrawItemEventArgs e)
         {
             ComboBoxItem item;
             ComboBoxItem parent;
             Font baseFont;
-            Font f;
-            Brush br;
+            Font font;
+            Brush brush;
             float offset = 0;
 
-            if (b.Index < 0)
+            if (e.Index < 0)
             {
                 return;
             }
 
-            item = (ComboBoxItem)((ComboBox)a).Items[b.Index];
-            baseFont = ((ComboBox)a).Font;
+            item = (ComboBoxItem)((ComboBox)sender).Items[e.Index];
+            baseFont = ((ComboBox)sender).Font;
 
             if (item.Enabled)
             {
-                br = Brushes.Black;
-                f = new Font(baseFont, FontStyle.Regular);
+                brush = Brushes.Black;
+                font = new Font(baseFont, FontStyle.Regular);
             }
             else if (IsGroupItem(item))
             {
-                br = Brushes.Black;
-                f = new Font(baseFont, FontStyle.Bold);
+                brush = Brushes.Black;
+                font = new Font(baseFont, FontStyle.Bold);
             }
             else
             {
-                br = Brushes.Gray;
-                f = new Font(baseFont, FontStyle.Regular);
+                brush = Brushes.Gray;
+                font = new Font(baseFont, FontStyle.Regular);
             }
 
-            b.DrawBackground();
+            e.DrawBackground();
 
             parent = item.Parent;
             while (parent != null)
@@ -162,44 +162,44 @@ namespace ML2Mini
             }
 
             // Draw the text
-            b.Graphics.DrawString(item.ToString()
-                , f
-                , br
-                , new RectangleF(b.Bounds.X + (float)offset, b.Bounds.Y, b.Bounds.Width - offset, b.Bounds.Height));
-            b.DrawFocusRectangle();
-            f.Dispose();
+            e.Graphics.DrawString(item.ToString()
+                , font
+                , brush
+                , new RectangleF(e.Bounds.X + offset, e.Bounds.Y, e.Bounds.Width - offset, e.Bounds.Height));
+            e.DrawFocusRectangle();
+            font.Dispose();
         }
 
-        private void OnEcuSelectionChanged(object a, EventArgs _)
+        private void OnEcuSelectionChanged(object sender, EventArgs e)
         {
-            ComboBoxItem item = (ComboBoxItem)((ComboBox)a).SelectedItem;
+            ComboBoxItem item = (ComboBoxItem)((ComboBox)sender).SelectedItem;
 
             if (item == null || !item.Enabled)
             {
-                actionButton.Enabled = false;
-                convertButton.Enabled = false;
-                saveButton.Enabled = false;
+                connectButton.Enabled = false;
+                flashButton.Enabled = false;
+                readButton.Enabled = false;
             }
             else
             {
-                actionButton.Enabled = true;
+                connectButton.Enabled = true;
                 ECUHelper helper = CreateEcuHelper((ECUHelper.ECUType)GetItemValue(item));
                 if (helper != null)
                 {
-                    convertButton.Enabled = false;
-                    saveButton.Enabled = false;
+                    flashButton.Enabled = false;
+                    readButton.Enabled = false;
 
-                    ECUHelper.ECUFunctions[] elem = helper.GetECUFunctions();
+                    ECUHelper.ECUFunctions[] functions = helper.GetECUFunctions();
 
-                    foreach (ECUHelper.ECUFunctions _event in elem)
+                    foreach (ECUHelper.ECUFunctions function in functions)
                     {
-                        switch (_event)
+                        switch (function)
                         {
                             case ECUHelper.ECUFunctions.Read:
-                                saveButton.Enabled = true;
+                                readButton.Enabled = true;
                                 break;
                             case ECUHelper.ECUFunctions.Write:
-                                convertButton.Enabled = true;
+                                flashButton.Enabled = true;
                                 break;
                         }
                     }
@@ -210,75 +210,75 @@ namespace ML2Mini
             OnItemSelected(item);
         }
 
-        private void OnRunDeferred(object _event, System.EventArgs o1)
+        private void OnDropDownClosed(object sender, System.EventArgs e)
         {
             ActionState state = new ActionState();
-            state.sender = _event;
+            state.sender = sender;
             BeginInvoke(new Action(state.ResetSelection));
         }
 
         #region Event handlers
         private void HandleComboKeyPress(
             object sender
-            , System.Windows.Forms.KeyPressEventArgs _
+            , System.Windows.Forms.KeyPressEventArgs e
         )
         {
-            char my_char;
+            char keyChar;
 
             if (ecuComboBox.SelectedItem == null)
             {
                 return;
             }
 
-            my_char = _.KeyChar;
+            keyChar = e.KeyChar;
 
-            if (my_char == '\r')
+            if (keyChar == '\r')
             {
                 if (!IsDeviceOpened(carApi))
                 {
                     SetButtons((ECUHelper.ECUType)GetItemValue((ComboBoxItem)ecuComboBox.SelectedItem));
                 }
-                actionButton.PerformClick();
+                connectButton.PerformClick();
                 return;
             }
 
-            if (my_char == 27)
+            if (keyChar == 27)
             {
                 if (IsDeviceOpened(carApi))
                 {
-                    Disconnect2();
+                    Disconnect();
                 }
 
-                actionButton.PerformClick();
+                connectButton.PerformClick();
             }
         }
 
-        private void OnHelpLinkClicked(object obj, LinkLabelLinkClickedEventArgs _)
+        private void OnDeviceInfoLinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
         {
             SetHelpVisible(!browser.Visible);
         }
 
         // Shows or hides the help page and resizes the window accordingly
-        private void SetHelpVisible(bool onoff)
+        private void SetHelpVisible(bool visible)
         {
-            ComboBoxItem m_item;
-            if (onoff)
+            ComboBoxItem item;
+            if (visible)
             {
                 browser.Visible = true;
                 Size = new Size(700, 800);
                 if (ecuComboBox.SelectedItem != null)
                 {
-                    m_item = (ComboBoxItem)ecuComboBox.SelectedItem;
-                    LoadItemPage(m_item);
+                    item = (ComboBoxItem)ecuComboBox.SelectedItem;
+                    LoadItemPage(item);
                 }
-                ExportDeviceData();
-                helpLinkLabel.Text = ResourceStrings.StringTable.GetString(15318);
+                ShowEcuParameters();
+                deviceInfoLink.Text = ResourceStrings.StringTable.GetString(15318);
             }
             else
             {
                 browser.Visible = false;
                 Size = new Size(300, 165);
-                helpLinkLabel.Text = ResourceStrings.StringTable.GetString(15356);
+                deviceInfoLink.Text = ResourceStrings.StringTable.GetString(15356);
             }
         }
         #endregion

@@ -20,11 +20,11 @@ public partial class ML2Mini : Form
 				break;
 			case ConnectionState.csConnected:
 				SetControlText(statusLabel, ResourceStrings.StringTable.GetString(14528));
-				SetControlText(actionButton, ResourceStrings.StringTable.GetString(14552));
+				SetControlText(connectButton, ResourceStrings.StringTable.GetString(14552));
 				SetControlEnabled(ecuComboBox, false);
 				if (ecuHelper != null && !ecuHelper.OnECUConnected(out string message))
 				{
-					Disconnect2();
+					Disconnect();
 					if (!IsEmptyText(message))
 					{
 						ShowMessage(message);
@@ -50,7 +50,7 @@ public partial class ML2Mini : Form
 				break;
 			case ConnectionState.csDisconnected:
 				SetControlText(statusLabel, ResourceStrings.StringTable.GetString(14680));
-				SetControlText(actionButton, ResourceStrings.StringTable.GetString(14702));
+				SetControlText(connectButton, ResourceStrings.StringTable.GetString(14702));
 				SetControlEnabled(ecuComboBox, true);
 				break;
 		}

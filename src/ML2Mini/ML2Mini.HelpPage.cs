@@ -13,7 +13,7 @@ namespace ML2Mini
             string url = default;
             if (!IsBrowserAvailable(browser))
                 return;
-            url = (string)ConcatThreeStrings(StringTable.GetString(15380), GetFullPath(CombinePath(GetBaseDirectory(GetCurrentDomain()), StringTable.GetString(15412))), GetItemText(item));
+            url = (string)ConcatThreeStrings(StringTable.GetString(15380), GetFullPath(CombinePath(GetBaseDirectory(GetCurrentDomain()), StringTable.GetString(15412))), GetHelpPath(item));
             if (browser.Url == null || AreStringsDifferent(browser.Url.ToString(), url))
             {
                 browser.Navigate(url);

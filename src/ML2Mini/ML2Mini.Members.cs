@@ -83,16 +83,16 @@ namespace ML2Mini
         {
             ComboBoxItem item = (ComboBoxItem)GetSelectedComboItem(ecuComboBox);
             ECUHelper helper = item != null && item.Enabled ? CreateEcuHelper(type) : null;
-            SetControlEnabled(actionButton, helper != null);
-            SetControlEnabled(saveButton, false);
-            SetControlEnabled(convertButton, false);
+            SetControlEnabled(connectButton, helper != null);
+            SetControlEnabled(readButton, false);
+            SetControlEnabled(flashButton, false);
             if (helper == null)
             {
                 return;
             }
             foreach (ECUHelper.ECUFunctions function in helper.GetECUFunctions())
             {
-                SetControlEnabled(function == ECUHelper.ECUFunctions.Read ? saveButton : convertButton, true);
+                SetControlEnabled(function == ECUHelper.ECUFunctions.Read ? readButton : flashButton, true);
             }
         }
 
@@ -172,7 +172,7 @@ namespace ML2Mini
     {
         ((Properties.Settings)settings).Save();
     }
-    internal static object GetItemText(object item)
+    internal static object GetHelpPath(object item)
     {
         return ((ComboBoxItem)item).HelpPath;
     }

@@ -16,7 +16,7 @@ namespace ML2Mini
 	public partial class ML2Mini : Form
 	{
 		private static bool isInitialized;
-		private string statusText;
+		private string titleText;
 		private CoLogHelper logHelper;
 		private Stopwatch stopwatch;
 		private ECUHelper ecuHelper;
@@ -28,19 +28,19 @@ namespace ML2Mini
 		private int currentIndex;
 		private bool isBusy;
 		private IContainer components;
-		private Button actionButton;
+		private Button connectButton;
 		private Label statusLabel;
 		private ProgressBar progressBar;
-		private Button convertButton;
+		private Button flashButton;
 		private OpenFileDialog openFileDialog;
 		private ComboBox ecuComboBox;
-		private Label modelLabel;
+		private Label portInfoLabel;
 		private Label infoLabel;
 		private CheckBox optionCheckBox;
-		private LinkLabel helpLink;
+		private LinkLabel serviceLink;
 		private WebBrowser browser;
-		private LinkLabel helpLinkLabel;
-		private Button saveButton;
+		private LinkLabel deviceInfoLink;
+		private Button readButton;
 		private SaveFileDialog saveFileDialog;
 		private Label elapsedLabel;
 		private Timer refreshTimer;
@@ -51,7 +51,7 @@ namespace ML2Mini
 			XmlDocument xmlDocument;
 			string path;
 			this.ExecuteStartup();
-			this.statusText = ResourceStrings.StringTable.GetString(11142);
+			this.titleText = ResourceStrings.StringTable.GetString(11142);
 			this.logHelper = new CoLogHelperClass();
 			this.stopwatch = new Stopwatch();
 			this.deviceEntries = new Dictionary<int, DeviceEntry>();
@@ -62,13 +62,13 @@ namespace ML2Mini
 			try
 			{
 				LoadXmlDocument(xmlDocument, path);
-				this.statusText = (string)ConcatPair(ResourceStrings.StringTable.GetString(11284), GetXmlNodeValue(SelectXmlNode(xmlDocument, ResourceStrings.StringTable.GetString(11322))));
+				this.titleText = (string)ConcatPair(ResourceStrings.StringTable.GetString(11284), GetXmlNodeValue(SelectXmlNode(xmlDocument, ResourceStrings.StringTable.GetString(11322))));
 			}
 			catch (Exception)
 			{
-				this.statusText = ResourceStrings.StringTable.GetString(11142);
+				this.titleText = ResourceStrings.StringTable.GetString(11142);
 			}
-			SetControlText(this, this.statusText);
+			SetControlText(this, this.titleText);
 			this.FillEcuTypeComboBox();
 			this.ConnectDevice();
 			this.SetHelpVisible(false);
