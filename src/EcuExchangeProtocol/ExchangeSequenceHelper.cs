@@ -16,13 +16,13 @@ namespace EcuExchangeProtocol
         private object exchangeImporter;
         private object scriptContext;
         private object rangeRegistry;
-        private uint setting1;
-        private uint setting2;
-        private uint setting3;
-        private uint setting4;
-        private uint setting5;
-        private uint setting6;
-        private uint setting7;
+        private uint imageSize;
+        private uint dataOffset;
+        private uint dataSize;
+        private uint programSize;
+        private uint tailSize;
+        private uint writeBlock;
+        private uint readBlock;
 
         public ExchangeSequenceHelper(ECUType type)
             : base(type)
@@ -31,49 +31,49 @@ namespace EcuExchangeProtocol
             rangeRegistry = new RangeRegistry();
         }
 
-        // The sizes (setting1..setting7) and the registry's sheets come from the loaded protocol's layout
+        // The sizes and the registry's sheets come from the loaded protocol's layout
         public override bool OnProtocolLoaded()
         {
             scriptContext = GetScriptHost(GetScriptFromProtocol(GetProtocolFromManager(api.protocolManager)));
             rangeRegistry = new RangeRegistry();
             XElement layout = LoadLayout(scriptContext, rangeRegistry);
-            setting1 = ReadSetting(layout, "imageSize");
-            setting2 = ReadSetting(layout, "dataOffset");
-            setting3 = ReadSetting(layout, "dataSize");
-            setting4 = ReadSetting(layout, "programSize");
-            setting5 = ReadSetting(layout, "tailSize");
-            setting6 = ReadSetting(layout, "writeBlock");
-            setting7 = ReadSetting(layout, "readBlock");
+            imageSize = ReadSetting(layout, "imageSize");
+            dataOffset = ReadSetting(layout, "dataOffset");
+            dataSize = ReadSetting(layout, "dataSize");
+            programSize = ReadSetting(layout, "programSize");
+            tailSize = ReadSetting(layout, "tailSize");
+            writeBlock = ReadSetting(layout, "writeBlock");
+            readBlock = ReadSetting(layout, "readBlock");
             return true;
         }
 
         // A whole image, the program alone or the data alone (with or without its tail); repair units write the protected block too
         public override bool GenerateWriteSequence(ref List<IExchangeStorage> storages, byte[] data, object fileName)
         {
-            if (null == (object)storages)
+            if (null == storages)
             {
                 return false;
             }
             long length = GetFileLength(new FileInfo((string)fileName));
-            SetStatusFlags(rangeRegistry, false, false);
-            if (length == setting1)
+            SetAllColumnFlags(rangeRegistry, false, false);
+            if (length == imageSize)
             {
-                ConfigureTransfer(rangeRegistry, ResourceStrings.StringTable.GetString(64), true, true);
-                ConfigureTransfer(rangeRegistry, ResourceStrings.StringTable.GetString(5550), true, false);
-                SetParameter(rangeRegistry, ResourceStrings.StringTable.GetString(5550), ResourceStrings.StringTable.GetString(104), setting2);
+                SetColumnFlags(rangeRegistry, ResourceStrings.StringTable.GetString(64), true, true);
+                SetColumnFlags(rangeRegistry, ResourceStrings.StringTable.GetString(5550), true, false);
+                SetRangeOffset(rangeRegistry, ResourceStrings.StringTable.GetString(5550), ResourceStrings.StringTable.GetString(104), dataOffset);
             }
-            else if (length == setting4)
+            else if (length == programSize)
             {
-                ConfigureTransfer(rangeRegistry, ResourceStrings.StringTable.GetString(64), true, true);
+                SetColumnFlags(rangeRegistry, ResourceStrings.StringTable.GetString(64), true, true);
             }
-            else if (length == setting3 || length == setting3 + setting5)
+            else if (length == dataSize || length == dataSize + tailSize)
             {
-                ConfigureTransfer(rangeRegistry, ResourceStrings.StringTable.GetString(5550), true, true);
-                SetParameter(rangeRegistry, ResourceStrings.StringTable.GetString(5550), ResourceStrings.StringTable.GetString(104), 0u);
+                SetColumnFlags(rangeRegistry, ResourceStrings.StringTable.GetString(5550), true, true);
+                SetRangeOffset(rangeRegistry, ResourceStrings.StringTable.GetString(5550), ResourceStrings.StringTable.GetString(104), 0u);
             }
             else
             {
-                ShowMessage(FormatArgs(ResourceStrings.StringTable.GetString(10918), new object[] { setting1, setting4, setting3 }));
+                ShowMessage(FormatArgs(ResourceStrings.StringTable.GetString(10918), new object[] { imageSize, programSize, dataSize }));
                 return false;
             }
             bool hasMatches = false;
@@ -84,16 +84,16 @@ namespace EcuExchangeProtocol
             {
                 return true;
             }
-            SetOptions(rangeRegistry, SplitString(chosen, new char[] { '|' }));
-            SetFlag(rangeRegistry, ResourceStrings.StringTable.GetString(64), ResourceStrings.StringTable.GetString(5498), ecuType == ECUType.Delphi_MR140_Repair || ecuType == ECUType.Delphi_HV240_Repair);
+            SelectColumns(rangeRegistry, SplitString(chosen, new char[] { '|' }));
+            SetRangeLocked(rangeRegistry, ResourceStrings.StringTable.GetString(64), ResourceStrings.StringTable.GetString(5498), ecuType == ECUType.Delphi_MR140_Repair || ecuType == ECUType.Delphi_HV240_Repair);
             try
             {
-                return AppendWriteSequence(ref storages, (RangeRegistry)rangeRegistry, (string)fileName, ResourceStrings.StringTable.GetString(64), setting6);
+                return AppendWriteSequence(ref storages, (RangeRegistry)rangeRegistry, (string)fileName, ResourceStrings.StringTable.GetString(64), writeBlock);
             }
             finally
             {
                 // the read takes the protected block of the program as a fresh connection has it
-                SetFlag(rangeRegistry, ResourceStrings.StringTable.GetString(64), ResourceStrings.StringTable.GetString(5498), true);
+                SetRangeLocked(rangeRegistry, ResourceStrings.StringTable.GetString(64), ResourceStrings.StringTable.GetString(5498), true);
             }
         }
 
@@ -104,14 +104,14 @@ namespace EcuExchangeProtocol
             foreach (XElement sheet in layout.Elements("sheet"))
             {
                 string sheetName = (string)GetAttributeValue(GetAttribute(sheet, ToXName("name")));
-                SendMessageText(registry, sheetName);
+                AddSheet(registry, sheetName);
                 foreach (XElement column in sheet.Elements("column"))
                 {
                     string columnName = (string)GetAttributeValue(GetAttribute(column, ToXName("name")));
-                    RequestTransfer(registry, sheetName, columnName, (string)column.Attribute("source"), (bool)column.Attribute("shown"), (bool)column.Attribute("selected"), (string)column.Attribute("description"));
+                    AddColumn(registry, sheetName, columnName, (string)column.Attribute("source"), (bool)column.Attribute("shown"), (bool)column.Attribute("selected"), (string)column.Attribute("description"));
                     foreach (XElement range in column.Elements("range"))
                     {
-                        ConfigureBlock(registry, sheetName, columnName, GetAttributeValue(GetAttribute(range, ToXName("name"))), ReadSetting(range, "file"), ReadSetting(range, "address"), ReadSetting(range, "length"));
+                        AddRangeLocked(registry, sheetName, columnName, GetAttributeValue(GetAttribute(range, ToXName("name"))), ReadSetting(range, "file"), ReadSetting(range, "address"), ReadSetting(range, "length"));
                     }
                 }
             }
@@ -140,13 +140,13 @@ namespace EcuExchangeProtocol
 
         public override bool GenerateReadSequence(ref List<IExchangeStorage> storages, object selection)
         {
-            if (null == (object)storages)
+            if (null == storages)
             {
                 return false;
             }
-            SetParameter(rangeRegistry, ResourceStrings.StringTable.GetString(5550), ResourceStrings.StringTable.GetString(104), 0u);
-            SetFlag(rangeRegistry, ResourceStrings.StringTable.GetString(4708), ResourceStrings.StringTable.GetString(5498), true);
-            SetStatusFlags(rangeRegistry, true, true);
+            SetRangeOffset(rangeRegistry, ResourceStrings.StringTable.GetString(5550), ResourceStrings.StringTable.GetString(104), 0u);
+            SetRangeLocked(rangeRegistry, ResourceStrings.StringTable.GetString(4708), ResourceStrings.StringTable.GetString(5498), true);
+            SetAllColumnFlags(rangeRegistry, true, true);
             bool hasMatches = false;
             uint[] matchIndices = null;
             string[] sheetNames = ((RangeRegistry)rangeRegistry).CollectMatches(ref hasMatches, ref matchIndices);
@@ -166,8 +166,8 @@ namespace EcuExchangeProtocol
             {
                 return true;
             }
-            SetOptions(rangeRegistry, SplitString(chosen, new char[] { '|' }));
-            return AppendReadSequence(ref storages, (RangeRegistry)rangeRegistry, (string)selection, ResourceStrings.StringTable.GetString(64), setting7);
+            SelectColumns(rangeRegistry, SplitString(chosen, new char[] { '|' }));
+            return AppendReadSequence(ref storages, (RangeRegistry)rangeRegistry, (string)selection, ResourceStrings.StringTable.GetString(64), readBlock);
         }
 
         private bool AppendReadSequence(ref List<IExchangeStorage> storages, RangeRegistry registry, string source, string prefix, uint chunkSize)
@@ -175,7 +175,7 @@ namespace EcuExchangeProtocol
             RangeList rangeList = null;
             List<ScriptRegistry.ScriptEntry> scripts = null;
             registry.CollectBindings(prefix, source, out rangeList, out scripts);
-            if (0 >= CountItems(rangeList.ranges) && 0 >= CountGroups(scripts))
+            if (0 >= CountItems(rangeList.ranges) && 0 >= CountEntries(scripts))
             {
                 return true;
             }
@@ -183,29 +183,29 @@ namespace EcuExchangeProtocol
             IExchangeStorage storage = new CoExchangeStorageClass();
             storages.Add(storage);
             SetScriptEvent(storage, ResourceStrings.StringTable.GetString(5608), ResourceStrings.StringTable.GetString(5644));
-            if (!TryWriteStorage(exchangeImporter, storage, ResourceStrings.StringTable.GetString(5802)))
+            if (!ImportScript(exchangeImporter, storage, ResourceStrings.StringTable.GetString(5802)))
             {
                 return false;
             }
 
             if (0 < CountItems(rangeList.ranges))
             {
-                if (!TryWriteStorage(exchangeImporter, storage, JoinThree(ResourceStrings.StringTable.GetString(414), prefix, ResourceStrings.StringTable.GetString(450))))
+                if (!ImportScript(exchangeImporter, storage, JoinThree(ResourceStrings.StringTable.GetString(414), prefix, ResourceStrings.StringTable.GetString(450))))
                 {
                     return false;
                 }
                 foreach (RangeList.RangeEntry range in rangeList.ranges)
                 {
-                    if (!TryWriteStorage(exchangeImporter, storage, JoinStrings(new string[]
+                    if (!ImportScript(exchangeImporter, storage, JoinStrings(new string[]
                     {
                         ResourceStrings.StringTable.GetString(5860),
                         prefix,
                         ResourceStrings.StringTable.GetString(5906),
-                        (string)FormatThree(ResourceStrings.StringTable.GetString(5954), (object)range.Start, (object)range.Length),
+                        (string)FormatThree(ResourceStrings.StringTable.GetString(5954), range.Start, range.Length),
                         ResourceStrings.StringTable.GetString(5990),
                         prefix,
                         ResourceStrings.StringTable.GetString(6180),
-                        (string)FormatThree(ResourceStrings.StringTable.GetString(6212), (object)range.Start, (object)(range.Length - 1u)),
+                        (string)FormatThree(ResourceStrings.StringTable.GetString(6212), range.Start, (range.Length - 1u)),
                         ResourceStrings.StringTable.GetString(6342)
                     })))
                     {
@@ -216,7 +216,7 @@ namespace EcuExchangeProtocol
                     {
                         uint address = range.Start + done;
                         uint size = (range.Length - done >= chunkSize) ? chunkSize : (range.Length - done);
-                        if (!TryWriteStorage(exchangeImporter, storage, FormatThree(JoinThree(ResourceStrings.StringTable.GetString(476), prefix, ResourceStrings.StringTable.GetString(508)), (object)address, (object)size)))
+                        if (!ImportScript(exchangeImporter, storage, FormatThree(JoinThree(ResourceStrings.StringTable.GetString(476), prefix, ResourceStrings.StringTable.GetString(508)), address, size)))
                         {
                             return false;
                         }
@@ -225,7 +225,7 @@ namespace EcuExchangeProtocol
                 }
             }
 
-            if (0 < CountGroups(scripts))
+            if (0 < CountEntries(scripts))
             {
                 foreach (ScriptRegistry.ScriptEntry script in scripts)
                 {
@@ -233,17 +233,17 @@ namespace EcuExchangeProtocol
                     int index = 0;
                     foreach (ScriptRegistry.EventSlot slot in script.Slots.Values)
                     {
-                        events = (string)ConcatStrings(events, FormatArgs(ResourceStrings.StringTable.GetString(4852), new object[] { (object)index, (object)slot.Address, (object)slot.Count, (object)slot.FilePosition }));
+                        events = (string)ConcatStrings(events, FormatArgs(ResourceStrings.StringTable.GetString(4852), new object[] { index, slot.Address, slot.Count, slot.FilePosition }));
                         index++;
                     }
-                    if (!TryWriteStorage(exchangeImporter, storage, JoinFour(events, FormatArgs(JoinThree(ResourceStrings.StringTable.GetString(414), prefix, ResourceStrings.StringTable.GetString(1182)), new object[0]), ReplaceText(script.Output, ResourceStrings.StringTable.GetString(1512), ResourceStrings.StringTable.GetString(1518)), ResourceStrings.StringTable.GetString(1526))))
+                    if (!ImportScript(exchangeImporter, storage, JoinFour(events, FormatArgs(JoinThree(ResourceStrings.StringTable.GetString(414), prefix, ResourceStrings.StringTable.GetString(1182)), new object[0]), ReplaceText(script.Output, ResourceStrings.StringTable.GetString(1512), ResourceStrings.StringTable.GetString(1518)), ResourceStrings.StringTable.GetString(1526))))
                     {
                         return false;
                     }
                 }
             }
 
-            return TryWriteStorage(exchangeImporter, storage, ResourceStrings.StringTable.GetString(1580));
+            return ImportScript(exchangeImporter, storage, ResourceStrings.StringTable.GetString(1580));
         }
 
         private bool AppendWriteSequence(ref List<IExchangeStorage> storages, RangeRegistry registry, string source, string prefix, uint chunkSize)
@@ -251,7 +251,7 @@ namespace EcuExchangeProtocol
             RangeList rangeList = null;
             List<ScriptRegistry.ScriptEntry> scripts = null;
             registry.CollectBindings(prefix, source, out rangeList, out scripts);
-            if (0 >= CountItems(rangeList.ranges) && 0 >= CountGroups(scripts))
+            if (0 >= CountItems(rangeList.ranges) && 0 >= CountEntries(scripts))
             {
                 return true;
             }
@@ -259,14 +259,14 @@ namespace EcuExchangeProtocol
             IExchangeStorage storage = new CoExchangeStorageClass();
             storages.Add(storage);
             SetScriptEvent(storage, ResourceStrings.StringTable.GetString(5608), ResourceStrings.StringTable.GetString(5644));
-            if (!TryWriteStorage(exchangeImporter, storage, ResourceStrings.StringTable.GetString(6696)))
+            if (!ImportScript(exchangeImporter, storage, ResourceStrings.StringTable.GetString(6696)))
             {
                 return false;
             }
 
-            if (0 < CountGroups(scripts))
+            if (0 < CountEntries(scripts))
             {
-                if (!TryWriteStorage(exchangeImporter, storage, JoinThree(ResourceStrings.StringTable.GetString(414), prefix, ResourceStrings.StringTable.GetString(450))))
+                if (!ImportScript(exchangeImporter, storage, JoinThree(ResourceStrings.StringTable.GetString(414), prefix, ResourceStrings.StringTable.GetString(450))))
                 {
                     return false;
                 }
@@ -274,7 +274,7 @@ namespace EcuExchangeProtocol
                 {
                     foreach (ScriptRegistry.EventSlot slot in script.Slots.Values)
                     {
-                        if (!TryWriteStorage(exchangeImporter, storage, FormatArgs(JoinThree(ResourceStrings.StringTable.GetString(414), prefix, ResourceStrings.StringTable.GetString(6860)), new object[] { ReplaceText(script.Input, ResourceStrings.StringTable.GetString(1512), ResourceStrings.StringTable.GetString(1518)), slot.FilePosition, slot.Count, slot.Address })))
+                        if (!ImportScript(exchangeImporter, storage, FormatArgs(JoinThree(ResourceStrings.StringTable.GetString(414), prefix, ResourceStrings.StringTable.GetString(6860)), new object[] { ReplaceText(script.Input, ResourceStrings.StringTable.GetString(1512), ResourceStrings.StringTable.GetString(1518)), slot.FilePosition, slot.Count, slot.Address })))
                         {
                             return false;
                         }
@@ -286,7 +286,7 @@ namespace EcuExchangeProtocol
             {
                 foreach (RangeList.RangeEntry range in rangeList.ranges)
                 {
-                    if (!TryWriteStorage(exchangeImporter, storage, FormatThree(JoinThree(ResourceStrings.StringTable.GetString(2300), prefix, ResourceStrings.StringTable.GetString(508)), (object)range.Start, (object)range.Length)))
+                    if (!ImportScript(exchangeImporter, storage, FormatThree(JoinThree(ResourceStrings.StringTable.GetString(2300), prefix, ResourceStrings.StringTable.GetString(508)), range.Start, range.Length)))
                     {
                         return false;
                     }
@@ -295,7 +295,7 @@ namespace EcuExchangeProtocol
                     {
                         uint address = range.Start + done;
                         uint size = (range.Length - done >= chunkSize) ? chunkSize : (range.Length - done);
-                        if (!TryWriteStorage(exchangeImporter, storage, FormatThree(JoinThree(ResourceStrings.StringTable.GetString(2334), prefix, ResourceStrings.StringTable.GetString(508)), (object)address, (object)size)))
+                        if (!ImportScript(exchangeImporter, storage, FormatThree(JoinThree(ResourceStrings.StringTable.GetString(2334), prefix, ResourceStrings.StringTable.GetString(508)), address, size)))
                         {
                             return false;
                         }
@@ -304,7 +304,7 @@ namespace EcuExchangeProtocol
                 }
             }
 
-            return TryWriteStorage(exchangeImporter, storage, ResourceStrings.StringTable.GetString(7034));
+            return ImportScript(exchangeImporter, storage, ResourceStrings.StringTable.GetString(7034));
         }
 
         internal static void RaiseErrorEvent(object helper, object args)
@@ -314,102 +314,102 @@ namespace EcuExchangeProtocol
 
         internal static object GetProtocolResource()
         {
-            return (object)ML2Mini.Properties.Resources.GetResourceString12();
+            return ML2Mini.Properties.Resources.GetResourceString12();
         }
 
         internal static object GetProtocolFromManager(object manager)
         {
-            return (object)((CarAPILib.IProtocolManager)manager).Protocol;
+            return ((CarAPILib.IProtocolManager)manager).Protocol;
         }
 
         internal static object GetScriptFromProtocol(object protocol)
         {
-            return (object)((ECUConfiguratorLib.IProtocol)protocol).Script;
+            return ((ECUConfiguratorLib.IProtocol)protocol).Script;
         }
 
         internal static object GetScriptHost(object script)
         {
-            return (object)((ECUConfiguratorLib.IScript)script).ScriptHost;
+            return ((ECUConfiguratorLib.IScript)script).ScriptHost;
         }
 
         internal static object EvaluateScript(object host, object expression, double value)
         {
-            return (object)((ScriptAPILib.IScriptHost)host).Evaluate((string)expression, value);
+            return ((ScriptAPILib.IScriptHost)host).Evaluate((string)expression, value);
         }
 
         internal static object ParseXDocument(object text)
         {
-            return (object)XDocument.Parse((string)text);
+            return XDocument.Parse((string)text);
         }
 
         internal static object GetRootElement(object document)
         {
-            return (object)((XDocument)document).Root;
+            return ((XDocument)document).Root;
         }
 
         internal static object ToXName(object name)
         {
-            return (object)(XName)(string)name;
+            return (XName)(string)name;
         }
 
         internal static object GetAttribute(object element, object name)
         {
-            return (object)((XElement)element).Attribute((XName)name);
+            return ((XElement)element).Attribute((XName)name);
         }
 
         internal static object GetAttributeValue(object attribute)
         {
-            return (object)((XAttribute)attribute).Value;
+            return ((XAttribute)attribute).Value;
         }
 
         internal static uint ParseUInt32(object text, int fromBase)
         {
-            return (uint)System.Convert.ToUInt32((string)text, fromBase);
+            return System.Convert.ToUInt32((string)text, fromBase);
         }
 
         internal static object FormatString(object format, object arg)
         {
-            return (object)string.Format((string)format, arg);
+            return string.Format((string)format, arg);
         }
 
         internal static object ConcatStrings(object first, object second)
         {
-            return (object)string.Concat((string)first, (string)second);
+            return string.Concat((string)first, (string)second);
         }
 
-        internal static void SendMessageText(object registry, object sheet)
+        internal static void AddSheet(object registry, object sheet)
         {
             ((RangeRegistry)registry).AddSheet((string)sheet);
         }
 
-        internal static void RequestTransfer(object registry, object first, object second, object third, bool flag1, bool flag2, object fourth)
+        internal static void AddColumn(object registry, object sheet, object column, object source, bool isShown, bool isSelected, object description)
         {
-            ((RangeRegistry)registry).AddColumn((string)first, (string)second, (string)third, flag1, flag2, (string)fourth);
+            ((RangeRegistry)registry).AddColumn((string)sheet, (string)column, (string)source, isShown, isSelected, (string)description);
         }
 
-        internal static void ConfigureBlock(object registry, object first, object second, object third, uint value1, uint value2, uint value3)
+        internal static void AddRangeLocked(object registry, object sheet, object column, object range, uint filePosition, uint address, uint length)
         {
-            ((RangeRegistry)registry).AddRangeLocked((string)first, (string)second, (string)third, value1, value2, value3);
+            ((RangeRegistry)registry).AddRangeLocked((string)sheet, (string)column, (string)range, filePosition, address, length);
         }
 
-        internal static void SetParameter(object registry, object sheet, object range, uint offset)
+        internal static void SetRangeOffset(object registry, object sheet, object range, uint offset)
         {
             ((RangeRegistry)registry).SetRangeOffset((string)sheet, (string)range, offset);
         }
 
-        internal static void SetFlag(object registry, object sheet, object range, bool locked)
+        internal static void SetRangeLocked(object registry, object sheet, object range, bool locked)
         {
             ((RangeRegistry)registry).SetRangeLocked((string)sheet, (string)range, locked);
         }
 
-        internal static void SetStatusFlags(object registry, bool flag1, bool flag2)
+        internal static void SetAllColumnFlags(object registry, bool isShown, bool isSelected)
         {
-            ((RangeRegistry)registry).SetAllColumnFlags(flag1, flag2);
+            ((RangeRegistry)registry).SetAllColumnFlags(isShown, isSelected);
         }
 
         internal static object ShowCheckListDialog(object utilities, object title, object caption, object columnWidths, object items, object checkedItems, bool multiSelect, object extra)
         {
-            return (object)((ScriptAPILib.IScriptUtilities)utilities).ShowCheckList((string)title, (string)caption, columnWidths, items, checkedItems, multiSelect, (string)extra);
+            return ((ScriptAPILib.IScriptUtilities)utilities).ShowCheckList((string)title, (string)caption, columnWidths, items, checkedItems, multiSelect, (string)extra);
         }
 
         internal static bool IsEmptyString(object text)
@@ -419,12 +419,12 @@ namespace EcuExchangeProtocol
 
         internal static object SplitString(object text, object separators)
         {
-            return (object)((string)text).Split((char[])separators);
+            return ((string)text).Split((char[])separators);
         }
 
-        internal static void SetOptions(object registry, object sheets)
+        internal static void SelectColumns(object registry, object columns)
         {
-            ((RangeRegistry)registry).RemoveSheetsExcept((string[])sheets);
+            ((RangeRegistry)registry).SelectColumnsOnly((string[])columns);
         }
 
         internal static int CountItems(object list)
@@ -432,7 +432,7 @@ namespace EcuExchangeProtocol
             return ((List<RangeList.RangeEntry>)list).Count;
         }
 
-        internal static int CountGroups(object list)
+        internal static int CountEntries(object list)
         {
             return ((List<ScriptRegistry.ScriptEntry>)list).Count;
         }
@@ -442,39 +442,39 @@ namespace EcuExchangeProtocol
             ((IExchangeStorage)storage).SetScriptEventByName((string)name, (string)script);
         }
 
-        internal static bool TryWriteStorage(object importer, object storage, object script)
+        internal static bool ImportScript(object importer, object storage, object script)
         {
             return ((ExchangeImporter)importer).ImportScript((IExchangeStorage)storage, (string)script);
         }
 
         internal static object JoinThree(object first, object second, object third)
         {
-            return (object)string.Concat((string)first, (string)second, (string)third);
+            return string.Concat((string)first, (string)second, (string)third);
         }
 
         internal static object FormatThree(object format, object arg0, object arg1)
         {
-            return (object)string.Format((string)format, arg0, arg1);
+            return string.Format((string)format, arg0, arg1);
         }
 
         internal static object JoinStrings(object parts)
         {
-            return (object)string.Concat((string[])parts);
+            return string.Concat((string[])parts);
         }
 
         internal static object FormatArgs(object format, object args)
         {
-            return (object)string.Format((string)format, (object[])args);
+            return string.Format((string)format, (object[])args);
         }
 
         internal static object ReplaceText(object text, object oldValue, object newValue)
         {
-            return (object)((string)text).Replace((string)oldValue, (string)newValue);
+            return ((string)text).Replace((string)oldValue, (string)newValue);
         }
 
         internal static object JoinFour(object first, object second, object third, object fourth)
         {
-            return (object)string.Concat((string)first, (string)second, (string)third, (string)fourth);
+            return string.Concat((string)first, (string)second, (string)third, (string)fourth);
         }
 
         internal static long GetFileLength(object file)
@@ -482,9 +482,9 @@ namespace EcuExchangeProtocol
             return ((FileInfo)file).Length;
         }
 
-        internal static void ConfigureTransfer(object registry, object column, bool flag1, bool flag2)
+        internal static void SetColumnFlags(object registry, object column, bool isShown, bool isSelected)
         {
-            ((RangeRegistry)registry).SetColumnFlags((string)column, flag1, flag2);
+            ((RangeRegistry)registry).SetColumnFlags((string)column, isShown, isSelected);
         }
 
         internal static System.Windows.Forms.DialogResult ShowMessage(object text)

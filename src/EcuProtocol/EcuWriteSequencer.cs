@@ -35,7 +35,7 @@ namespace EcuProtocol
             {
                 return false;
             }
-            exchanges.Add((IExchangeStorage)new CoExchangeStorageClass());
+            exchanges.Add(new CoExchangeStorageClass());
             IExchangeStorage storage = exchanges[0];
             if (!EraseMemory(storage, 0u, 851967u, 15000.0))
             {
@@ -62,14 +62,14 @@ namespace EcuProtocol
             {
                 return false;
             }
-            byte[] request = new byte[7] { (byte)2, GetByte(start, (byte)2), GetByte(start, (byte)1), GetByte(start, (byte)0), GetByte(end, (byte)2), GetByte(end, (byte)1), GetByte(end, (byte)0) };
-            if (!SendProtocolCommand(exchangeBuilder, storage, (byte)49, request, new byte[1] { (byte)2 }, true))
+            byte[] request = new byte[7] { 2, GetByte(start, 2), GetByte(start, 1), GetByte(start, 0), GetByte(end, 2), GetByte(end, 1), GetByte(end, 0) };
+            if (!SendProtocolCommand(exchangeBuilder, storage, 49, request, new byte[1] { 2 }, true))
             {
                 return false;
             }
             IScriptableExchangeData item = (IScriptableExchangeData)GetItem(storage, GetItemCount(storage) - 1u);
             SetScriptEvent(item, ResourceStrings.StringTable.GetString(4316), ConcatStrings(ResourceStrings.StringTable.GetString(4344), timeout, ResourceStrings.StringTable.GetString(4438)));
-            if (!SendProtocolCommand(exchangeBuilder, storage, (byte)51, new byte[1] { (byte)2 }, new byte[1] { (byte)2 }, true))
+            if (!SendProtocolCommand(exchangeBuilder, storage, 51, new byte[1] { 2 }, new byte[1] { 2 }, true))
             {
                 return false;
             }
@@ -94,13 +94,13 @@ namespace EcuProtocol
                 return false;
             }
             byte[] request = new byte[7];
-            request[0] = GetByte(start, (byte)2);
-            request[1] = GetByte(start, (byte)1);
-            request[2] = GetByte(start, (byte)0);
-            request[4] = GetByte(length, (byte)2);
-            request[5] = GetByte(length, (byte)1);
-            request[6] = GetByte(length, (byte)0);
-            if (!SendProtocolCommand(exchangeBuilder, storage, (byte)52, request, new byte[1] { (byte)254 }, false))
+            request[0] = GetByte(start, 2);
+            request[1] = GetByte(start, 1);
+            request[2] = GetByte(start, 0);
+            request[4] = GetByte(length, 2);
+            request[5] = GetByte(length, 1);
+            request[6] = GetByte(length, 0);
+            if (!SendProtocolCommand(exchangeBuilder, storage, 52, request, new byte[1] { 254 }, false))
             {
                 return false;
             }
@@ -114,13 +114,13 @@ namespace EcuProtocol
                 }
                 byte[] block = new byte[chunk];
                 CopyArray(image, offset + imageOffset, block, 0L, chunk);
-                if (!SendProtocolCommand(exchangeBuilder, storage, (byte)54, block, new byte[0], false))
+                if (!SendProtocolCommand(exchangeBuilder, storage, 54, block, new byte[0], false))
                 {
                     return false;
                 }
                 offset += (int)chunk;
             }
-            return SendProtocolCommand(exchangeBuilder, storage, (byte)55, new byte[0], new byte[0], false);
+            return SendProtocolCommand(exchangeBuilder, storage, 55, new byte[0], new byte[0], false);
         }
 
         bool VerifyChecksum(IExchangeStorage storage, uint start, uint end, byte[] image, uint imageOffset)
@@ -132,23 +132,23 @@ namespace EcuProtocol
             uint checksum = CalculateCrc32(image, imageOffset, end - start + 1u);
             byte[] request = new byte[11]
             {
-                (byte)1,
-                GetByte(start, (byte)2),
-                GetByte(start, (byte)1),
-                GetByte(start, (byte)0),
-                GetByte(end, (byte)2),
-                GetByte(end, (byte)1),
-                GetByte(end, (byte)0),
-                GetByte(checksum, (byte)3),
-                GetByte(checksum, (byte)2),
-                GetByte(checksum, (byte)1),
-                GetByte(checksum, (byte)0)
+                1,
+                GetByte(start, 2),
+                GetByte(start, 1),
+                GetByte(start, 0),
+                GetByte(end, 2),
+                GetByte(end, 1),
+                GetByte(end, 0),
+                GetByte(checksum, 3),
+                GetByte(checksum, 2),
+                GetByte(checksum, 1),
+                GetByte(checksum, 0)
             };
-            if (!SendProtocolCommand(exchangeBuilder, storage, (byte)49, request, new byte[1] { (byte)1 }, false))
+            if (!SendProtocolCommand(exchangeBuilder, storage, 49, request, new byte[1] { 1 }, false))
             {
                 return false;
             }
-            if (!SendProtocolCommand(exchangeBuilder, storage, (byte)51, new byte[1] { (byte)1 }, new byte[1] { (byte)1 }, true))
+            if (!SendProtocolCommand(exchangeBuilder, storage, 51, new byte[1] { 1 }, new byte[1] { 1 }, true))
             {
                 return false;
             }
@@ -172,7 +172,7 @@ namespace EcuProtocol
 
         public static uint ComputeCrc32(object data, uint offset, uint length)
         {
-            if (((Array)data).Length < (long)(ulong)(offset + length))
+            if (((Array)data).Length < offset + length)
             {
                 throw new Exception(ResourceStrings.StringTable.GetString(4582));
             }

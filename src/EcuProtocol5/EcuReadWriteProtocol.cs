@@ -123,7 +123,7 @@ namespace EcuProtocol5
 
             ScriptAPILib.IScriptUtilities scrpUtils = new ScriptAPILib.CoScriptUtilitiesClass();
             string resDownload = (string)scrpUtils.ShowCheckList(Strings.GetString(222), Strings.GetString(268), progress, dataSourceData, fileOffsets, true, Strings.GetString(348));
-            registry.RemoveSheetsExcept(resDownload.Split('|'));
+            registry.SelectColumnsOnly(resDownload.Split('|'));
 
             return AddReadExchange(ref sequences, registry, (string)destFileName, Strings.GetString(64), 4096u);
         }
@@ -270,7 +270,7 @@ namespace EcuProtocol5
 
             ScriptAPILib.IScriptUtilities scrpUtils = new ScriptAPILib.CoScriptUtilitiesClass();
             string resUpload = (string)scrpUtils.ShowCheckList(Strings.GetString(1832), Strings.GetString(1878), progress, dataSourceData, fileOffsets, true, Strings.GetString(348));
-            registry.RemoveSheetsExcept(resUpload.Split('|'));
+            registry.SelectColumnsOnly(resUpload.Split('|'));
 
 			return AddWriteExchange(ref sequences, registry, (string)targetFileName, Strings.GetString(64), 32768u, 4096u);
 		}

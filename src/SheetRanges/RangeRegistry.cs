@@ -244,7 +244,7 @@ namespace SheetRanges
             }
         }
 
-        public void RemoveSheetsExcept(string[] keptNames)
+        public void SelectColumnsOnly(string[] chosenNames)
         {
             foreach (ScriptRegistry registry in _sheets.Values)
             {
@@ -253,7 +253,7 @@ namespace SheetRanges
                 {
                     string key = scripts.Keys.ToArray()[i];
                     ScriptRegistry.ScriptEntry entry = scripts[key];
-                    bool keep = keptNames.Contains(key);
+                    bool keep = chosenNames.Contains(key);
                     if (keep && !entry.IsShown)
                     {
                         throw new Exception();
