@@ -20,7 +20,7 @@ namespace EcuDataExchange
 
         public override string GetProtocolData()
         {
-            return ML2Mini.Properties.Resources.GetResourceString10();
+            return ML2Mini.Properties.Resources.GetME17_9_71_Protocol();
         }
 
         public override bool GenerateWriteSequence(ref List<IExchangeStorage> storages, byte[] ecuData, object param)

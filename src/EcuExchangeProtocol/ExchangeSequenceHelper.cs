@@ -76,10 +76,10 @@ namespace EcuExchangeProtocol
                 ShowMessage(FormatArgs(ResourceStrings.StringTable.GetString(10918), new object[] { imageSize, programSize, dataSize }));
                 return false;
             }
-            bool hasMatches = false;
-            uint[] matchIndices = null;
-            string[] sheetNames = ((RangeRegistry)rangeRegistry).CollectMatches(ref hasMatches, ref matchIndices);
-            string chosen = (string)ShowCheckListDialog(new CoScriptUtilitiesClass(), ResourceStrings.StringTable.GetString(1832), ResourceStrings.StringTable.GetString(1878), hasMatches ? new uint[2] { 70, 30 } : new uint[1] { 100 }, sheetNames, matchIndices, true, ResourceStrings.StringTable.GetString(348));
+            bool hasSource = false;
+            uint[] selectedIndices = null;
+            string[] columnNames = ((RangeRegistry)rangeRegistry).CollectShownColumns(ref hasSource, ref selectedIndices);
+            string chosen = (string)ShowCheckListDialog(new CoScriptUtilitiesClass(), ResourceStrings.StringTable.GetString(1832), ResourceStrings.StringTable.GetString(1878), hasSource ? new uint[2] { 70, 30 } : new uint[1] { 100 }, columnNames, selectedIndices, true, ResourceStrings.StringTable.GetString(348));
             if (IsEmptyString(chosen))
             {
                 return true;
@@ -147,11 +147,11 @@ namespace EcuExchangeProtocol
             SetRangeOffset(rangeRegistry, ResourceStrings.StringTable.GetString(5550), ResourceStrings.StringTable.GetString(104), 0u);
             SetRangeLocked(rangeRegistry, ResourceStrings.StringTable.GetString(4708), ResourceStrings.StringTable.GetString(5498), true);
             SetAllColumnFlags(rangeRegistry, true, true);
-            bool hasMatches = false;
-            uint[] matchIndices = null;
-            string[] sheetNames = ((RangeRegistry)rangeRegistry).CollectMatches(ref hasMatches, ref matchIndices);
+            bool hasSource = false;
+            uint[] selectedIndices = null;
+            string[] columnNames = ((RangeRegistry)rangeRegistry).CollectShownColumns(ref hasSource, ref selectedIndices);
             uint[] columnWidths;
-            if (!hasMatches)
+            if (!hasSource)
             {
                 columnWidths = new uint[1] { 100 };
             }
@@ -161,7 +161,7 @@ namespace EcuExchangeProtocol
             }
 
             CoScriptUtilities utilities = new CoScriptUtilitiesClass();
-            string chosen = (string)ShowCheckListDialog(utilities, ResourceStrings.StringTable.GetString(222), ResourceStrings.StringTable.GetString(268), columnWidths, sheetNames, matchIndices, true, ResourceStrings.StringTable.GetString(348));
+            string chosen = (string)ShowCheckListDialog(utilities, ResourceStrings.StringTable.GetString(222), ResourceStrings.StringTable.GetString(268), columnWidths, columnNames, selectedIndices, true, ResourceStrings.StringTable.GetString(348));
             if (IsEmptyString(chosen))
             {
                 return true;
@@ -314,7 +314,7 @@ namespace EcuExchangeProtocol
 
         internal static object GetProtocolResource()
         {
-            return ML2Mini.Properties.Resources.GetResourceString12();
+            return ML2Mini.Properties.Resources.GetMT05_2_Protocol();
         }
 
         internal static object GetProtocolFromManager(object manager)

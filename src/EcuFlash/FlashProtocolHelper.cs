@@ -12,7 +12,7 @@ namespace EcuFlash
 
         public override string GetProtocolData()
         {
-            return ML2Mini.Properties.Resources.GetResourceString11();
+            return ML2Mini.Properties.Resources.GetMR140_HV240_Protocol();
         }
     }
 }

@@ -213,7 +213,7 @@ namespace EcuProtocol
 
         internal static object LoadProtocolResource()
         {
-            return global::ML2Mini.Properties.Resources.GetResourceString6();
+            return global::ML2Mini.Properties.Resources.GetM7_9_7_Protocol();
         }
 
         internal static bool SendProtocolCommand(object builder, object storage, byte serviceId, object request, object expectedResponse, bool scriptable)

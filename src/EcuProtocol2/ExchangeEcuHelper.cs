@@ -23,7 +23,7 @@ namespace EcuProtocol2 {
 		}
 
 		public override string GetProtocolData() {
-			return Resources.GetResourceString1();
+			return Resources.GetEMS3132_Protocol();
 		}
 
 		public override bool GenerateReadSequence(ref List<IExchangeStorage> storages, object fileName) {

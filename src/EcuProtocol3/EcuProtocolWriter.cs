@@ -18,7 +18,7 @@ namespace EcuProtocol3
 
         public override string GetProtocolData()
         {
-            return ML2Mini.Properties.Resources.GetResourceString5();
+            return ML2Mini.Properties.Resources.GetM74_CAN_Protocol();
         }
 
         public override bool GenerateWriteSequence(ref List<CarExchangeStorageLib.IExchangeStorage> sequences, byte[] source, object targetFileName)

@@ -23,7 +23,7 @@ namespace EcuProtocol4
         [MethodImpl(MethodImplOptions.NoInlining)]
         public override string GetProtocolData()
         {
-            return (string)ML2Mini.Properties.Resources.GetResourceString9();
+            return ML2Mini.Properties.Resources.GetME17_9_7_Protocol();
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

@@ -76,23 +76,23 @@ namespace EcuProtocol5
             switch (ecuType)
             {
                 case ML2Mini.ECUHelper.ECUType.M74_5:
-                    return (string)ML2Mini.Properties.Resources.GetResourceString3();
+                    return ML2Mini.Properties.Resources.GetM74_5_Protocol();
                 case ML2Mini.ECUHelper.ECUType.M74_5_CAN:
-                    return (string)ML2Mini.Properties.Resources.GetResourceString2();
+                    return ML2Mini.Properties.Resources.GetM74_5_CAN_Protocol();
                 case ML2Mini.ECUHelper.ECUType.M74_5_Repair:
-                    return (string)ML2Mini.Properties.Resources.GetResourceString4();
+                    return ML2Mini.Properties.Resources.GetM74_5_Repair_Protocol();
                 case ML2Mini.ECUHelper.ECUType.M75:
-					return (string)ML2Mini.Properties.Resources.GetResourceString3();
+					return ML2Mini.Properties.Resources.GetM74_5_Protocol();
                 case ML2Mini.ECUHelper.ECUType.M75_Repair:
-                    return (string)ML2Mini.Properties.Resources.GetResourceString4();
+                    return ML2Mini.Properties.Resources.GetM74_5_Repair_Protocol();
                 case ML2Mini.ECUHelper.ECUType.Mikas12:
-					return (string)ML2Mini.Properties.Resources.GetResourceString3();
+					return ML2Mini.Properties.Resources.GetM74_5_Protocol();
                 case ML2Mini.ECUHelper.ECUType.Mikas12_Repair:
-                    return (string)ML2Mini.Properties.Resources.GetResourceString4();
+                    return ML2Mini.Properties.Resources.GetM74_5_Repair_Protocol();
 				case ML2Mini.ECUHelper.ECUType.M86_Protect:
-					return (string)ML2Mini.Properties.Resources.GetResourceString2();
+					return ML2Mini.Properties.Resources.GetM74_5_CAN_Protocol();
                 case ML2Mini.ECUHelper.ECUType.M86_Protect_Repair:
-                    return (string)ML2Mini.Properties.Resources.GetResourceString4();
+                    return ML2Mini.Properties.Resources.GetM74_5_Repair_Protocol();
 			}
 
             return null;
@@ -109,21 +109,19 @@ namespace EcuProtocol5
             registry.SetAllColumnFlags(true, true);
             registry.SetColumnFlags(Strings.GetString(4708), true, false);
 
-            bool success = false;
-            uint[] fileOffsets = null;
-            string[] dataSourceData = registry.CollectMatches(ref success, ref fileOffsets);
+            bool hasSource = false;
+            uint[] selectedIndices = null;
+            string[] columnNames = registry.CollectShownColumns(ref hasSource, ref selectedIndices);
 
-            uint[] durations = { 100 };
-            uint[] progress = durations;
-            if (success)
+            uint[] columnWidths = { 100 };
+            if (hasSource)
             {
-                uint[] pTate = { 70, 30 };
-                progress = pTate;
+                columnWidths = new uint[] { 70, 30 };
             }
 
-            ScriptAPILib.IScriptUtilities scrpUtils = new ScriptAPILib.CoScriptUtilitiesClass();
-            string resDownload = (string)scrpUtils.ShowCheckList(Strings.GetString(222), Strings.GetString(268), progress, dataSourceData, fileOffsets, true, Strings.GetString(348));
-            registry.SelectColumnsOnly(resDownload.Split('|'));
+            ScriptAPILib.IScriptUtilities utilities = new ScriptAPILib.CoScriptUtilitiesClass();
+            string chosen = (string)utilities.ShowCheckList(Strings.GetString(222), Strings.GetString(268), columnWidths, columnNames, selectedIndices, true, Strings.GetString(348));
+            registry.SelectColumnsOnly(chosen.Split('|'));
 
             return AddReadExchange(ref sequences, registry, (string)destFileName, Strings.GetString(64), 4096u);
         }
@@ -137,15 +135,15 @@ namespace EcuProtocol5
             if (rangeList.ranges.Count <= 0 && entries.Count <= 0)
                 return true;
 
-            CarExchangeStorageLib.IExchangeStorage cexsSequence = new CarExchangeStorageLib.CoExchangeStorageClass();
-            sequences.Add(cexsSequence);
+            CarExchangeStorageLib.IExchangeStorage storage = new CarExchangeStorageLib.CoExchangeStorageClass();
+            sequences.Add(storage);
 
-            if (!importer.ImportScript(cexsSequence, Strings.GetString(354)))
+            if (!importer.ImportScript(storage, Strings.GetString(354)))
                 return false;
 
             if (rangeList.ranges.Count > 0)
             {
-                if (!importer.ImportScript(cexsSequence, Strings.GetString(414) + sheet + Strings.GetString(450)))
+                if (!importer.ImportScript(storage, Strings.GetString(414) + sheet + Strings.GetString(450)))
                     return false;
 
                 foreach (RangeSets.RangeList.RangeEntry range in rangeList.ranges)
@@ -155,7 +153,7 @@ namespace EcuProtocol5
                     {
                         uint address = range.Start + done;
                         uint length = (range.Length - done >= blockSize) ? blockSize : range.Length - done;
-                        if (!importer.ImportScript(cexsSequence, string.Format(Strings.GetString(476) + sheet + Strings.GetString(508), address, length)))
+                        if (!importer.ImportScript(storage, string.Format(Strings.GetString(476) + sheet + Strings.GetString(508), address, length)))
                             return false;
                         done += length;
                     }
@@ -174,12 +172,12 @@ namespace EcuProtocol5
                         index++;
                     }
 
-                    if (!importer.ImportScript(cexsSequence, text + string.Format(Strings.GetString(414) + sheet + Strings.GetString(1182), new object[0]) + entry.Output.Replace(Strings.GetString(1512), Strings.GetString(1518)) + Strings.GetString(1526)))
+                    if (!importer.ImportScript(storage, text + string.Format(Strings.GetString(414) + sheet + Strings.GetString(1182), new object[0]) + entry.Output.Replace(Strings.GetString(1512), Strings.GetString(1518)) + Strings.GetString(1526)))
                         return false;
                 }
             }
 
-            return importer.ImportScript(cexsSequence, Strings.GetString(1580));
+            return importer.ImportScript(storage, Strings.GetString(1580));
         }
 
 		public override bool GenerateWriteSequence(ref List<CarExchangeStorageLib.IExchangeStorage> sequences, byte[] source, object targetFileName)
@@ -256,21 +254,19 @@ namespace EcuProtocol5
                 return false;
             }
 
-            bool success = false;
-            uint[] fileOffsets = null;
-            string[] dataSourceData = registry.CollectMatches(ref success, ref fileOffsets);
+            bool hasSource = false;
+            uint[] selectedIndices = null;
+            string[] columnNames = registry.CollectShownColumns(ref hasSource, ref selectedIndices);
 
-            uint[] durations = { 100 };
-            uint[] progress = durations;
-            if (success)
+            uint[] columnWidths = { 100 };
+            if (hasSource)
             {
-                uint[] pTate = { 70, 30 };
-                progress = pTate;
+                columnWidths = new uint[] { 70, 30 };
             }
 
-            ScriptAPILib.IScriptUtilities scrpUtils = new ScriptAPILib.CoScriptUtilitiesClass();
-            string resUpload = (string)scrpUtils.ShowCheckList(Strings.GetString(1832), Strings.GetString(1878), progress, dataSourceData, fileOffsets, true, Strings.GetString(348));
-            registry.SelectColumnsOnly(resUpload.Split('|'));
+            ScriptAPILib.IScriptUtilities utilities = new ScriptAPILib.CoScriptUtilitiesClass();
+            string chosen = (string)utilities.ShowCheckList(Strings.GetString(1832), Strings.GetString(1878), columnWidths, columnNames, selectedIndices, true, Strings.GetString(348));
+            registry.SelectColumnsOnly(chosen.Split('|'));
 
 			return AddWriteExchange(ref sequences, registry, (string)targetFileName, Strings.GetString(64), 32768u, 4096u);
 		}
@@ -284,22 +280,22 @@ namespace EcuProtocol5
             if (rangeList.ranges.Count <= 0 && entries.Count <= 0)
                 return true;
 
-            CarExchangeStorageLib.IExchangeStorage cexsSequence = new CarExchangeStorageLib.CoExchangeStorageClass();
-            sequences.Add(cexsSequence);
+            CarExchangeStorageLib.IExchangeStorage storage = new CarExchangeStorageLib.CoExchangeStorageClass();
+            sequences.Add(storage);
 
-            if (!importer.ImportScript(cexsSequence, Strings.GetString(354)))
+            if (!importer.ImportScript(storage, Strings.GetString(354)))
                 return false;
 
             if (entries.Count > 0)
             {
-                if (!importer.ImportScript(cexsSequence, Strings.GetString(414) + sheet + Strings.GetString(450)))
+                if (!importer.ImportScript(storage, Strings.GetString(414) + sheet + Strings.GetString(450)))
                     return false;
 
                 foreach (ScriptCatalog.ScriptRegistry.ScriptEntry entry in entries)
                 {
                     foreach (ScriptCatalog.ScriptRegistry.EventSlot slot in entry.Slots.Values)
                     {
-                        if (!importer.ImportScript(cexsSequence, string.Format(Strings.GetString(414) + sheet + Strings.GetString(1960), entry.Input.Replace(Strings.GetString(1512), Strings.GetString(1518)), slot.FilePosition, slot.Count, slot.Address)))
+                        if (!importer.ImportScript(storage, string.Format(Strings.GetString(414) + sheet + Strings.GetString(1960), entry.Input.Replace(Strings.GetString(1512), Strings.GetString(1518)), slot.FilePosition, slot.Count, slot.Address)))
                             return false;
                     }
                 }
@@ -307,7 +303,7 @@ namespace EcuProtocol5
 
             if (rangeList.ranges.Count > 0)
             {
-                if (!importer.ImportScript(cexsSequence, string.Format(Strings.GetString(2300) + sheet + Strings.GetString(508), 12586752, 128)))
+                if (!importer.ImportScript(storage, string.Format(Strings.GetString(2300) + sheet + Strings.GetString(508), 12586752, 128)))
                     return false;
 
                 foreach (RangeSets.RangeList.RangeEntry range in rangeList.ranges)
@@ -319,7 +315,7 @@ namespace EcuProtocol5
                         {
                             uint address = range.Start + erased;
                             uint length = (range.Length - erased >= eraseBlockSize) ? eraseBlockSize : range.Length - erased;
-                            if (!importer.ImportScript(cexsSequence, string.Format(Strings.GetString(2300) + sheet + Strings.GetString(508), address, length)))
+                            if (!importer.ImportScript(storage, string.Format(Strings.GetString(2300) + sheet + Strings.GetString(508), address, length)))
                                 return false;
                             erased += length;
                         }
@@ -330,14 +326,14 @@ namespace EcuProtocol5
                     {
                         uint address = range.Start + written;
                         uint length = (range.Length - written >= writeBlockSize) ? writeBlockSize : range.Length - written;
-                        if (!importer.ImportScript(cexsSequence, string.Format(Strings.GetString(2334) + sheet + Strings.GetString(508), address, length)))
+                        if (!importer.ImportScript(storage, string.Format(Strings.GetString(2334) + sheet + Strings.GetString(508), address, length)))
                             return false;
                         written += length;
                     }
                 }
             }
 
-            return importer.ImportScript(cexsSequence, Strings.GetString(1580));
+            return importer.ImportScript(storage, Strings.GetString(1580));
         }
 	}
 }

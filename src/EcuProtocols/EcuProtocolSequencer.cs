@@ -18,7 +18,7 @@ namespace EcuProtocols
 
         public override string GetProtocolData()
         {
-            return ML2Mini.Properties.Resources.GetResourceString8();
+            return ML2Mini.Properties.Resources.GetM86_Protocol();
         }
 
         public override bool GenerateWriteSequence(ref List<CarExchangeStorageLib.IExchangeStorage> sequences, byte[] source, object targetFileName)

@@ -38,7 +38,7 @@ namespace EcuWriteProtocol
 
         public override string GetProtocolData()
         {
-            return ML2Mini.Properties.Resources.GetResourceString7();
+            return ML2Mini.Properties.Resources.GetM7_9_8_Protocol();
         }
 
         /// <summary>

@@ -105,7 +105,7 @@ namespace SheetRanges
             return length;
         }
 
-        public string[] CollectMatches(ref bool hasSource, ref uint[] selectedIndices)
+        public string[] CollectShownColumns(ref bool hasSource, ref uint[] selectedIndices)
         {
             bool found = false;
             foreach (ScriptRegistry registry in _sheets.Values)

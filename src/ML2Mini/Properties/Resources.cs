@@ -65,84 +65,84 @@ namespace ML2Mini.Properties
 
         [global::System.Runtime.CompilerServices.MethodImpl(
             global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        internal static string GetResourceString1()
+        internal static string GetEMS3132_Protocol()
         {
             return ResourceManager.GetString(global::ResourceStrings.StringTable.GetString(3498), (global::System.Globalization.CultureInfo)resourceCulture);
         }
 
         [global::System.Runtime.CompilerServices.MethodImpl(
             global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        internal static string GetResourceString2()
+        internal static string GetM74_5_CAN_Protocol()
         {
             return ResourceManager.GetString(global::ResourceStrings.StringTable.GetString(3550), (global::System.Globalization.CultureInfo)resourceCulture);
         }
 
         [global::System.Runtime.CompilerServices.MethodImpl(
             global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        internal static string GetResourceString3()
+        internal static string GetM74_5_Protocol()
         {
             return ResourceManager.GetString(global::ResourceStrings.StringTable.GetString(3600), (global::System.Globalization.CultureInfo)resourceCulture);
         }
 
         [global::System.Runtime.CompilerServices.MethodImpl(
             global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        internal static string GetResourceString4()
+        internal static string GetM74_5_Repair_Protocol()
         {
             return ResourceManager.GetString(global::ResourceStrings.StringTable.GetString(3648), (global::System.Globalization.CultureInfo)resourceCulture);
         }
 
         [global::System.Runtime.CompilerServices.MethodImpl(
             global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        internal static string GetResourceString5()
+        internal static string GetM74_CAN_Protocol()
         {
             return ResourceManager.GetString(global::ResourceStrings.StringTable.GetString(3694), (global::System.Globalization.CultureInfo)resourceCulture);
         }
 
         [global::System.Runtime.CompilerServices.MethodImpl(
             global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        internal static string GetResourceString6()
+        internal static string GetM7_9_7_Protocol()
         {
             return ResourceManager.GetString(global::ResourceStrings.StringTable.GetString(3748), (global::System.Globalization.CultureInfo)resourceCulture);
         }
 
         [global::System.Runtime.CompilerServices.MethodImpl(
             global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        internal static string GetResourceString7()
+        internal static string GetM7_9_8_Protocol()
         {
             return ResourceManager.GetString(global::ResourceStrings.StringTable.GetString(3794), (global::System.Globalization.CultureInfo)resourceCulture);
         }
 
         [global::System.Runtime.CompilerServices.MethodImpl(
             global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        internal static string GetResourceString8()
+        internal static string GetM86_Protocol()
         {
             return ResourceManager.GetString(global::ResourceStrings.StringTable.GetString(3842), (global::System.Globalization.CultureInfo)resourceCulture);
         }
 
         [global::System.Runtime.CompilerServices.MethodImpl(
             global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        internal static string GetResourceString9()
+        internal static string GetME17_9_7_Protocol()
         {
             return ResourceManager.GetString(global::ResourceStrings.StringTable.GetString(3884), (global::System.Globalization.CultureInfo)resourceCulture);
         }
 
         [global::System.Runtime.CompilerServices.MethodImpl(
             global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        internal static string GetResourceString10()
+        internal static string GetME17_9_71_Protocol()
         {
             return ResourceManager.GetString(global::ResourceStrings.StringTable.GetString(3932), (global::System.Globalization.CultureInfo)resourceCulture);
         }
 
         [global::System.Runtime.CompilerServices.MethodImpl(
             global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        internal static string GetResourceString11()
+        internal static string GetMR140_HV240_Protocol()
         {
             return ResourceManager.GetString(global::ResourceStrings.StringTable.GetString(3986), (global::System.Globalization.CultureInfo)resourceCulture);
         }
 
         [global::System.Runtime.CompilerServices.MethodImpl(
             global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        internal static string GetResourceString12()
+        internal static string GetMT05_2_Protocol()
         {
             return ResourceManager.GetString(global::ResourceStrings.StringTable.GetString(4044), (global::System.Globalization.CultureInfo)resourceCulture);
         }
