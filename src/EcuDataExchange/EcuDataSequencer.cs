@@ -36,9 +36,9 @@ namespace EcuDataExchange
             }
             storages.Add(new CoExchangeStorageClass());
             IExchangeStorage storage = storages[0];
-            return GetOrAdd0x1AStorage(storage, ecuData, 0xA0008000, 0xA0013FFF, 0xA0013FFF, ecuData, 0x8000, 0xF0, true, true, 15000.0, 15000.0)
-                && GetOrAdd0x1AStorage(storage, ecuData, 0xA0020000, 0xA003FFFF, 0xA003FFFF, ecuData, 0x20000, 0xF0, true, true, 15000.0, 15000.0)
-                && GetOrAdd0x1AStorage(storage, ecuData, 0xA0040000, 0xA00FFFFF, 0xA00FFFFF, ecuData, 0x40000, 0xF0, true, true, 15000.0, 15000.0);
+            return AddBlockWrite(storage, ecuData, 0xA0008000, 0xA0013FFF, 0xA0013FFF, ecuData, 0x8000, 0xF0, true, true, 15000.0, 15000.0)
+                && AddBlockWrite(storage, ecuData, 0xA0020000, 0xA003FFFF, 0xA003FFFF, ecuData, 0x20000, 0xF0, true, true, 15000.0, 15000.0)
+                && AddBlockWrite(storage, ecuData, 0xA0040000, 0xA00FFFFF, 0xA00FFFFF, ecuData, 0x40000, 0xF0, true, true, 15000.0, 15000.0);
         }
     }
 }

@@ -33,8 +33,7 @@ namespace EcuProtocol4
             {
                 return false;
             }
-            var type = this.ecuType;
-            switch (type)
+            switch (ecuType)
             {
                 case ECUType.ME17_9_7_UAZ_M_ME_E4:
                     return GenerateWriteSequence_ME17_9_7_UAZ_M_ME_E4(ref storages, ecuData);
@@ -52,17 +51,17 @@ namespace EcuProtocol4
         [MethodImpl(MethodImplOptions.NoInlining)]
         private bool GenerateWriteSequence_ME17_9_7_VAZ(ref List<IExchangeStorage> storages, byte[] ecuData)
         {
-            storages.Add((IExchangeStorage)new CoExchangeStorageClass());
+            storages.Add(new CoExchangeStorageClass());
             IExchangeStorage storage = storages[0];
-            if (!GetOrAdd0x1AStorage(storage, ecuData, 0xA0000000, 0xA0007FFF, 0xA0007FFF, ecuData, 0, 0xF0, true, false, 15000.0, 15000.0))
+            if (!AddBlockWrite(storage, ecuData, 0xA0000000, 0xA0007FFF, 0xA0007FFF, ecuData, 0, 0xF0, true, false, 15000.0, 15000.0))
             {
                 return false;
             }
-            if (!GetOrAdd0x1AStorage(storage, ecuData, 0xA0040000, 0xA00FFFFF, 0xA00FFFFF, ecuData, 0x40000, 0xF0, true, false, 15000.0, 15000.0))
+            if (!AddBlockWrite(storage, ecuData, 0xA0040000, 0xA00FFFFF, 0xA00FFFFF, ecuData, 0x40000, 0xF0, true, false, 15000.0, 15000.0))
             {
                 return false;
             }
-            if (!GetOrAdd0x1AStorage(storage, ecuData, 0xA0020000, 0xA003FFFF, 0xA003FFFF, ecuData, 0x20000, 0xF0, true, false, 15000.0, 15000.0))
+            if (!AddBlockWrite(storage, ecuData, 0xA0020000, 0xA003FFFF, 0xA003FFFF, ecuData, 0x20000, 0xF0, true, false, 15000.0, 15000.0))
             {
                 return false;
             }
@@ -72,17 +71,17 @@ namespace EcuProtocol4
         [MethodImpl(MethodImplOptions.NoInlining)]
         private bool GenerateWriteSequence_ME17_9_7_M_E3(ref List<IExchangeStorage> storages, byte[] ecuData)
         {
-            storages.Add((IExchangeStorage)new CoExchangeStorageClass());
+            storages.Add(new CoExchangeStorageClass());
             IExchangeStorage storage = storages[0];
-            if (!GetOrAdd0x1AStorage(storage, ecuData, 0xA0000000, 0xA0007FFF, 0xA0007FFF, ecuData, 0, 0xF0, true, false, 15000.0, 15000.0))
+            if (!AddBlockWrite(storage, ecuData, 0xA0000000, 0xA0007FFF, 0xA0007FFF, ecuData, 0, 0xF0, true, false, 15000.0, 15000.0))
             {
                 return false;
             }
-            if (!GetOrAdd0x1AStorage(storage, ecuData, 0xA0040000, 0xA00FFFFF, 0xA00FFFFF, ecuData, 0x40000, 0xF0, true, false, 15000.0, 15000.0))
+            if (!AddBlockWrite(storage, ecuData, 0xA0040000, 0xA00FFFFF, 0xA00FFFFF, ecuData, 0x40000, 0xF0, true, false, 15000.0, 15000.0))
             {
                 return false;
             }
-            if (!GetOrAdd0x1AStorage(storage, ecuData, 0xA0020000, 0xA003FFFF, 0xA003FFFF, ecuData, 0x20000, 0xF0, true, false, 15000.0, 15000.0))
+            if (!AddBlockWrite(storage, ecuData, 0xA0020000, 0xA003FFFF, 0xA003FFFF, ecuData, 0x20000, 0xF0, true, false, 15000.0, 15000.0))
             {
                 return false;
             }
@@ -92,21 +91,21 @@ namespace EcuProtocol4
         [MethodImpl(MethodImplOptions.NoInlining)]
         private bool GenerateWriteSequence_ME17_9_7_ME_E3(ref List<IExchangeStorage> storages, byte[] ecuData)
         {
-            storages.Add((IExchangeStorage)new CoExchangeStorageClass());
+            storages.Add(new CoExchangeStorageClass());
             IExchangeStorage storage = storages[0];
-            if (!GetOrAdd0x1AStorage(storage, ecuData, 0xA0008000, 0xA0013FFF, 0xA0012FFF, ecuData, 0x8000, 0xF0, true, true, 15000.0, 15000.0))
+            if (!AddBlockWrite(storage, ecuData, 0xA0008000, 0xA0013FFF, 0xA0012FFF, ecuData, 0x8000, 0xF0, true, true, 15000.0, 15000.0))
             {
                 return false;
             }
-            if (!GetOrAdd0x1AStorage(storage, ecuData, 0xA0040000, 0xA00FFFFF, 0xA00FFFFF, ecuData, 0x40000, 0xF0, true, true, 15000.0, 15000.0))
+            if (!AddBlockWrite(storage, ecuData, 0xA0040000, 0xA00FFFFF, 0xA00FFFFF, ecuData, 0x40000, 0xF0, true, true, 15000.0, 15000.0))
             {
                 return false;
             }
-            if (!GetOrAdd0x1AStorage(storage, ecuData, 0xA0000000, 0xA0007FFF, 0xA0007FFF, ecuData, 0, 0xF0, true, true, 15000.0, 15000.0))
+            if (!AddBlockWrite(storage, ecuData, 0xA0000000, 0xA0007FFF, 0xA0007FFF, ecuData, 0, 0xF0, true, true, 15000.0, 15000.0))
             {
                 return false;
             }
-            if (!GetOrAdd0x1AStorage(storage, ecuData, 0xA0020000, 0xA003FFFF, 0xA003FFFF, ecuData, 0x20000, 0xF0, true, true, 15000.0, 15000.0))
+            if (!AddBlockWrite(storage, ecuData, 0xA0020000, 0xA003FFFF, 0xA003FFFF, ecuData, 0x20000, 0xF0, true, true, 15000.0, 15000.0))
             {
                 return false;
             }
@@ -116,23 +115,23 @@ namespace EcuProtocol4
         [MethodImpl(MethodImplOptions.NoInlining)]
         private bool GenerateWriteSequence_ME17_9_7_UAZ_M_ME_E4(ref List<IExchangeStorage> storages, byte[] ecuData)
         {
-            storages.Add((IExchangeStorage)new CoExchangeStorageClass());
-            if (!GetOrAdd0x1AStorage(storages[0], ecuData, 0xA0008000, 0xA0013FFF, 0xA0013FFF, ecuData, 0x8000, 0xF0, true, false, 15000.0, 3000.0))
+            storages.Add(new CoExchangeStorageClass());
+            if (!AddBlockWrite(storages[0], ecuData, 0xA0008000, 0xA0013FFF, 0xA0013FFF, ecuData, 0x8000, 0xF0, true, false, 15000.0, 3000.0))
             {
                 return false;
             }
-            storages.Add((IExchangeStorage)new CoExchangeStorageClass());
-            if (!GetOrAdd0x1AStorage(storages[1], ecuData, 0xA0000000, 0xA0007FFF, 0xA0007FFF, ecuData, 0, 0xF0, true, false, 15000.0, 3000.0))
+            storages.Add(new CoExchangeStorageClass());
+            if (!AddBlockWrite(storages[1], ecuData, 0xA0000000, 0xA0007FFF, 0xA0007FFF, ecuData, 0, 0xF0, true, false, 15000.0, 3000.0))
             {
                 return false;
             }
-            storages.Add((IExchangeStorage)new CoExchangeStorageClass());
-            if (!GetOrAdd0x1AStorage(storages[2], ecuData, 0xA0040000, 0xA00FFFFF, 0xA00FFFFF, ecuData, 0x40000, 0xF0, true, false, 15000.0, 3000.0))
+            storages.Add(new CoExchangeStorageClass());
+            if (!AddBlockWrite(storages[2], ecuData, 0xA0040000, 0xA00FFFFF, 0xA00FFFFF, ecuData, 0x40000, 0xF0, true, false, 15000.0, 3000.0))
             {
                 return false;
             }
-            storages.Add((IExchangeStorage)new CoExchangeStorageClass());
-            if (!GetOrAdd0x1AStorage(storages[3], ecuData, 0xA0020000, 0xA003FFFF, 0xA003FFFF, ecuData, 0x20000, 0xF0, true, false, 15000.0, 3000.0))
+            storages.Add(new CoExchangeStorageClass());
+            if (!AddBlockWrite(storages[3], ecuData, 0xA0020000, 0xA003FFFF, 0xA003FFFF, ecuData, 0x20000, 0xF0, true, false, 15000.0, 3000.0))
             {
                 return false;
             }
@@ -140,22 +139,22 @@ namespace EcuProtocol4
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        protected bool GetOrAdd0x1AStorage(IExchangeStorage storage, byte[] data, uint beginAddress, uint endAddress,
-            uint endNextAddress, byte[] checksumData, uint checksumOffset, uint correctChecksum, bool writeEnaled, bool checkErase, double sendTimeout, double responseTimeout)
+        protected bool AddBlockWrite(IExchangeStorage storage, byte[] data, uint beginAddress, uint endAddress,
+            uint endNextAddress, byte[] checksumData, uint dataOffset, uint maxBlockLength, bool verify, bool checkErase, double sendTimeout, double responseTimeout)
         {
             if (!AddEraseRoutine(storage, beginAddress, endAddress, sendTimeout))
             {
                 return false;
             }
-            if (!AddDownloadSequence(storage, beginAddress, endNextAddress, data, checksumOffset, correctChecksum))
+            if (!AddDownloadSequence(storage, beginAddress, endNextAddress, data, dataOffset, maxBlockLength))
             {
                 return false;
             }
-            if (!writeEnaled)
+            if (!verify)
             {
                 return true;
             }
-            return AddDownloadCheck(storage, beginAddress, endNextAddress, data, checksumOffset, checkErase, responseTimeout);
+            return AddDownloadCheck(storage, beginAddress, endNextAddress, data, dataOffset, checkErase, responseTimeout);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -217,9 +216,9 @@ namespace EcuProtocol4
                 {
                     length = maxBlockLength;
                 }
-                byte[] dst = new byte[length];
-                Array.Copy(data, i + dataOffset, dst, 0L, length);
-                if (!AddPacket(storage, 0x36, dst, new byte[0], false))
+                byte[] block = new byte[length];
+                Array.Copy(data, i + dataOffset, block, 0L, length);
+                if (!AddPacket(storage, 0x36, block, new byte[0], false))
                 {
                     return false;
                 }
@@ -249,7 +248,7 @@ namespace EcuProtocol4
             {
                 CoScriptableExchangeData item = new CoScriptableExchangeDataClass();
                 item.exchangeData = CreateExchangeData(sid, data, responseData);
-                storage.AddItem((IExchangeData)item);
+                storage.AddItem(item);
             }
             else
             {

@@ -55,17 +55,12 @@ namespace EcuWriteProtocol
                 return false;
             }
 
-            bool patch = false;
-            ECUType type = ecuType;
-
-            if (type != ECUType.M7_9_8)
+            if (ecuType != ECUType.M7_9_8)
             {
                 return false;
             }
 
-            patch = fillToWriteDataForCommands(ref storage, fileData);
-
-            return patch;
+            return addWriteRequests(ref storage, fileData);
         }
 
         /// <summary>
@@ -74,7 +69,7 @@ namespace EcuWriteProtocol
         /// <param name="storage"></param>
         /// <param name="writeData"></param>
         /// <returns>true if all requests were added</returns>
-        private bool fillToWriteDataForCommands(ref List<IExchangeStorage> storage, byte[] writeData)
+        private bool addWriteRequests(ref List<IExchangeStorage> storage, byte[] writeData)
         {
             // true when the additional regions are written as well
             bool patch = false;
@@ -113,58 +108,58 @@ namespace EcuWriteProtocol
 
             storage.Add(new CoExchangeStorageClass());
 
-            IExchangeStorage exPro = storage[0];
+            IExchangeStorage sequence = storage[0];
 
             if (patch)
             {
-                if (eraseMemory(exPro, 98304, 655359, 10000) == false)
+                if (eraseMemory(sequence, 98304, 655359, 10000) == false)
                 {
                     return false;
                 }
 
-                if (checkWriteMemory(exPro, 98304, 655359, writeData, 98304, 0xFE) == false)
+                if (writeMemory(sequence, 98304, 655359, writeData, 98304, 0xFE) == false)
                 {
                     return false;
                 }
 
-                if (eraseMemory(exPro, 786432, 851967, 10000) == false)
+                if (eraseMemory(sequence, 786432, 851967, 10000) == false)
                 {
                     return false;
                 }
 
-                if (checkWriteMemory(exPro, 786432, 851967, writeData, 786432, 0xFE) == false)
+                if (writeMemory(sequence, 786432, 851967, writeData, 786432, 0xFE) == false)
                 {
                     return false;
                 }
             }
 
-            if (eraseMemory(exPro, 655360, 786431, 10000) == false)
+            if (eraseMemory(sequence, 655360, 786431, 10000) == false)
             {
                 return false;
             }
 
-            if (checkWriteMemory(exPro, 655360, 786431, writeData, 655360, 0xFE) == false)
+            if (writeMemory(sequence, 655360, 786431, writeData, 655360, 0xFE) == false)
             {
                 return false;
             }
 
             if (patch)
             {
-                if (eraseMemory(exPro, 0, 32767, 10000) == false)
+                if (eraseMemory(sequence, 0, 32767, 10000) == false)
                 {
                     return false;
                 }
 
-                if (checkWriteMemory(exPro, 0, 32767, writeData, 0, 0xFE) == false)
+                if (writeMemory(sequence, 0, 32767, writeData, 0, 0xFE) == false)
                 {
                     return false;
                 }
             }
 
-            return takeV850CheckSumFromDME(exPro);
+            return resetDme(sequence);
         }
 
-        private bool accessV850Memory(uint startAddress, uint finalAddress, ref ushort routineId)
+        private bool getRoutineId(uint startAddress, uint finalAddress, ref ushort routineId)
         {
             if (0 == startAddress && 0x7fff == finalAddress)
             {
@@ -194,21 +189,21 @@ namespace EcuWriteProtocol
         /// Requests the erase routine for a memory region.
         /// </summary>
         /// <returns>If the process was successful</returns>
-        private bool eraseMemory(IExchangeStorage exPro, uint startAddress, uint finalAddress, double timeout)
+        private bool eraseMemory(IExchangeStorage sequence, uint startAddress, uint finalAddress, double timeout)
         {
             ushort routineId = 0;
 
-            if (accessV850Memory(startAddress, finalAddress, ref routineId) == false)
+            if (getRoutineId(startAddress, finalAddress, ref routineId) == false)
             {
                 return false;
             }
 
-            if (!exchangeBuilder.StoreExchange(exPro, 0x31, new byte[] { GetByte(routineId, 1), GetByte(routineId, 0) }, new byte[] { GetByte(routineId, 1) }, true))
+            if (!exchangeBuilder.StoreExchange(sequence, 0x31, new byte[] { GetByte(routineId, 1), GetByte(routineId, 0) }, new byte[] { GetByte(routineId, 1) }, true))
             {
                 return false;
             }
 
-            IScriptableExchangeData scriptData = (IScriptableExchangeData)exPro.get_Items(exPro.count - 1);
+            IScriptableExchangeData scriptData = (IScriptableExchangeData)sequence.get_Items(sequence.count - 1);
 
             scriptData.SetScriptEventByName(ResourceStrings.StringTable.GetString(4316), ResourceStrings.StringTable.GetString(4344) + timeout + ResourceStrings.StringTable.GetString(4438));
 
@@ -219,13 +214,13 @@ namespace EcuWriteProtocol
         /// Requests the download of a memory region and transfers its data.
         /// </summary>
         /// <returns>If the process was successful</returns>
-        private bool checkWriteMemory(IExchangeStorage exPro, uint startAddress, uint finalAddress, byte[] writeData, uint baseOffset, uint maxPacketSize)
+        private bool writeMemory(IExchangeStorage sequence, uint startAddress, uint finalAddress, byte[] writeData, uint baseOffset, uint maxPacketSize)
         {
             uint length = finalAddress - startAddress + 1;
             ushort routineId = 0;
             int writeStart = 0;
 
-            if (accessV850Memory(startAddress, finalAddress, ref routineId) == false)
+            if (getRoutineId(startAddress, finalAddress, ref routineId) == false)
             {
                 return false;
             }
@@ -235,32 +230,32 @@ namespace EcuWriteProtocol
                 return false;
             }
 
-            if (!exchangeBuilder.StoreExchange(exPro, 0x34, new byte[] { GetByte(startAddress, 2), GetByte(startAddress, 1), GetByte(startAddress, 0), 0x00, GetByte(length, 2), GetByte(length, 1), GetByte(length, 0) }, new byte[] { 0xFE }, false))
+            if (!exchangeBuilder.StoreExchange(sequence, 0x34, new byte[] { GetByte(startAddress, 2), GetByte(startAddress, 1), GetByte(startAddress, 0), 0x00, GetByte(length, 2), GetByte(length, 1), GetByte(length, 0) }, new byte[] { 0xFE }, false))
             {
                 return false;
             }
 
             while (writeStart < length)
             {
-                uint totalPacketsToDo = length - (uint)writeStart;
+                uint packetSize = length - (uint)writeStart;
 
-                if (totalPacketsToDo > maxPacketSize)
-                    totalPacketsToDo = maxPacketSize;
+                if (packetSize > maxPacketSize)
+                    packetSize = maxPacketSize;
 
-                byte[] outArray = new byte[totalPacketsToDo];
+                byte[] packet = new byte[packetSize];
 
                 // copy the data into a short buffer array
-                System.Array.Copy(writeData, writeStart + baseOffset, outArray, 0, totalPacketsToDo);
+                System.Array.Copy(writeData, writeStart + baseOffset, packet, 0, packetSize);
 
-                if (!exchangeBuilder.StoreExchange(exPro, 0x36, outArray, new byte[0], false))
+                if (!exchangeBuilder.StoreExchange(sequence, 0x36, packet, new byte[0], false))
                 {
                     return false;
                 }
 
-                writeStart += (int)totalPacketsToDo;
+                writeStart += (int)packetSize;
             }
 
-            if (!exchangeBuilder.StoreExchange(exPro, 0x37, new byte[0], new byte[0], false))
+            if (!exchangeBuilder.StoreExchange(sequence, 0x37, new byte[0], new byte[0], false))
             {
                 return false;
             }
@@ -268,9 +263,9 @@ namespace EcuWriteProtocol
             return true;
         }
 
-        private bool takeV850CheckSumFromDME(IExchangeStorage exPro)
+        private bool resetDme(IExchangeStorage sequence)
         {
-            if (!exchangeBuilder.StoreExchange(exPro, 0x11, new byte[] { 0x01 }, new byte[0], false))
+            if (!exchangeBuilder.StoreExchange(sequence, 0x11, new byte[] { 0x01 }, new byte[0], false))
             {
                 return false;
             }
