@@ -11,7 +11,7 @@ namespace EcuProtocol2 {
 
 		// The erase of an area: the erase routine, its end awaited within the timeout
 		private bool AddAreaErase(IExchangeStorage storage, StorageArea area, double timeout) {
-			if (!ExecuteReadCommand(exchangeBuilder, storage, 0x31, new byte[] {1, (byte) area}, new byte[] {1}, true)) {
+			if (!StoreExchange(exchangeBuilder, storage, 0x31, new byte[] {1, (byte) area}, new byte[] {1}, true)) {
 				return false;
 			}
 			IScriptableExchangeData eraseData = (IScriptableExchangeData) GetStorageItem(storage, GetStorageCount(storage) - 1u);

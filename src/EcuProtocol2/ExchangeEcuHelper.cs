@@ -16,9 +16,9 @@ namespace EcuProtocol2 {
 
 		public override ECUHelper.ECUFunctions[] ecuFunctions {
 			get {
-				ECUHelper.ECUFunctions[] e = new ECUHelper.ECUFunctions[2];
-				e[1] = ECUHelper.ECUFunctions.Write;
-				return e;
+				ECUHelper.ECUFunctions[] functions = new ECUHelper.ECUFunctions[2];
+				functions[1] = ECUHelper.ECUFunctions.Write;
+				return functions;
 			}
 		}
 
@@ -47,7 +47,7 @@ namespace EcuProtocol2 {
 
 			IExchangeStorage storage = new CoExchangeStorageClass();
 			storages.Add(storage);
-			if (!ExecuteReadCommand(exchangeBuilder, storage, 0x3E, new byte[0], new byte[0], true)) {
+			if (!StoreExchange(exchangeBuilder, storage, 0x3E, new byte[0], new byte[0], true)) {
 				return false;
 			}
 			IScriptableExchangeData startData = (IScriptableExchangeData) GetStorageItem(storage, GetStorageCount(storage) - 1u);
@@ -68,9 +68,9 @@ namespace EcuProtocol2 {
 				}
 				byte[] request = new byte[5];
 				request[0] = 128;
-				request[1] = GetByte(address, (byte) 2);
-				request[2] = GetByte(address, (byte) 1);
-				request[3] = GetByte(address, (byte) 0);
+				request[1] = GetByte(address, 2);
+				request[2] = GetByte(address, 1);
+				request[3] = GetByte(address, 0);
 				request[4] = blockSize;
 
 				byte[] expected = new byte[request.Length + blockSize + 2];
@@ -81,7 +81,7 @@ namespace EcuProtocol2 {
 				for (int i = 0; i < mask.Length; i++) {
 					mask[i] = i < request.Length ? (byte) 255 : (byte) 0;
 				}
-				if (!ExecuteWriteCommand(exchangeBuilder, storage, 0x35, request, expected, mask, true)) {
+				if (!StoreMaskedExchange(exchangeBuilder, storage, 0x35, request, expected, mask, true)) {
 					return false;
 				}
 				IScriptableExchangeData blockData = (IScriptableExchangeData) GetStorageItem(storage, GetStorageCount(storage) - 1u);
@@ -95,7 +95,7 @@ namespace EcuProtocol2 {
 				address += blockSize;
 			}
 
-			if (!ExecuteReadCommand(exchangeBuilder, storage, 0x3E, new byte[0], new byte[0], true)) {
+			if (!StoreExchange(exchangeBuilder, storage, 0x3E, new byte[0], new byte[0], true)) {
 				return false;
 			}
 			IScriptableExchangeData endData = (IScriptableExchangeData) GetStorageItem(storage, GetStorageCount(storage) - 1u);
@@ -134,7 +134,7 @@ namespace EcuProtocol2 {
 					return false;
 				}
 			}
-			return CollectStorages(ref storages, data, isInternalImage, context);
+			return GenerateInternalWriteSequence(ref storages, data, isInternalImage, context);
 		}
 
 		public bool GenerateExternalWriteSequence(ref List<IExchangeStorage> storages, byte[] data, object context) {
@@ -146,7 +146,7 @@ namespace EcuProtocol2 {
 			return AppendWriteRequests(storage, ExternalFlashArea, 65536u, 262143u, data, 65536u, 48u, false);
 		}
 
-		public bool CollectStorages(ref List<IExchangeStorage> storages, byte[] data, bool isInternalImage, object context) {
+		public bool GenerateInternalWriteSequence(ref List<IExchangeStorage> storages, byte[] data, bool isInternalImage, object context) {
 			IExchangeStorage storage = new CoExchangeStorageClass();
 			storages.Add(storage);
 			if (!AddAreaErase(storage, InternalFlashArea, 15000d)) {
@@ -186,16 +186,16 @@ namespace EcuProtocol2 {
 					uint address = startAddress + position;
 					byte[] request = new byte[7u + count];
 					request[0] = (byte) area;
-					request[1] = GetByte(address, (byte) 2);
-					request[2] = GetByte(address, (byte) 1);
-					request[3] = GetByte(address, (byte) 0);
+					request[1] = GetByte(address, 2);
+					request[2] = GetByte(address, 1);
+					request[3] = GetByte(address, 0);
 					request[4] = (byte) count;
 					CopyArrayData(data, position + dataOffset, request, 5L, count);
 					ushort crc = CalculateCrc(0xFFFF, new byte[] {0x34}, 1, 0);
 					crc = CalculateCrc(crc, request, request.Length - 2, 0xFFFF);
-					request[request.Length - 2] = GetByte(crc, (byte) 0);
-					request[request.Length - 1] = GetByte(crc, (byte) 1);
-					if (!ExecuteReadCommand(exchangeBuilder, storage, 0x34, request, new byte[] {0x2}, storeFlag)) {
+					request[request.Length - 2] = GetByte(crc, 0);
+					request[request.Length - 1] = GetByte(crc, 1);
+					if (!StoreExchange(exchangeBuilder, storage, 0x34, request, new byte[] {0x2}, storeFlag)) {
 						return false;
 					}
 				}
@@ -207,10 +207,10 @@ namespace EcuProtocol2 {
 		private bool AppendRoutineRequests(IExchangeStorage storage) {
 			byte[] request = new byte[2];
 			request[0] = 130;
-			if (!ExecuteReadCommand(exchangeBuilder, storage, 0x31, request, new byte[] {130, 1}, false)) {
+			if (!StoreExchange(exchangeBuilder, storage, 0x31, request, new byte[] {130, 1}, false)) {
 				return false;
 			}
-			if (!ExecuteReadCommand(exchangeBuilder, storage, 0x31, new byte[] {130, 1}, new byte[0], true)) {
+			if (!StoreExchange(exchangeBuilder, storage, 0x31, new byte[] {130, 1}, new byte[0], true)) {
 				return false;
 			}
 			IScriptableExchangeData routineData = (IScriptableExchangeData) GetStorageItem(storage, GetStorageCount(storage) - 1u);
@@ -266,18 +266,18 @@ namespace EcuProtocol2 {
 			return (ushort) (crc ^ finalXor);
 		}
 
-		internal static System.Windows.Forms.DialogResult AskConfirmation(object e, object o, System.Windows.Forms.MessageBoxButtons @as) { return System.Windows.Forms.MessageBox.Show((string) e, (string) o, @as); }
-		internal static object FormatText(object e, object o) { return string.Format((string) e, o); }
-		internal static object JoinText(object e) { return string.Concat((string[]) e); }
-		internal static bool ExecuteReadCommand(object e, object o, byte @as, object aw, object ax, bool ay) { return ((Kwp2000ExchangeBuilder) e).StoreExchange((IExchangeStorage) o, @as, (byte[]) aw, (byte[]) ax, ay); }
-		internal static uint GetStorageCount(object e) { return ((IExchangeStorage) e).count; }
-		internal static object GetStorageItem(object e, uint o) { return ((IExchangeStorage) e).get_Items(o); }
-		internal static object ConcatText(object e, object o, object @as) { return string.Concat((string) e, (string) o, (string) @as); }
-		internal static void SetScriptEvent(object e, object o, object @as) { ((IScriptableExchangeData) e).SetScriptEventByName((string) o, (string) @as); }
-		internal static bool ExecuteWriteCommand(object e, object o, byte @as, object aw, object ax, object ay, bool az) { return ((Kwp2000ExchangeBuilder) e).StoreExchangeData((IExchangeStorage) o, @as, (byte[]) aw, (byte[]) ax, (byte[]) ay, az); }
-		internal static object ReplaceText(object e, object o, object @as) { return ((string) e).Replace((string) o, (string) @as); }
-		internal static System.Windows.Forms.DialogResult ShowMessage(object e, object o) { return System.Windows.Forms.MessageBox.Show((string) e, (string) o); }
-		internal static void CopyArrayData(object e, long o, object @as, long aw, long ax) { System.Array.Copy((System.Array) e, o, (System.Array) @as, aw, ax); }
-		internal static void WriteTrace(object e) { System.Diagnostics.Trace.WriteLine((string) e); }
+		internal static System.Windows.Forms.DialogResult AskConfirmation(object text, object caption, System.Windows.Forms.MessageBoxButtons buttons) { return System.Windows.Forms.MessageBox.Show((string) text, (string) caption, buttons); }
+		internal static object FormatText(object format, object arg) { return string.Format((string) format, arg); }
+		internal static object JoinText(object parts) { return string.Concat((string[]) parts); }
+		internal static bool StoreExchange(object builder, object storage, byte serviceId, object request, object expectedResponse, bool scriptable) { return ((Kwp2000ExchangeBuilder) builder).StoreExchange((IExchangeStorage) storage, serviceId, (byte[]) request, (byte[]) expectedResponse, scriptable); }
+		internal static uint GetStorageCount(object storage) { return ((IExchangeStorage) storage).count; }
+		internal static object GetStorageItem(object storage, uint index) { return ((IExchangeStorage) storage).get_Items(index); }
+		internal static object ConcatText(object first, object second, object third) { return string.Concat((string) first, (string) second, (string) third); }
+		internal static void SetScriptEvent(object data, object eventName, object script) { ((IScriptableExchangeData) data).SetScriptEventByName((string) eventName, (string) script); }
+		internal static bool StoreMaskedExchange(object builder, object storage, byte serviceId, object request, object expectedResponse, object mask, bool scriptable) { return ((Kwp2000ExchangeBuilder) builder).StoreExchangeData((IExchangeStorage) storage, serviceId, (byte[]) request, (byte[]) expectedResponse, (byte[]) mask, scriptable); }
+		internal static object ReplaceText(object text, object oldValue, object newValue) { return ((string) text).Replace((string) oldValue, (string) newValue); }
+		internal static System.Windows.Forms.DialogResult ShowMessage(object text, object caption) { return System.Windows.Forms.MessageBox.Show((string) text, (string) caption); }
+		internal static void CopyArrayData(object source, long sourceIndex, object destination, long destinationIndex, long length) { System.Array.Copy((System.Array) source, sourceIndex, (System.Array) destination, destinationIndex, length); }
+		internal static void WriteTrace(object message) { System.Diagnostics.Trace.WriteLine((string) message); }
 	}
 }
