@@ -62,7 +62,7 @@ namespace CarAPIUtilities
                     this.securityDiagDevice = this.diagDevice;
                 }
 
-                if (!CarAPIUtilities.AttachDevice2(this.diagDevice, CarAPILib.DeviceType.dtISO, connection, parameters))
+                if (!CarAPIUtilities.AttachDevice(this.diagDevice, CarAPILib.DeviceType.dtISO, connection, parameters))
                 {
                     this.diagDevice = null;
                     this.securityDiagDevice = null;
@@ -94,7 +94,7 @@ namespace CarAPIUtilities
                 if (this.securityDiagDevice == null)
                 {
                     this.securityDiagDevice = new CarAPILib.CoDiagnosticsDevice_SMClass();
-                    if (!CarAPIUtilities.AttachDevice2(this.securityDiagDevice, CarAPILib.DeviceType.dtISO, ResourceStrings.StringTable.GetString(13552), ResourceStrings.StringTable.GetString(13552)))
+                    if (!CarAPIUtilities.AttachDevice(this.securityDiagDevice, CarAPILib.DeviceType.dtISO, ResourceStrings.StringTable.GetString(13552), ResourceStrings.StringTable.GetString(13552)))
                     {
                         this.securityDiagDevice = null;
                         CarAPIUtilities.ShowMessage(ResourceStrings.StringTable.GetString(20436));
@@ -104,7 +104,7 @@ namespace CarAPIUtilities
 
                 this.diagDevice = new CarAPILib.CoDiagnosticsDevice_COMClass();
 
-                if (!CarAPIUtilities.AttachDevice2(this.diagDevice, CarAPILib.DeviceType.dtSM, connection, ""))
+                if (!CarAPIUtilities.AttachDevice(this.diagDevice, CarAPILib.DeviceType.dtSM, connection, ""))
                 {
                     this.ReleaseDevices();
                     return false;
@@ -135,7 +135,7 @@ namespace CarAPIUtilities
                 if (this.securityDiagDevice == null)
                 {
                     this.securityDiagDevice = new CarAPILib.CoDiagnosticsDevice_SMClass();
-                    if (!CarAPIUtilities.AttachDevice2(this.securityDiagDevice, CarAPILib.DeviceType.dtISO, ResourceStrings.StringTable.GetString(13552), ResourceStrings.StringTable.GetString(13552)))
+                    if (!CarAPIUtilities.AttachDevice(this.securityDiagDevice, CarAPILib.DeviceType.dtISO, ResourceStrings.StringTable.GetString(13552), ResourceStrings.StringTable.GetString(13552)))
                     {
                         this.securityDiagDevice = null;
                         CarAPIUtilities.ShowMessage(ResourceStrings.StringTable.GetString(20436));
@@ -145,7 +145,7 @@ namespace CarAPIUtilities
 
                 this.diagDevice = new CarAPILib.CoDiagnosticsDevice_ELM327Class();
 
-                if (!CarAPIUtilities.AttachDevice2(this.diagDevice, CarAPILib.DeviceType.dtCAN, connection, ""))
+                if (!CarAPIUtilities.AttachDevice(this.diagDevice, CarAPILib.DeviceType.dtCAN, connection, ""))
                 {
                     this.ReleaseDevices();
                     return false;
@@ -184,7 +184,7 @@ namespace CarAPIUtilities
                     this.securityDiagDevice = this.diagDevice;
                 }
 
-                if (!CarAPIUtilities.AttachDevice2(this.diagDevice, CarAPILib.DeviceType.dtDiSCo2CAN, connection, parameters))
+                if (!CarAPIUtilities.AttachDevice(this.diagDevice, CarAPILib.DeviceType.dtDiSCo2CAN, connection, parameters))
                 {
                     this.diagDevice = null;
                     this.securityDiagDevice = null;
@@ -224,7 +224,7 @@ namespace CarAPIUtilities
                     this.securityDiagDevice = this.diagDevice;
                 }
 
-                if (!CarAPIUtilities.AttachDevice2(this.diagDevice, CarAPILib.DeviceType.dtScanMasterCAN, connection, parameters))
+                if (!CarAPIUtilities.AttachDevice(this.diagDevice, CarAPILib.DeviceType.dtScanMasterCAN, connection, parameters))
                 {
                     this.diagDevice = null;
                     this.securityDiagDevice = null;
@@ -276,7 +276,7 @@ namespace CarAPIUtilities
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        internal static bool AttachDevice2(object device, CarAPILib.DeviceType type, object connection, object parameters)
+        internal static bool AttachDevice(object device, CarAPILib.DeviceType type, object connection, object parameters)
         {
             return ((CarAPILib.IDiagnosticsDevice)device).AttachDevice(type, (string)connection, (string)parameters);
         }
@@ -296,7 +296,7 @@ namespace CarAPIUtilities
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         internal static object GetSecurityManager(object manager)
         {
-            return (object)((CarAPILib.IProtocolManager)manager).SecurityManager;
+            return ((CarAPILib.IProtocolManager)manager).SecurityManager;
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -356,13 +356,13 @@ namespace CarAPIUtilities
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         internal static object CatchDevicePointer(object device, CarAPILib.DeviceFunctionality functionality)
         {
-            return (object)((CarAPILib.IDiagnosticsDevice)device).CatchInternalDevicePointer(functionality);
+            return ((CarAPILib.IDiagnosticsDevice)device).CatchInternalDevicePointer(functionality);
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         internal static object ReadAdcValue(object manager, object channel)
         {
-            return (object)((CarAPILib.IPowerManagment)manager).GetADCValue((string)channel);
+            return ((CarAPILib.IPowerManagment)manager).GetADCValue((string)channel);
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]

@@ -184,7 +184,7 @@ namespace ML2Mini
     {
         return ((ECUConfiguratorLib.IParameters)parameters).GroupsList;
     }
-    internal static object GetGroupByName2(object groupsList, object name)
+    internal static object GetGroupByName(object groupsList, object name)
     {
         return ((ECUConfiguratorLib.IExchangeGroupsList)groupsList).GetGroupByName((string)name);
     }

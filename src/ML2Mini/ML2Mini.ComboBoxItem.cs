@@ -85,14 +85,14 @@ namespace ML2Mini
 			}
 
 			[MethodImpl(MethodImplOptions.NoInlining)]
-			public ComboBoxItem(string text, object value, ushort licenseIndex, bool available, string helpPath, ComboBoxItem parent)
+			public ComboBoxItem(string text, object value, ushort licenseIndex, bool permanentlyAvailable, string helpPath, ComboBoxItem parent)
 			{
 				Text = text;
 				Value = value;
 				HelpPath = helpPath;
 				LicenseIndex = licenseIndex;
 				Available = false;
-				PermanentlyAvailable = available;
+				PermanentlyAvailable = permanentlyAvailable;
 				Parent = parent;
 				GroupItem = false;
 			}

@@ -107,7 +107,7 @@ namespace ML2Mini
             AddConnectionStateHandler(connectionControl, new _IConnectionControlEvents_OnChangeConnectionStateEventHandler(ReportProgress));
             AddSequenceStepHandler(sequenceExecutor, new _ISequenceExecutorEvents_OnSequenceStepEventHandler(ReportStep));
             AddSequenceCompleteHandler(sequenceExecutor, new _ISequenceExecutorEvents_OnSequenceCompleteEventHandler(ReportResult));
-            object group = GetGroupByName2(GetGroupsList(GetProtocolParameters(GetProtocol(carApi.protocolManager))), ResourceStrings.StringTable.GetString(14344));
+            object group = GetGroupByName(GetGroupsList(GetProtocolParameters(GetProtocol(carApi.protocolManager))), ResourceStrings.StringTable.GetString(14344));
             if (group == null)
             {
                 return;

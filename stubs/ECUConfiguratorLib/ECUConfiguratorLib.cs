@@ -1,6 +1,6 @@
-// Stand-in for the ECUConfiguratorLib COM library beyond Device.Interop.cs: the protocol of an ECU family read
+// Stand-in for the ECUConfiguratorLib COM library beyond Interop.ECUConfiguratorLib.cs: the protocol of an ECU family read
 // from its XML definition (kind, addresses, parameter groups, script functions) and the interfaces that the
-// Co*Class classes of Device.Interop.cs implement (those classes are never created at run time).
+// Co*Class classes of Interop.ECUConfiguratorLib.cs implement (those classes are never created at run time).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
