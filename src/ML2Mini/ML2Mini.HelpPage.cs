@@ -10,10 +10,9 @@ namespace ML2Mini
     {
         [MethodImpl(MethodImplOptions.NoInlining)] private void LoadItemPage(ComboBoxItem item)
         {
-            string url = default;
             if (!IsBrowserAvailable(browser))
                 return;
-            url = (string)ConcatThreeStrings(StringTable.GetString(15380), GetFullPath(CombinePath(GetBaseDirectory(GetCurrentDomain()), StringTable.GetString(15412))), GetHelpPath(item));
+            string url = (string)ConcatThreeStrings(StringTable.GetString(15380), GetFullPath(CombinePath(GetBaseDirectory(GetCurrentDomain()), StringTable.GetString(15412))), GetHelpPath(item));
             if (browser.Url == null || AreStringsDifferent(browser.Url.ToString(), url))
             {
                 browser.Navigate(url);
@@ -24,10 +23,9 @@ namespace ML2Mini
 
         [MethodImpl(MethodImplOptions.NoInlining)] private void SetElementValue(string value)
         {
-            HtmlElement element = default;
             if (browser.Document == null)
                 return;
-            element = browser.Document.GetElementById(StringTable.GetString(15510));
+            HtmlElement element = browser.Document.GetElementById(StringTable.GetString(15510));
             if (element != null)
                 element.InnerHtml = value;
         }
